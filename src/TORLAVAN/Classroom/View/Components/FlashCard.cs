@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using TORLAVAN.Model.Data;
+using UnityEngine;
+
+namespace TORLAVAN.Classroom.View.Components
+{
+	/// <summary>
+	/// Component that declares no members, so attaching it adds nothing.
+	/// </summary>
+	public class FlashCard : MonoBehaviour
+	{
+	}
+}

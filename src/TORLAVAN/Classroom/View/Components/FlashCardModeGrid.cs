@@ -1,0 +1,14 @@
+using TORLAVAN.Classroom.View.Screen;
+using TORLAVAN.Util;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TORLAVAN.Classroom.View.Components
+{
+	/// <summary>
+	/// Grid mode; it adds nothing to its empty abstract base.
+	/// </summary>
+	public class FlashCardModeGrid : AbstractFlashCardModeController
+	{
+	}
+}

@@ -1,0 +1,15 @@
+using TORLAVAN.Classroom.Model;
+using TORLAVAN.Classroom.View.Screen;
+using TORLAVAN.Util;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TORLAVAN.Classroom.View.Components
+{
+	/// <summary>
+	/// Linear mode; it adds nothing to its empty abstract base.
+	/// </summary>
+	public class FlashCardModeLinear : AbstractFlashCardModeController
+	{
+	}
+}

@@ -1,0 +1,13 @@
+using TORLAVAN.Classroom.Model;
+using UnityEngine;
+using VoxelBusters.NativePlugins.Internal;
+
+namespace TORLAVAN.Classroom.View.Components
+{
+	/// <summary>
+	/// Component that declares no members, so attaching it adds nothing.
+	/// </summary>
+	public class FlashCardThumb : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,49 @@
+using TORLAVAN.Model;
+using TORLAVAN.IXVALIN;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+namespace TORLAVAN.Core
+{
+    public class ContentCompressor
+    {
+        /// <summary>
+        /// Any existing archive is deleted first. Zipping runs on a new thread, so OnSuccess runs
+        /// on that thread and must not call Unity APIs that need the main thread.
+        /// </summary>
+        public static void Compress(IEnumerable<IRCFContentPath> filePaths, string compressToPath, Action OnSuccess, string prefixRelativePath = "")
+        {
+            if (FileSystemProxy.instance.Exists(compressToPath))
+            {
+                FileSystemProxy.instance.Delete(compressToPath);
+            }
+
+            if (!FileSystemProxy.instance.Exists(compressToPath))
+            {
+                USBProxy.instance.CanThrowExceptionFunction(() =>
+                {
+                    new Thread(() =>
+                    {
+                        // Zip it
+                        ZipHelper.Zip(compressToPath, filePaths, (error) =>
+                            {
+                            },
+                            () =>
+                            {
+                                OnSuccess();
+                            }
+                            ,prefixRelativePath);
+                    }).Start();
+                });
+            }
+            else
+            {
+                OnSuccess();
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.AI;
+
+namespace TORLAVAN.Islands
+{
+	/// <summary>
+	/// Marker type with no behaviour of its own.
+	/// </summary>
+	public class SceneryItem : MonoBehaviour 
+	{
+	}
+}

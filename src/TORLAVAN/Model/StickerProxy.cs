@@ -1,0 +1,16 @@
+using UnityEngine;
+using TORLAVAN.Content;
+
+namespace TORLAVAN.Model
+{
+	/// <summary>
+	/// Has no members beyond an empty constructor.
+	/// </summary>
+	public class StickerProxy
+	{
+		public StickerProxy()
+		{
+
+		}
+	}
+}

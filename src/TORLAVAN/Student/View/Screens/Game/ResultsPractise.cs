@@ -1,0 +1,25 @@
+using UnityEngine;
+
+using TORLAVAN.Model;
+using TORLAVAN.Student.Common;
+using TORLAVAN.Student.Model;
+using TORLAVAN.UMA;
+using TORLAVAN.IXVALIN;
+using TORLAVAN.Content;
+using TORLAVAN.Model.Data.Content;
+using TORLAVAN.Student.View.Screens.Map;
+using TORLAVAN.Student.View.Overlays;
+
+using DG.Tweening;
+
+
+namespace TORLAVAN.Student.View.Screens.Game
+{
+  /// <summary>
+  /// Holds no fields or behaviour; it only attaches as a component here.
+  /// </summary>
+  public class ResultsPractise : MonoBehaviour
+  {
+    
+  }
+}
