@@ -1,0 +1,136 @@
+// Stand-in for Unity's asset types. Art is missing, so these are blank placeholders that keep
+// the values the code sets.
+using System;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public virtual int width { get; set; } = 2;
+        public virtual int height { get; set; } = 2;
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+    public class Texture2D : Texture
+    {
+        Color[] pixels;
+
+        public Texture2D() : this(2, 2) { }
+
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[width * height];
+        }
+
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+
+        public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
+
+        public Color GetPixel(int x, int y)
+        {
+            return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < width && y < height)
+                pixels[y * width + x] = color;
+        }
+
+        public Color[] GetPixels()
+        {
+            return (Color[])pixels.Clone();
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            pixels = (Color[])colors.Clone();
+        }
+
+        public void Apply() { }
+
+        public bool Resize(int w, int h)
+        {
+            width = w;
+            height = h;
+            pixels = new Color[w * h];
+            return true;
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; internal set; } = new Texture2D();
+        public Rect rect { get; internal set; } = new Rect(0, 0, 2, 2);
+        public Vector2 pivot { get; internal set; }
+        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0)); } }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return Create(texture, rect, pivot);
+        }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name)
+        {
+            return new Shader { name = name };
+        }
+    }
+
+    public class Material : Object
+    {
+        readonly System.Collections.Generic.Dictionary<string, object> properties = new System.Collections.Generic.Dictionary<string, object>();
+
+        public Material() { }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source?.shader; color = source?.color ?? Color.white; }
+
+        public Shader shader { get; set; }
+        public Color color { get; set; } = Color.white;
+        public Texture mainTexture { get; set; }
+
+        public void SetColor(string name, Color value) { properties[name] = value; }
+        public Color GetColor(string name) { return properties.TryGetValue(name, out object v) ? (Color)v : Color.white; }
+        public void SetFloat(string name, float value) { properties[name] = value; }
+        public float GetFloat(string name) { return properties.TryGetValue(name, out object v) ? (float)v : 0f; }
+        public void SetInt(string name, int value) { properties[name] = value; }
+        public void SetTexture(string name, Texture value) { properties[name] = value; }
+        public Texture GetTexture(string name) { return properties.TryGetValue(name, out object v) ? v as Texture : null; }
+        public bool HasProperty(string name) { return true; }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length { get; set; } = 1f;
+        public int samples { get; set; }
+        public int frequency { get; set; } = 44100;
+        public int channels { get; set; } = 1;
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Bounds bounds { get; set; }
+        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
+        public void RecalculateBounds() { }
+        public void RecalculateNormals() { }
+    }
+
+    public class Font : Object { }
+}

@@ -1,0 +1,149 @@
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour: components reach their GameObject,
+// behaviours get the Unity messages from the stand-in's frame loop, and MonoBehaviour runs
+// coroutines and Invoke.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        GameObject owner;
+
+        internal virtual void Attach(GameObject go)
+        {
+            owner = go;
+        }
+
+        public GameObject gameObject { get { return owner; } }
+
+        public Transform transform { get { return owner?.transform; } }
+
+        public override string name
+        {
+            get { return owner != null ? owner.name : base.name; }
+            set { if (owner != null) owner.name = value; else base.name = value; }
+        }
+
+        public string tag
+        {
+            get { return owner.tag; }
+            set { owner.tag = value; }
+        }
+
+        public bool CompareTag(string value)
+        {
+            return owner.CompareTag(value);
+        }
+
+        public T GetComponent<T>() { return owner.GetComponent<T>(); }
+        public Component GetComponent(Type type) { return owner.GetComponent(type); }
+        public bool TryGetComponent<T>(out T component) { return owner.TryGetComponent(out component); }
+        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
+        public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
+        public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
+        public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
+        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
+        public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
+
+        public void SendMessage(string methodName)
+        {
+            owner.SendMessage(methodName);
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        bool isEnabled = true;
+
+        public bool enabled
+        {
+            get { return isEnabled; }
+            set
+            {
+                if (isEnabled == value)
+                    return;
+                isEnabled = value;
+                Engine.EnabledChanged(this);
+            }
+        }
+
+        public bool isActiveAndEnabled
+        {
+            get { return isEnabled && gameObject != null && gameObject.activeInHierarchy && !destroyed; }
+        }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken;
+        internal bool started;
+        internal bool enableSent;
+
+        public bool useGUILayout { get; set; } = true;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (!gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return Engine.StartCoroutine(this, routine);
+        }
+
+        public Coroutine StartCoroutine(string methodName)
+        {
+            IEnumerator routine = GetType().GetMethod(methodName, Engine.AnyInstance)?.Invoke(this, null) as IEnumerator;
+            return routine == null ? null : StartCoroutine(routine);
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            Engine.StopCoroutine(this, routine);
+        }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            Engine.StopCoroutine(this, routine);
+        }
+
+        public void StopAllCoroutines()
+        {
+            Engine.StopAllCoroutines(this);
+        }
+
+        public void Invoke(string methodName, float time)
+        {
+            Engine.AddInvoke(this, methodName, time, -1f);
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            Engine.AddInvoke(this, methodName, time, repeatRate);
+        }
+
+        public void CancelInvoke()
+        {
+            Engine.CancelInvoke(this, null);
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            Engine.CancelInvoke(this, methodName);
+        }
+
+        public bool IsInvoking(string methodName)
+        {
+            return Engine.IsInvoking(this, methodName);
+        }
+
+        public static void print(object message)
+        {
+            Debug.Log(message);
+        }
+    }
+}
