@@ -1,8 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TORLAVAN.ApplicationDefs;
+using static TORLAVAN.ApplicationDefs;
 using TORLAVAN.Model;
 using static TORLAVAN.Model.BackendProxy;
+using static EndpointProxy;
 using TORLAVAN.Model.Data;
 using System.Collections;
 using System.Collections.Generic;

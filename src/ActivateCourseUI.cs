@@ -1,6 +1,7 @@
 using TORLAVAN;
 using TORLAVAN.Model;
 using TORLAVAN.Student.View;
+using Product_Student;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.ApplicationDefs;
+using static TORLAVAN.ApplicationDefs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

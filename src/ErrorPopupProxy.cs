@@ -171,7 +171,7 @@ public class ErrorPopupProxy : AbstractProxy
             // of the cache.
             RCFMetaDataCache.instance.DeleteMetaFilesWithMissingFiles();
 
-            UserProxy.instance.Logout(wipeAccountData: true, wipeWholeCache: false);
+            UserProxy.instance.Logout(true);
         }
 
         OpenWebErrorPopup("Data Corrupted", $"Missing file {System.IO.Path.GetFileName(path)}. Trying to repair the corrupted data.",

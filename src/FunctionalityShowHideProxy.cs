@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
-using TORLAVAN.ApplicationDefs;
+using static TORLAVAN.ApplicationDefs;
 
 /// <summary>
 /// The config is keyed by mapped environment name, and the first list entry is the active one.

@@ -1,4 +1,3 @@
-using Opencoding.CommandHandlerSystem;
 using UnityEngine;
 
 public class InitializeUserAudioSetting : MonoBehaviour

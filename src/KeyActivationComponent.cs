@@ -3,7 +3,7 @@ using System.Linq;
 using Analytics;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Services;
 using UnityEngine;

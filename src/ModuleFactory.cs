@@ -16,7 +16,7 @@ public static class ModuleFactory
     /// </summary>
     public static ActivityModule CreateActivityModule(RCFData data, MonoBehaviour coroutineContext)
     {
-        if(data.Activity.gradableType == ActivityVO.GradableType.None)
+        if(data.Activity.gradableType == ActivityVO.GradableType.NonGradable)
         {
             return new NonGradableModule(data, coroutineContext);
         }
@@ -77,7 +77,7 @@ public static class ModuleFactory
     {
         // Only the first activity of the set decides the result screen. An empty Activities list
         // throws here.
-        if (data.ActivitySet.Activities[0].gradableType == ActivityVO.GradableType.None)
+        if (data.ActivitySet.Activities[0].gradableType == ActivityVO.GradableType.NonGradable)
         {
             return new NonGradableResultModule(resultUI, data, coroutineContext);
         }

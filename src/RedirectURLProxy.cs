@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 using TORLAVAN.Model.Data;
 using UnityEngine.UI;
 

@@ -2,7 +2,7 @@ using System;
 using CI.HttpClient;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 using TORLAVAN.Model.Data;
 using UnityEngine;
 

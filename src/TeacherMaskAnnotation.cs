@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using static BaseDrawingTool;
 
 /// <summary>
 /// Handles the visual representation of the mask annotation as well as storing it into memory.

@@ -23,7 +23,7 @@ public class TestSlot : MonoBehaviour
     public void SetItem(ScoredItem scoredItem, bool isLast)
     {
         // A null item counts as not attempted. A state not handled here leaves the slot unchanged.
-        if (scoredItem == null || scoredItem.ItemState == ScoredItem.State.NotYetAttempted)
+        if (scoredItem == null || scoredItem.ItemState == ScoredItem.State.Unscored)
         {
             SetNeutral(isLast);
         }

@@ -1,5 +1,6 @@
 using TORLAVAN.Core;
 using TORLAVAN.Model;
+using TORLAVAN.Model.Data;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.View;
@@ -339,7 +340,7 @@ public class USBDownloadProxy : AbstractLoadableProxy
                     }
                 },
                 instance,
-                BackendRequest.FailureResponse.Block);
+                BackendRequest.FailureResponse.Block, ErrorCode.None);
         });
 
         Debug.Log("Start writting installer " + platform.ToString());

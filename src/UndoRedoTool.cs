@@ -4,12 +4,9 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using TORLAVAN.UI;
 using TORLAVAN.Model;
-using TORLAVAN.UI.SFX;
 using TMPro;
 using DG.Tweening;
-using TORLAVAN.Acessibility;
 
 /// <summary>
 /// Linear history of annotation snapshots stored under a temp folder. currentIndex counts the

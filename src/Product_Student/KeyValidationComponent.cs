@@ -3,7 +3,7 @@ using System.Text;
 using DG.Tweening;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Student.View;
 using TORLAVAN.View;

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.View;
-using TORLAVAN.View.Content;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

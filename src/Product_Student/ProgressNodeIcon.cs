@@ -3,7 +3,6 @@ using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.View;
-using TORLAVAN.View.Content;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,5 @@
 using TORLAVAN.Model;
 using TORLAVAN.Student.View;
-using UIM.Service;
-using UIM.View;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -39,7 +37,7 @@ namespace Product_Student
             // The flag is stored inverted: choosing student stores false for teacher. It is set
             // before the login screen is shown.
             LoginProxy.instance.SetUserSaysHeIsATeacher(!isStudent);
-            login.ShowLoginScreen(isStudent);
+            login.ShowLoginScreen(isStudent, false);
         }
     }
 }

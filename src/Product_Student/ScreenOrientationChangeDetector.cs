@@ -1,6 +1,5 @@
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
-using TORLAVAN.Utils;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -51,7 +51,7 @@ namespace TORLAVAN
 
 		private void InternetCheck()
 		{
-			new HealthCheckClient().Call(delegate(CI.HttpClient.HttpResponseMessage<string> response)
+			HealthCheck.Call(new HealthCheckClient(), delegate(CI.HttpClient.HttpResponseMessage<string> response)
 			{
 				_internetCheckDone = true;
 				BackendProxy.instance.SetOnline(response.IsSuccessStatusCode);
@@ -64,7 +64,7 @@ namespace TORLAVAN
 		/// </summary>
 		public IEnumerator ConnectToTheInternetAndTry(System.Action<bool> onComplete)
 		{
-			new HealthCheckClient().Call(delegate(CI.HttpClient.HttpResponseMessage<string> response)
+			HealthCheck.Call(new HealthCheckClient(), delegate(CI.HttpClient.HttpResponseMessage<string> response)
 			{
 				onComplete.Invoke(response.IsSuccessStatusCode);
 			});

@@ -3,14 +3,9 @@ using UnityEngine.UI;
 
 
 using TORLAVAN.Model;
-using TORLAVAN.Model.API;
 
-using TORLAVAN.Controller.Command.Subscription;
-using TORLAVAN.UI;
 using TORLAVAN.OIDC;
-using Opencoding.CommandHandlers;
 
-using TORLAVAN.Analytics;
 
 namespace TORLAVAN
 {
@@ -21,7 +16,7 @@ namespace TORLAVAN
         {
             if (SubscriptionProxy.instance.CurrentSubscription.IsHybrid)
             {
-                UserProxy.instance.Logout(SubscriptionProxy.instance.subscriberType == SubscriptionProxy.SubscriberType.HybridSingle ? UserProxy.OnLogOutScreen.LoginSchools : UserProxy.OnLogOutScreen.LoginSchools_SelectSubscriber);
+                UserProxy.instance.Logout(SubscriptionProxy.instance.subscriberType == SubscriptionProxy.SubscriberType.HybridSingle ? UserProxy.OnLogOutScreen.TeachersDashboard : UserProxy.OnLogOutScreen.CourseListingPage);
             }
             else
             {

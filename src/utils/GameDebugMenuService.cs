@@ -5,7 +5,7 @@ using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Student.Model;
 using TORLAVAN.UMA;
-using TORLAVAN.UView.View;
+using UView;
 using TORLAVAN.View;
 using UnityEngine;
 using ZenFulcrum.v3.EmbeddedBrowser;
@@ -231,7 +231,7 @@ namespace utils
 			List<LessonVO> lessons = CourseProxy.instance.CurrentCourse.Units[0].lessons;
 			UnitVO unitVO = new UnitVO(unitID, islandBundle.id, islandBundle.name, lessons, "test", "test");
 			unitVO.SetManifest(manifest);
-			StudentModuleProxy.instance.LaunchIsland(unitVO, passToOverworld: false);
+			StudentModuleProxy.instance.LaunchIsland(unitVO, isImmediate: false);
 			// Hides the menu so the launched island is not covered.
 			IsVisible = false;
 		}

@@ -63,6 +63,11 @@ namespace UnityEngine
             pixels = new Color[w * h];
             return true;
         }
+
+        public bool Reinitialize(int w, int h) { return Resize(w, h); }
+
+        /// <summary>Nothing is rendered, so the active render texture holds no pixels to read.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
     }
 
     public class Sprite : Object
@@ -89,6 +94,8 @@ namespace UnityEngine
         {
             return new Shader { name = name };
         }
+
+        public static void SetGlobalVector(string name, Vector4 value) { }
     }
 
     public class Material : Object
@@ -126,6 +133,7 @@ namespace UnityEngine
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
+        public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public Bounds bounds { get; set; }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
         public void RecalculateBounds() { }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -97,8 +98,26 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName)
         {
-            IEnumerator routine = GetType().GetMethod(methodName, Engine.AnyInstance)?.Invoke(this, null) as IEnumerator;
-            return routine == null ? null : StartCoroutine(routine);
+            return StartCoroutine(methodName, null);
+        }
+
+        /// <summary>Starts the named coroutine method; it can later be stopped by name.</summary>
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var method = GetType().GetMethods(Engine.AnyInstance)
+                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (value == null ? 0 : 1));
+            IEnumerator routine = method?.Invoke(this, value == null ? null : new[] { value }) as IEnumerator;
+            if (routine == null)
+                return null;
+            Coroutine c = StartCoroutine(routine);
+            if (c != null)
+                c.state.methodName = methodName;
+            return c;
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            Engine.StopCoroutine(this, methodName);
         }
 
         public void StopCoroutine(Coroutine routine)

@@ -122,6 +122,7 @@ namespace UnityEngine
             ResumeCoroutines(true);
             RunDestroys();
             inFrame = false;
+            Input.EndFrame();
         }
 
         /// <summary>Sends OnApplicationQuit to every behaviour, then destroys everything.</summary>
@@ -355,71 +356,62 @@ namespace UnityEngine
         /// <summary>
         /// Gives each serialized field what Unity's deserializer would leave there: empty strings,
         /// lists and arrays, new serializable objects, and, for a reference to a UnityEngine.Object
-        /// that no scene set, a blank placeholder named after the field.
+        /// that no scene set, a blank placeholder named after the field. A component's
+        /// "mainContainer" is made first and holds the component's other placeholders, as its prefab
+        /// would.
         /// </summary>
         internal static void FillSerializedFields(object target)
         {
             GameObject owner = (target as Component)?.gameObject;
-            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            Transform parent = owner?.transform;
+            foreach (FieldInfo f in SerializedFields(target.GetType()).OrderBy(f => f.Name.TrimStart('_').ToLowerInvariant() != "maincontainer"))
             {
-                object value = f.GetValue(target);
                 Type ft = f.FieldType;
-                if (typeof(Object).IsAssignableFrom(ft))
+                if (!typeof(Object).IsAssignableFrom(ft))
                 {
-                    if (value is Object o && !ReferenceEquals(o, null))
-                        continue;
-                    Object made = MakePlaceholder(ft, f.Name, owner);
-                    if (made != null)
-                        f.SetValue(target, made);
-                }
-                else if (value == null)
-                {
-                    if (ft == typeof(string))
-                        f.SetValue(target, "");
-                    else if (ft.IsArray)
-                        f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
-                        f.SetValue(target, Activator.CreateInstance(ft));
-                    else if (typeof(Events.UnityEventBase).IsAssignableFrom(ft) && !ft.IsAbstract)
-                        f.SetValue(target, Activator.CreateInstance(ft));
-                    else if (IsSerializableClass(ft) && !(target.GetType() == ft))
-                    {
-                        object inner = Activator.CreateInstance(ft, true);
-                        FillPlainFields(inner, 0);
-                        f.SetValue(target, inner);
-                    }
-                }
-            }
-        }
-
-        static void FillPlainFields(object target, int depth)
-        {
-            if (depth > 3)
-                return;
-            foreach (FieldInfo f in SerializedFields(target.GetType()))
-            {
-                if (f.GetValue(target) != null)
+                    FillPlainField(target, f, 0);
                     continue;
-                Type ft = f.FieldType;
-                if (ft == typeof(string))
-                    f.SetValue(target, "");
-                else if (ft.IsArray)
-                    f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
-                    f.SetValue(target, Activator.CreateInstance(ft));
-                else if (typeof(Events.UnityEventBase).IsAssignableFrom(ft) && !ft.IsAbstract)
-                    f.SetValue(target, Activator.CreateInstance(ft));
-                else if (IsSerializableClass(ft) && ft != target.GetType())
-                {
-                    object inner = Activator.CreateInstance(ft, true);
-                    FillPlainFields(inner, depth + 1);
-                    f.SetValue(target, inner);
                 }
+                if (f.GetValue(target) is Object o && !ReferenceEquals(o, null))
+                    continue;
+                Object made = MakePlaceholder(ft, f.Name, owner, parent);
+                if (made != null)
+                    f.SetValue(target, made);
+                if (f.Name.TrimStart('_').ToLowerInvariant() == "maincontainer" && made != null)
+                    parent = (made as GameObject)?.transform ?? (made as Component)?.transform ?? parent;
             }
         }
 
-        static Object MakePlaceholder(Type type, string fieldName, GameObject owner)
+        static void FillPlainField(object target, FieldInfo f, int depth)
         {
+            Type ft = f.FieldType;
+            if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(ft))
+                return;
+            if (ft == typeof(string))
+                f.SetValue(target, "");
+            else if (ft.IsArray)
+                f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+            else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                f.SetValue(target, Activator.CreateInstance(ft));
+            else if (typeof(Events.UnityEventBase).IsAssignableFrom(ft) && !ft.IsAbstract)
+                f.SetValue(target, Activator.CreateInstance(ft));
+            else if (IsSerializableClass(ft) && ft != target.GetType() && depth < 3)
+            {
+                object inner = Activator.CreateInstance(ft, true);
+                foreach (FieldInfo g in SerializedFields(ft))
+                    FillPlainField(inner, g, depth + 1);
+                f.SetValue(target, inner);
+            }
+        }
+
+        static Object MakePlaceholder(Type type, string fieldName, GameObject owner, Transform parent)
+        {
+            // A reference to one of the project's own components that the object or one above it
+            // holds (a panel's link back to its view) is that component, not a new copy of it.
+            if (owner != null && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Engine).Assembly)
+                for (Transform t = owner.transform; t != null; t = t.parent)
+                    if (t.gameObject.GetComponentNoAdd(type) is Component found)
+                        return found;
             int depth = owner == null ? 0 : owner.placeholderDepth;
             bool asset = IsPrefabName(fieldName);
             if (typeof(GameObject) == type || typeof(Component).IsAssignableFrom(type))
@@ -432,7 +424,7 @@ namespace UnityEngine
                 if (asset)
                     go.isAsset = true;
                 else
-                    go.transform.SetParent(owner.transform, false);
+                    go.transform.SetParent(parent, false);
                 if (type == typeof(GameObject))
                     return go;
                 return typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponent(type);
@@ -669,6 +661,7 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public IEnumerator root;
+            public string methodName;
             public object wait;
             public float resumeAt;
             public bool endOfFrame;
@@ -697,6 +690,12 @@ namespace UnityEngine
         internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (CoroutineState s in coroutines.Where(s => s.owner == owner && s.root == routine).ToList())
+                Finish(s);
+        }
+
+        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
+        {
+            foreach (CoroutineState s in coroutines.Where(s => ReferenceEquals(s.owner, owner) && s.methodName == methodName).ToList())
                 Finish(s);
         }
 

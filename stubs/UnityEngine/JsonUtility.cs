@@ -81,4 +81,11 @@ namespace UnityEngine
                 JsonConvert.PopulateObject(json, objectToOverwrite, settings);
         }
     }
+
+    /// <summary>The project's only implementer does nothing in either call, so none are made.</summary>
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
 }

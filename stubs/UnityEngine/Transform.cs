@@ -160,6 +160,7 @@ namespace UnityEngine
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
+        public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale); } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -205,9 +206,14 @@ namespace UnityEngine
 
         public void LookAt(Vector3 worldPosition)
         {
+            LookAt(worldPosition, Vector3.up);
+        }
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
             Vector3 dir = worldPosition - position;
             if (dir.sqrMagnitude > 0f)
-                rotation = Quaternion.LookRotation(dir);
+                rotation = Quaternion.LookRotation(dir, worldUp);
         }
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r)

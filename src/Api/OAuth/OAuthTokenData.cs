@@ -3,10 +3,6 @@ using System.Globalization;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Api.Web;
-using Api.Lms;
-using Api.BelsaDex.Web;
-using Api.BelsaDex.Lms;
-using Assessment.Model;
 
 namespace Api.OAuth
 {

@@ -3,11 +3,10 @@ using CI.HttpClient;
 using Newtonsoft.Json.Linq;
 using TORLAVAN;
 using TORLAVAN.Model;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 using TORLAVAN.Model.Data;
 using System;
 using System.Collections.Generic;
-using UI.Popups;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -153,7 +152,7 @@ namespace Api.Web
             BackendRequest request = new BackendRequest(BackendRequest.Method.Post, EndpointProxy.SOLRAREL_LOGIN_URL,
                 BackendRequest.CacheType.DontCache,
                 new BackendRequest.FailureResponse[] { BackendRequest.FailureResponse.BlockNoPopup, BackendRequest.FailureResponse.NeedDifferentParams },
-                contentType: "application/json");
+                dataType: "application/json");
             request.AddField("grant_type", "password");
             request.AddField("username", username);
             request.AddField("password", password);
@@ -235,7 +234,7 @@ namespace Api.Web
             BackendRequest request = new BackendRequest(BackendRequest.Method.PostHighPrio, EndpointProxy.SOLRAREL_OIDC_LOGIN_URL,
                 BackendRequest.CacheType.DontCache,
                 new BackendRequest.FailureResponse[] { BackendRequest.FailureResponse.BlockNoPopup },
-                contentType: "application/json");
+                dataType: "application/json");
             request.AddField("grant_type", "refresh_token");
             request.AddField("refresh_token", tokenData.RefreshToken);
             request.AddField("client_id", TORLAVAN.ApplicationDefs.AppSecrets.SOLRAREL_CLIENT_ID);

@@ -1,5 +1,4 @@
 using TORLAVAN.Content;
-using TORLAVAN.Global;
 namespace TORLAVAN.Classroom
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using LogHistory;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;

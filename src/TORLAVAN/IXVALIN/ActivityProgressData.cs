@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.Model.Data.Assessment;
 using UnityEngine;
 
 namespace TORLAVAN.IXVALIN{

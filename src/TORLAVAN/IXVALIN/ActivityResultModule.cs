@@ -3,9 +3,7 @@ using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Student.View;
 using TORLAVAN.Model.Data;
 using TORLAVAN.IXVALIN;
-using TORLAVAN.Model.Data.Events;
 using DG.Tweening;
-using TORLAVAN.Model.Services.LoginServices;
 using UnityEngine;
 
 namespace TORLAVAN.IXVALIN

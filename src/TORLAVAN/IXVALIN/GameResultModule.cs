@@ -1,6 +1,5 @@
 using TORLAVAN.Model.Data;
 using TORLAVAN.Student.View;
-using TORLAVAN.UI;
 
 using UnityEngine;
 

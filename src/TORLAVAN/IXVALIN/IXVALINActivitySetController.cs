@@ -11,7 +11,6 @@ using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Student;
 using TORLAVAN.Student.View;
-using TORLAVAN.Student.View.Animation;
 using TORLAVAN.Student.View.Components;
 using UnityEngine;
 using UnityEngine.Events;
@@ -25,10 +24,10 @@ namespace TORLAVAN.IXVALIN
     /// Drives one activity in the embedded web player: builds module and HUD, forwards HUD actions,
     /// handles player messages, timing, pausing and result submission.
     /// </summary>
-    public class IXVALINActivitySetController : AbstractActivity
+    public class RCFActivitySetController : AbstractActivity
     {
         private string lastVersion = string.Empty;
-        public IXVALINData Data { get; private set; }
+        public RCFData Data { get; private set; }
         public ActivityModule CurrentModule { get; private set; }
 
         public ViewMode viewMode = ViewMode.Standard;
@@ -47,7 +46,7 @@ namespace TORLAVAN.IXVALIN
         }
 
         [Header("Components")] [SerializeField]
-        private IXVALINLoader ixvalinLoader;
+        private RCFLoader ixvalinLoader;
 
         [SerializeField] private Camera activityCamera;
         
@@ -73,7 +72,7 @@ namespace TORLAVAN.IXVALIN
         {
             // The activity set must contain at least one activity; the first one's version decides
             // whether the player is reused.
-            var newVersion = activity.Activities[0].ixvalinVersion;
+            var newVersion = activity.Activities[0].rcfVersion;
             this.useTeacherUI = useTeacherUI;
             this.viewMode = viewMode;
             // Both branches rely on Clear destroying the old HUD, disposing the old Data and
@@ -84,7 +83,7 @@ namespace TORLAVAN.IXVALIN
             // null and lastVersion is empty.
             if(Data != null && lastVersion == newVersion)
             {
-                Data = new IXVALINData(activity, ixvalinLoader);
+                Data = new RCFData(activity, ixvalinLoader);
                 RecreateData(Data);
                 Data.CurrentHud.UpdateContentHeight();
                 ixvalinLoader.LoadActivity(Data.ActivitySet,viewMode);
@@ -98,7 +97,7 @@ namespace TORLAVAN.IXVALIN
                     ixvalinLoader.UnloadActivity();
                 }
                 base.Setup(activity, useTeacherUI, viewMode);
-                Data = new IXVALINData(activity, ixvalinLoader);
+                Data = new RCFData(activity, ixvalinLoader);
                 lastVersion = newVersion;
                 StartCoroutine(RoutineSetup(Data,newVersion));
             }
@@ -128,7 +127,7 @@ namespace TORLAVAN.IXVALIN
 
             Clear();
             
-            Data = new IXVALINData(activity,ixvalinLoader);
+            Data = new RCFData(activity,ixvalinLoader);
             RecreateData(Data);
         
             Unpause();
@@ -158,7 +157,7 @@ namespace TORLAVAN.IXVALIN
         /// Creates the activity module and HUD for the given data.
         /// </summary>
         /// <param name="data"></param>
-        private void RecreateData(IXVALINData data)
+        private void RecreateData(RCFData data)
         {
             // The module is created before the HUD, because InitializeHUD subscribes the module's
             // handlers.
@@ -176,12 +175,12 @@ namespace TORLAVAN.IXVALIN
         /// Handles all aspects of 'starting' the activity
         /// Ensures that only valid activities launch the IXVALIN Player
         /// </summary>
-        private IEnumerator RoutineSetup(IXVALINData data, string version)
+        private IEnumerator RoutineSetup(RCFData data, string version)
         {
-            if(!IXVALINProxy.instance.IsDone)
+            if(!RCFProxy.instance.IsDone)
             {
-                IXVALINProxy.instance.Load();
-                while(!IXVALINProxy.instance.IsDone)
+                RCFProxy.instance.Load();
+                while(!RCFProxy.instance.IsDone)
                 {
                     yield return null;
                 }
@@ -211,8 +210,8 @@ namespace TORLAVAN.IXVALIN
             {
                 int interactionAreaHeightBottom = data.CurrentHud.InteractionAreaHeightBottom;
                 int interactionAreaHeightTop = data.CurrentHud.InteractionAreaHeightTop;
-                ixvalinLoader.Init(interactionAreaHeightBottom, interactionAreaHeightTop, IXVALINConstants.ContentPath,
-                    IXVALINConstants.CacheDataPath, IXVALINConstants.CurrentIXVALINManifest, "", version, "IXVALINPlayer/IXVALINUnityPlayer.html");
+                ixvalinLoader.Init(interactionAreaHeightBottom, interactionAreaHeightTop, RCFConstants.ContentPath,
+                    RCFConstants.CacheDataPath, RCFConstants.CurrentRCFManifest, "", version, "RCFPlayer/RCFUnityPlayer.html");
                 Debug.Log("INITLIALIZED LOADER");
             }
             catch (Exception e)
@@ -230,7 +229,7 @@ namespace TORLAVAN.IXVALIN
         /// Instantiates the HUD
         /// </summary>
         /// <param name="data"></param>
-        private ActivityHUDStudent CreateRelevantHUD(IXVALINData data)
+        private ActivityHUDStudent CreateRelevantHUD(RCFData data)
         {
             // Students not using teacher UI get the standard or review HUD based on viewMode;
             // everyone else gets the teacher HUD. Each prefab must carry ActivityHUDStudent.
@@ -307,7 +306,7 @@ namespace TORLAVAN.IXVALIN
             }
         }
         
-        private void HandleLibraryLoaded(IXVALINLoader sender)
+        private void HandleLibraryLoaded(RCFLoader sender)
         {
             Data.Loader.LoadActivity(Data.ActivitySet, viewMode);
 
@@ -318,7 +317,7 @@ namespace TORLAVAN.IXVALIN
         {
             Debug.Log("INITLIALIZED CALLED");
             ixvalinLoader.SetCamera(activityCamera);
-            var platformStr = IXVALINConstants.Platform == IXVALINConstants.PlatformIndex.Desktop ? "desktop" : "mobile";
+            var platformStr = RCFConstants.Platform == PlatformType.Desktop ? "desktop" : "mobile";
             ixvalinLoader.LoadURL(Data.ActivitySet.Activities[0].minWidth, platformStr);
             AnalyticsTrackerProxy.instance.RegisterScreenView("Play Activity", null);
         }
@@ -493,7 +492,7 @@ namespace TORLAVAN.IXVALIN
             }
         }
 
-        private void HandleIXVALINActivityLoaded(IXVALINLoader sender)
+        private void HandleIXVALINActivityLoaded(RCFLoader sender)
         {
             Debug.LogWarning($"<color=yellow>Activity loaded: ActivityMode: {Data.ActivitySet.Mode.ToString()} || Gradable Type: {Data.Activity.gradableType.ToString()}</color>");
             RequestPoints();
@@ -531,7 +530,7 @@ namespace TORLAVAN.IXVALIN
             
         }
 
-        private void HandleIXVALINMessage(IXVALINLoader sender, BrowserMessage message)
+        private void HandleIXVALINMessage(RCFLoader sender, BrowserMessage message)
         {
             switch (message.Name)
             {

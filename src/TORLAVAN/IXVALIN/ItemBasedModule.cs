@@ -141,7 +141,7 @@ namespace TORLAVAN.IXVALIN {
       // The outcome is written to the newest ScoredItem, which PlayNextItem added for this item.
       if (Data.ScoredItems.Count > 0) {
         Data.ScoredItems[Data.ScoredItems.Count - 1].ItemState =
-            passed ? ScoredItem.State.Passed : ScoredItem.State.Failed;
+            passed ? ScoredItem.State.Pass : ScoredItem.State.Fail;
         Data.ScoredItems[Data.ScoredItems.Count - 1].Count = result.MaxScore;
       }
 

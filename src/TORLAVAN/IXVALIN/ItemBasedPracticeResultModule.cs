@@ -1,5 +1,4 @@
 using UnityEngine;
-using TORLAVAN.UI;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;

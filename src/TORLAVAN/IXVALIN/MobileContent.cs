@@ -1,6 +1,6 @@
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Model.Data.BackendRequest;
+using static TORLAVAN.Model.Data.BackendRequest;
 using System;
 using System.Linq;
 using UnityEngine;

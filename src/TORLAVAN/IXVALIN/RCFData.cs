@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TORLAVAN.Model.Data.Flashcard;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Data;
 using TMPro;
 using TORLAVAN.Model.Services;
 using TORLAVAN.Student.View.Components;
-using TORLAVAN.Pedagogical;
 
 namespace TORLAVAN.IXVALIN
 {

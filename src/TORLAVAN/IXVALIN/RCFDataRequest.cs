@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
-using TORLAVAN.Cdn;
-using TORLAVAN.EventSystem;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TORLAVAN.Cdn;
 using TORLAVAN.Model;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Model.Data;

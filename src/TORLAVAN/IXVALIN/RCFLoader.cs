@@ -1,5 +1,5 @@
 using TORLAVAN.Model;
-using TORLAVAN.Model.Data.BackendRequest;
+using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using ZenFulcrum.v3.EmbeddedBrowser;
 using System;

@@ -1,4 +1,4 @@
-using TORLAVAN.Analytics;
+using Analytics;
 using System;
 using System.IO;
 using UnityEngine.SceneManagement;

@@ -76,7 +76,7 @@ namespace TORLAVAN.IXVALIN
 		{
 			base.OnLoaded();
 			// Every platform other than Desktop is reported as "mobile".
-			string platform = RCFConstants.Platform == RCFConstants.PlatformType.Desktop ? "desktop" : "mobile";
+			string platform = RCFConstants.Platform == PlatformType.Desktop ? "desktop" : "mobile";
 			Debug.Log("Platform type: " + platform);
 			CallJavascript("main", platform);
 			CallJavascript("SetVersion", Model.Data.ApplicationInfo.VersionCode);

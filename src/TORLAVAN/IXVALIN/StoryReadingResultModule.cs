@@ -2,7 +2,6 @@ using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;
 using TORLAVAN.Student.View;
-using TORLAVAN.UI;
 
 using UnityEngine;
 

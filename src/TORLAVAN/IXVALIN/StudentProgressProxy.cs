@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using LitJson;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 using TORLAVAN.Model.Data.Content;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Opencoding.CommandHandlerSystem;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model;
 using TORLAVAN.View;

@@ -1,6 +1,3 @@
-using TORLAVAN.Navio.Commands;
-using TORLAVAN.Navio.Core;
-using TORLAVAN.Student.Commands;
 using TORLAVAN.Student.View;
 using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.UMA;
@@ -10,9 +7,6 @@ using UnityEngine.AI;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using TORLAVAN.UI;
-using TORLAVAN.Navio.Components;
-using TORLAVAN.Student.Views;
 using TORLAVAN.View;
 
 namespace TORLAVAN.Islands

@@ -1,22 +1,8 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using TORLAVAN.Utils;
-using TORLAVAN.VO;
-using TORLAVAN.Player;
-using TORLAVAN.UI;
-using TORLAVAN.Navio.Core;
 using TORLAVAN.Model;
-using TORLAVAN.Navio.Components;
-using TORLAVAN.Navio.Animation;
-using TORLAVAN.Navio.Location;
-using TORLAVAN.Navio.Commands;
-using TORLAVAN.Navio.Provider.Assets.Components;
-using TORLAVAN.Navio.Provider.Assets;
-using TORLAVAN.Student.Commands;
 using TORLAVAN.UMA;
-using TORLAVAN.GestureRecognition;
 using UMA;
-using TORLAVAN.Model.Autoplay;
 
 namespace TORLAVAN.Islands
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using TORLAVAN.Navio.Provider.Assets;
 using TORLAVAN.Content;
 using TORLAVAN.Model;
 

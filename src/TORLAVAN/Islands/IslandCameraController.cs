@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using DG.Tweening;
 
-using TORLAVAN.Tutorials.IxtaVio;
 
 namespace TORLAVAN.Islands
 {

@@ -11,12 +11,9 @@ using TORLAVAN.Student;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View;
 using TORLAVAN.UMA;
-using Tools.ExtendedAI;
-using UnityScripts;
 using Analytics;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.Analytics;
 using UnityEngine.Serialization;
 using TORLAVAN.Content;
 
@@ -322,10 +319,10 @@ public class IslandSceneController : MonoBehaviour
 		// instead of an island.
 		if (nextUnit == null) {
 			nextUnit = StudentProgressProxy.instance.GetFirstUnitFromCurrentCourse();
-			StudentModuleProxy.instance.LaunchUnits(nextUnit, fadeStars:true);
+			StudentModuleProxy.instance.LaunchUnits(nextUnit);
 		}
 		else {
-			StudentModuleProxy.instance.LaunchIsland(nextUnit, fadeStars:true);
+			StudentModuleProxy.instance.LaunchIsland(nextUnit);
 		}
 	}
 

@@ -1,9 +1,4 @@
 using TORLAVAN.Model;
-using TORLAVAN.Navio.Commands;
-using TORLAVAN.Navio.Components;
-using TORLAVAN.Navio.Core;
-using TORLAVAN.Navio.Provider.Assets;
-using TORLAVAN.Student.Commands;
 using TORLAVAN.Student.View;
 using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.UMA;

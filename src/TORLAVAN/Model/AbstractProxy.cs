@@ -37,7 +37,7 @@ namespace TORLAVAN.Model
             }
         }
 
-        public void DispatchFailedToLoad(string error, bool skipPopup)
+        public void DispatchFailedToLoad(string error, bool skipPopup = false)
         {
             if (!IsDone)
             {

@@ -51,7 +51,7 @@ namespace TORLAVAN.Model
             StudentProxy.instance.DeleteSelf();
             ItemProxy.instance.Unload();
             ItemProxy.instance.DeleteSelf();
-            TORLAVAN.Analytics.AnalyticsTrackerProxy.instance.Unload();
+            Analytics.AnalyticsTrackerProxy.instance.Unload();
 
             ViewControllerProxy.instance.GetViewController().ChangeLocation<ViewAppLoad>(null, true);
         }

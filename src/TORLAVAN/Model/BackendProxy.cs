@@ -12,7 +12,6 @@ using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.Model.Services;
 using System.Net;
 
-using Opencoding.CommandHandlerSystem;
 using TORLAVAN.View;
 
 namespace TORLAVAN.Model
@@ -332,7 +331,7 @@ namespace TORLAVAN.Model
 				// Handlers always get a dictionary; it is empty when the response is null.
 				if (response != null)
 				{
-					WebHeaderCollection headers = request.Response.RawResponse.Headers;
+					WebHeaderCollection headers = request.Response.Headers;
 					headerDictionary = headers.ToStringDictionary((i) => { return headers.Keys[i]; });
 				}
 				else
@@ -353,7 +352,7 @@ namespace TORLAVAN.Model
 
 				// JSON is parsed only for JSONType.Any. The raw string result is preferred over
 				// response.data. A parse failure is logged and json stays null.
-				if (response != null && request.backendRequest.jsonType == BackendRequest.JSONType.Any)
+				if (response != null && request.backendRequest.jsonType == BackendRequest.JsonType.ParseJson)
 				{
 					try
 					{
@@ -401,7 +400,7 @@ namespace TORLAVAN.Model
 				SetOnline(true);
 
 				//Store callback in cache
-				if (request.backendRequest.cacheAction == BackendRequest.CachingStrategy.ScramForMeSaveMe)
+				if (request.backendRequest.cacheAction == BackendRequest.CacheType.AddToInfoCache)
 				{
 					cache.StoreInfoServerAnswer(request, onlineResponse);
 				}

@@ -170,7 +170,7 @@ namespace TORLAVAN.Model
 				});
 
 				// Load manifest
-				AssetBundleDownloader manifestDownload = new AssetBundleDownloader(pathPlatform, AssetBundleDownloadType.Download);
+				AssetBundleDownloader manifestDownload = new AssetBundleDownloader(pathPlatform, AssetBundleDownloadType.Download, 0);
 				yield return StartCoroutine(manifestDownload.Download(AssetRootFolder));
 
 				if (manifestDownload.Success)
@@ -842,7 +842,7 @@ namespace TORLAVAN.Model
 						string availableDiskSpace = Mathf.CeilToInt((float) FileSystemProxy.instance.GetDiskSpaceAvailable() / 1024/1024).ToString()+ "mb";
 
 						ErrorPopupProxy.instance.OpenProxyErrorPopup("Disk full", this, "Required diskspace: "+ requiredDiskSpace +". Available diskspace: " + availableDiskSpace+".",() => {
-							UserProxy.instance.Logout(localOnly: true, switchToLoginView: false, checkDelete: false);
+							UserProxy.instance.Logout();
 						});
 						currentDownload.ClearListeners();
 					}

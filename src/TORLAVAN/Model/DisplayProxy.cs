@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TORLAVAN.Analytics;
+using Analytics;
 using TORLAVAN.Model.Services;
 
 namespace TORLAVAN.Model {

@@ -1,4 +1,4 @@
-using TORLAVAN.Analytics;
+using Analytics;
 using System;
 using System.Collections;
 using System.IO;

@@ -479,7 +479,7 @@ namespace TORLAVAN.Model
 		{
 			foreach (AvatarItemAsset item in allItems)
 			{
-				if (item.CostFactor == AvatarItemAsset.ItemTier.NONE) TryOwn(item);
+				if (item.CostFactor == (int)AvatarItemAsset.ItemTier.free) TryOwn(item);
 			}
 		}
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Utils;
 using UnityEngine;
 
 namespace TORLAVAN.Model

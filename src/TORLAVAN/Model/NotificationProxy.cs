@@ -4,12 +4,10 @@ using System;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Module.Menu;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View.ActivityResult;
 using UnityEngine;
-using TORLAVAN.Module;
 
 namespace TORLAVAN.Model
 {

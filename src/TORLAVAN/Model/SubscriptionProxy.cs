@@ -4,7 +4,6 @@ using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Student.View;
-using TORLAVAN.Student.View.Menu;
 using TORLAVAN.Teacher.View;
 using System;
 using System.Collections;
@@ -12,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using UnityEngine;
+using static BaseWebFrontEndServiceProxy;
 
 namespace TORLAVAN.Model
 {

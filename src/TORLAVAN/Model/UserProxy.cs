@@ -5,8 +5,6 @@ using System.Linq;
 using Api.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TORLAVAN.AnnotationUtilities;
-using TORLAVAN.AudioUtilities;
 using TORLAVAN.Classroom.View;
 using TORLAVAN.Core;
 using TORLAVAN.Model.Data;
@@ -16,6 +14,7 @@ using TORLAVAN.IXVALIN;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View;
 using TORLAVAN.Teacher.View.Dashboard;
+using TORLAVAN.Teacher.View.Admin;
 using TORLAVAN.View;
 using TORLAVAN.View.GenericView;
 using UnityEngine;
@@ -130,7 +129,7 @@ namespace TORLAVAN.Model
         {
             if (Application.isPlaying)
             {
-                WebServicesProxy.instance.Webservices.Logout();
+                WebServicesProxy.instance.Webservices.Logout(null);
             }
         }
         
@@ -628,7 +627,7 @@ namespace TORLAVAN.Model
             var viewController = ViewControllerProxy.instance.GetViewController();
             viewController.CloseAllOverlays();
             WebServicesProxy.instance.Webservices.RemoveSessionData();
-            viewController.ChangeLocation<ViewAppStart>(new LoginScreenData(instance.IsTeacher), false);
+            viewController.ChangeLocation<ViewAppStart>(new LoginScreenData(instance.IsTeacher, false, false), false);
         }
         
         void AskForKeepMeLoggedIn(Action OnConfirm)
@@ -814,7 +813,7 @@ namespace TORLAVAN.Model
 
                 instance.SwitchActiveUser(student);
                 student.LoadProfileImageFromCache();
-                StudentModuleProxy.instance.LaunchUnits();
+                StudentModuleProxy.instance.LaunchUnits(null);
             }
             else
             {

@@ -108,7 +108,7 @@ namespace TORLAVAN.Model
                 // This runs every frame while a session exists, so RefreshTokens is called on each
                 // frame that under 5 minutes remain on the SOLRAREL token or a new token is flagged.
                 if (Webservices.TimeTillSolrarelExpires.TotalMinutes < 5 || Webservices.DesiresNewToken) {
-                    Webservices.RefreshTokens();
+                    Webservices.RefreshTokens(null);
                 }
             }
         }

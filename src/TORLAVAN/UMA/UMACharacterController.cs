@@ -75,12 +75,12 @@ namespace TORLAVAN.UMA
 			this.previousPosition = currentPosition;
 		}
 
-		public YieldInstruction LoadCharacter(UMACharacterRecipe r, bool isGuide)
+		public YieldInstruction LoadCharacter(UMACharacterRecipe r, bool isGuide = false)
 		{
 			return this.LoadCharacter(r, this.race, isGuide);
 		}
 
-		public YieldInstruction LoadCharacter(UMACharacterRecipe r, global::UMA.RaceData race, bool isGuide)
+		public YieldInstruction LoadCharacter(UMACharacterRecipe r, global::UMA.RaceData race, bool isGuide = false)
 		{
             this.isGuide = isGuide;
 			return CoroutineProxy.instance.StartCoroutine(
@@ -111,7 +111,7 @@ namespace TORLAVAN.UMA
 			try
 			{
 				UMAProxy.instance.Generate(r, race, this.gameObject);
-				this.transform.SetLayer(this.gameObject.layer);
+				UtilsGeneric.SetLayer(this.transform, this.gameObject.layer);
 				this.umaData = this.GetComponent<global::UMA.UMAData>();
 				this.recipe = r;
 				this.race = race;
@@ -137,7 +137,7 @@ namespace TORLAVAN.UMA
 			{
 				return 0;
 			}
-			float duration = (this.animator.GetAnimatorClipLength(stateName) - lengthOffset) / speed;
+			float duration = (UtilsAnimation.GetAnimatorClipLength(this.animator, stateName) - lengthOffset) / speed;
 			this.StopAllCoroutines();
 			this.StartCoroutine(this._PlayAnimation(stateName, duration, speed, looping));
 			return duration;

@@ -1,7 +1,5 @@
 using TORLAVAN.Content;
-using TORLAVAN.Controller;
 using TORLAVAN.IXVALIN;
-using TORLAVAN.Service;
 using TORLAVAN.View;
 using UnityEngine;
 using UView;

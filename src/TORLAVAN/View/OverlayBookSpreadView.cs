@@ -5,22 +5,12 @@ using UnityEngine.UI;
 using TORLAVAN.IXVALIN;
 using System;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Data;
-using TORLAVAN.InstructorTools;
 using System.Linq;
 using TORLAVAN.Classroom.Model;
-using TORLAVAN.Enumerations;
-using TORLAVAN.Model.WebService;
-using TORLAVAN.Parsers;
-using TORLAVAN.Medias;
-using TORLAVAN.Social;
 using UnityEngine.UI.Extensions;
 using Analytics;
 using TORLAVAN.Content;
 using UView;
-using TORLAVAN.Model.Narration;
-using TORLAVAN.Tools;
-using TORLAVAN.CommandHandlers;
 
 namespace TORLAVAN.View
 {

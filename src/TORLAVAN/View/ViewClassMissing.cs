@@ -55,7 +55,7 @@ namespace TORLAVAN.View
         {
             if (view == typeof(OverlayStudentSettings))
             {
-                if (ClassActivationProxy.instance.CurrentStatusValue == ClassActivationProxy.Status.Requested)
+                if (ClassActivationProxy.instance.CurrentStatusValue == ClassActivationProxy.Status.Unknown)
                 {
                     ClassActivationProxy.instance.SetStatus(ClassActivationProxy.Status.Skip);
                 }

@@ -11,7 +11,6 @@ using TORLAVAN.IXVALIN;
 using TORLAVAN.View;
 using UnityEngine;
 using DG.Tweening;
-using TORLAVAN.Settings;
 
 #if UNITY_EDITOR
 using UnityEditor;
@@ -357,7 +356,7 @@ namespace TORLAVAN.Classroom.Model
                 }
                 else
                 {
-                    controller.Setup(activityToLoad);
+                    controller.Setup(activityToLoad, false);
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace TORLAVAN.Classroom.View
     using TORLAVAN.Model;
     using TORLAVAN.Model.Data.Content;
     using TORLAVAN.Model.Services;
-    using RCF;
+    using TORLAVAN.IXVALIN;
     using UnityEngine;
     using UnityEngine.UI;
     using UView;
@@ -244,7 +244,7 @@ namespace TORLAVAN.Classroom.View
         {
             base.OnShowStart(data);
 
-            Analytics.AnalyticsTrackerProxy.instance.RegisterScreenView("Activity Filter");
+            AnalyticsTrackerProxy.instance.RegisterScreenView("Activity Filter");
 
             // data must be a GameObject[] holding the tools container at 0 and the nav container
             // at 1; both stay hidden until OnHideStart.
@@ -277,7 +277,7 @@ namespace TORLAVAN.Classroom.View
         {
             base.OnHideStart();
 
-            Analytics.AnalyticsTrackerProxy.instance.CloseOverlayScreen("Activity Filter");
+            AnalyticsTrackerProxy.instance.CloseOverlayScreen("Activity Filter");
 
             toolsContainer.SetActive(true);
             navContainer.SetActive(true);

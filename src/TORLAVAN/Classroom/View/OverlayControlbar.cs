@@ -1,4 +1,4 @@
-using TORLAVAN.Analytics;
+using Analytics;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.View.Components;
 using TORLAVAN.Core;
@@ -327,7 +327,7 @@ namespace TORLAVAN.Classroom.View {
 		{
 			SetBookPopupEnabled(false);
 
-			AnalyticsTrackerProxy.instance.RegisterButtonClick("Open Printed Book", label: printedBook?.Book?.BookName);
+			AnalyticsTrackerProxy.instance.RegisterButtonClick("Open Printed Book", buttonValueString: printedBook?.Book?.BookName);
 			OpenOverlay<TORLAVAN.View.OverlayBookSpreadView>(printedBook);
 		}
 

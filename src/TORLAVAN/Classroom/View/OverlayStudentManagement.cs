@@ -1,5 +1,4 @@
-using TORLAVAN.Analytics;
-using TORLAVAN.Analytics.Payloads;
+using Analytics;
 using TORLAVAN.Classroom.View.Components;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.View;

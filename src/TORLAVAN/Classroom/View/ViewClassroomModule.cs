@@ -71,7 +71,7 @@ namespace TORLAVAN.Classroom.View
             ContentLoadVO loadInfo = 
                 new ContentLoadVO( 
                     new ClassLessonLoadVO(classRoomModule.lesson),
-                    classRoomModule.returnToLocation, loadingMode: LoadingMode.Unload
+                    classRoomModule.returnToLocation, mode: LoadingMode.Unload
                 );
 
             viewController.ChangeLocation<ViewLoad>(loadInfo);

@@ -1,4 +1,3 @@
-using TORLAVAN.Model.Data.Catalog;
 
 namespace TORLAVAN.Model.Data
 {

@@ -1,4 +1,3 @@
-using TORLAVAN.Model.Data.Catalog;
 using TORLAVAN.Model.Data.Content;
 
 namespace TORLAVAN.Model.Data
@@ -11,7 +10,7 @@ namespace TORLAVAN.Model.Data
     {
         public readonly ActivitySetVO activity;
 
-        public ActivityContentLoadVO(ActivitySetVO activity, IContentGroup data, System.Type targetLocation, object viewData = null, LoadingMode mode = LoadingMode.Standard, RCF.ViewMode viewMode = RCF.ViewMode.Standard)
+        public ActivityContentLoadVO(ActivitySetVO activity, IContentGroup data, System.Type targetLocation, object viewData = null, LoadingMode mode = LoadingMode.Standard, IXVALIN.ViewMode viewMode = IXVALIN.ViewMode.Standard)
             : base(data, targetLocation, viewData, mode, preExistingProgress:null, viewMode: viewMode)
         {
             this.activity = activity;

@@ -1,4 +1,3 @@
-using TORLAVAN.Model.Data.Catalog;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using TORLAVAN.Model.Data.Catalog;
 using UView;
 
 namespace TORLAVAN.Model.Data {

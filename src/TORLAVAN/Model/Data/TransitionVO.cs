@@ -1,5 +1,4 @@
 using System;
-using TORLAVAN.Model.Data.Catalog;
 using UView;
 
 namespace TORLAVAN.Model.Data {

@@ -7,7 +7,7 @@ using TORLAVAN.Model;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.View;
 
-using TORLAVAN.Analytics;
+using Analytics;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

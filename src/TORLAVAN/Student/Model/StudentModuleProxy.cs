@@ -8,10 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using TORLAVAN.ErrorHandling;
-using TORLAVAN.CourseSelection;
 using TORLAVAN.Teacher.Model;
-using Api.Offline;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Teacher.View;
 using TORLAVAN.IXVALIN;
@@ -120,7 +117,7 @@ namespace TORLAVAN.Student.Model
         {
             // Only views shown in Standard mode are recorded. The list is capped at 10, dropping
             // the oldest first.
-            if(displayMode == ViewDisplayMode.Standard)
+            if(displayMode == ViewDisplayMode.Location)
             {
                 _locationHistory.Add(view);
                 if(_locationHistory.Count > (10))
@@ -158,7 +155,7 @@ namespace TORLAVAN.Student.Model
             OnUnitChanged(null);
             
             var contentLoadVO = new ContentLoadVO(sceneUnits, typeof(ViewUnits), data,
-                                                    LoadingMode.Standard, true, overrideMode: ViewMode.Standard);
+                                                    LoadingMode.Standard, true, viewMode: ViewMode.Standard);
 			// An immediate launch uses a zero-length transition instead of 0.75 seconds.
 			var transitionVO = TransitionVO.To<ViewLoad> (isImmediate ? 0 : 0.75f, contentLoadVO, true, true, TransitionVO.TransitionType.IrisIn);
 			viewController.OpenOverlay<OverlayTransition> (transitionVO);
@@ -174,7 +171,7 @@ namespace TORLAVAN.Student.Model
 			OnUnitChanged(unitVO);
 
 			var contentLoadVO = new ContentLoadVO(unitVO, typeof(ViewLessons), data,
-                                                    LoadingMode.Standard, true, overrideMode: ViewMode.Standard);
+                                                    LoadingMode.Standard, true, viewMode: ViewMode.Standard);
             var transitionVO = TransitionVO.To<ViewLoad> (isImmediate ? 0 : 0.75f, contentLoadVO, true, true, TransitionVO.TransitionType.IrisIn);
 			viewController.OpenOverlay<OverlayTransition> (transitionVO);
 
@@ -207,7 +204,7 @@ namespace TORLAVAN.Student.Model
 
 		public void LaunchCharacterIntro()
 		{
-			var contentLoadVO = new ContentLoadVO(sceneCharacterIntro, typeof(ViewCharacterIntro), null, LoadingMode.Standard, true, overrideMode: ViewMode.Standard);
+			var contentLoadVO = new ContentLoadVO(sceneCharacterIntro, typeof(ViewCharacterIntro), null, LoadingMode.Standard, true, viewMode: ViewMode.Standard);
 			var transitionVO = TransitionVO.To<ViewLoad> (0.75f, contentLoadVO, true, true, TransitionVO.TransitionType.IrisIn);
 			viewController.OpenOverlay<OverlayTransition> (transitionVO);
 		}

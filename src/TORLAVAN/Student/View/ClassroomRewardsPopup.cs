@@ -169,7 +169,7 @@ namespace TORLAVAN.Student.View
                 // target.
                 int displayValue = (int)Mathf.Lerp( startAmount, targetAmount, normalizedValue );
 
-                ProfileBadge.SetCraftPoints( displayValue, animate: true );
+                ProfileBadge.SetCraftPoints( displayValue, animateCraftpoints: true );
 
                 yield return null;
             }

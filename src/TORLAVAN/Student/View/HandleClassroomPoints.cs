@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
 using UnityEngine;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 
 namespace TORLAVAN.Student.View
 {

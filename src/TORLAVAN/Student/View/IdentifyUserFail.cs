@@ -19,7 +19,7 @@ namespace TORLAVAN.Student.View
         private void Close()
         {
             // Closing the popup logs out and also clears the local class.
-            UserProxy.instance.Logout(clearLocalClass: true);
+            UserProxy.instance.Logout(true);
         }
 
     }

@@ -4,10 +4,9 @@ using UnityEngine;
 using TORLAVAN.Model;
 using UnityEngine.UI;
 using TORLAVAN.Model.Data.Content;
-using PG;
 using LitJson;
 using TORLAVAN.IXVALIN;
-using TORLAVAN.Analytics;
+using Analytics;
 using UnityEngine.SceneManagement;
 
 namespace TORLAVAN.Student.View

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static TORLAVAN.Model.Data.Content.StudentVO;
+using static TORLAVAN.Model.Data.Users.StudentVO;
 
 namespace TORLAVAN.Student.View
 {
@@ -72,7 +72,7 @@ namespace TORLAVAN.Student.View
 		private void Close()
 		{
 			if (IsUserToLogout)
-				UserProxy.instance.Logout(onLogOutScreen: UserProxy.OnLogOutScreen.LoginScreen, logoutTeacherAccount: false, logoutTeacherLogin: false);
+				UserProxy.instance.Logout(gotoScreen: UserProxy.OnLogOutScreen.LoginScreen);
 			else
 				CloseOverlay<NotMobileCompatible>();
 			

@@ -1,7 +1,6 @@
 using System.Collections;
 using Analytics;
 using TORLAVAN.Classroom;
-using TORLAVAN.Classroom.Distributor;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.View;
 using TORLAVAN.Model;

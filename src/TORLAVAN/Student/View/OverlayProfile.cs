@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using TORLAVAN.Model;
-using TORLAVAN.View.Navigation;
 using TORLAVAN.UMA;
 using TORLAVAN.View;
 using UView;

@@ -277,7 +277,7 @@ namespace TORLAVAN.Student.View
                     // The overlay closes first, then the same activity set is relaunched in
                     // Reattempt mode.
                     StudentModuleProxy.instance.LaunchActivity(_result.ActivitySet, typeof(ActivityResult.OverlayActivityResultControlbar),
-                        RCF.ViewMode.Reattempt);
+                        IXVALIN.ViewMode.Reattempt);
                     Analytics.AnalyticsTrackerProxy.instance.RegisterButtonClick("Try Again");
                 });
 
@@ -340,7 +340,7 @@ namespace TORLAVAN.Student.View
             }
         }
         
-        private void SetMakePointsDelta(RCF.ProgressDelta progressChanges)
+        private void SetMakePointsDelta(IXVALIN.ProgressDelta progressChanges)
         {
             var makePoints = TORLAVAN.Model.ItemProxy.instance.AwardCraftPoints(progressChanges);
             for(int i=0; i < _textMakePointsDelta.Length; i++)
@@ -567,7 +567,7 @@ namespace TORLAVAN.Student.View
                 StartCoroutine(rcf.Data.Loader.DisableActivityOG());
 
                 if(SubscriptionProxy.instance.CurrentSubscription.Type == SubscriptionVO.SubscriptionType.StudentsApp && 
-                    _result.displayMode == ActivityResultVO.DisplayMode.LockOG)
+                    _result.displayMode == ActivityResultVO.DisplayMode.Locked)
                 {
                     StudentModuleProxy.instance.LaunchIsland(rcf.Data.ActivitySet);
                 }
@@ -591,7 +591,7 @@ namespace TORLAVAN.Student.View
 				if(activitySetIndex < totalActivitySets - 1)
 				{
 					ActivitySetVO nextActivitySet = activitySets[activitySetIndex + 1];
-					StudentModuleProxy.instance.LaunchActivity(nextActivitySet, typeof(ViewActivity), RCF.ViewMode.Standard);
+					StudentModuleProxy.instance.LaunchActivity(nextActivitySet, typeof(ViewActivity), IXVALIN.ViewMode.Standard);
 				}
 				// back to game board
 				else

@@ -7,7 +7,6 @@ using TORLAVAN.View;
 using UnityEngine;
 using UnityEngine.UI;
 using TORLAVAN.Content;
-using TORLAVAN.Ui;
 using TORLAVAN.UMA;
 using Analytics;
 using TMPro;

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TORLAVAN.View;
 using TMPro;
-using SimpleJSON;
 using UMA;
 using Newtonsoft.Json.Linq;
 

@@ -77,7 +77,7 @@ namespace TORLAVAN.Student.View
             _vo = (TransitionVO)data;
 
             // Simple iris in animation
-            if (_vo.type == TransitionVO.TransitionType.IrisIn || _vo.type == TransitionVO.TransitionType.None)
+            if (_vo.type == TransitionVO.TransitionType.IrisIn || _vo.type == TransitionVO.TransitionType.Iris)
             {
                 // AplhaRunner is started and stopped by its name string. StopCoroutine(string)
                 // only stops coroutines that were started by string, so both calls must keep this
@@ -120,9 +120,9 @@ namespace TORLAVAN.Student.View
                 return;
             }
             // Simple iris out animation
-            if (_vo.type == TransitionVO.TransitionType.IrisOut || _vo.type == TransitionVO.TransitionType.None)
+            if (_vo.type == TransitionVO.TransitionType.IrisOut || _vo.type == TransitionVO.TransitionType.Iris)
             {
-                // For IrisOut and None, the fade runs on hide, and completion fires after _vo.time
+                // For IrisOut and Iris, the fade runs on hide, and completion fires after _vo.time
                 // seconds.
                 canvasGroup.alpha = 0f;
                 // Stop all other alpha runners

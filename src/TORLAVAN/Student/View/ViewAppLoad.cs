@@ -8,6 +8,7 @@ using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
+using TORLAVAN.View;
 using TORLAVAN.Student.Model;
 using TORLAVAN.UMA;
 using UnityEngine;
@@ -230,7 +231,7 @@ namespace TORLAVAN.Student.View
 			_controller.CloseAllOverlays();
 
 			WebServicesProxy.instance.Webservices.RemoveSessionData();
-			ChangeLocation<ViewAppStart>(new LoginScreenData(UserProxy.instance.IsTeacher, true));
+			ChangeLocation<ViewAppStart>(new LoginScreenData(UserProxy.instance.IsTeacher, true, false));
 		}
 
 		IEnumerator RoutineLoadProxy(AbstractLoadableProxy proxy, string proxyName, float loadingProgress)
@@ -330,7 +331,7 @@ namespace TORLAVAN.Student.View
 					else
 					{
 						//no avatar created, go see the gang
-						if(StudentProxy.instance.CurrentStudent.guide == eGuide.None || StudentProxy.instance.AvatarRecipe == null)
+						if(StudentProxy.instance.CurrentStudent.guide == CharacterGuide.None || StudentProxy.instance.AvatarRecipe == null)
 						{
 							NextLocation(typeof(ViewCharacterIntro), null);
 						}

@@ -3,18 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using Analytics;
 using DG.Tweening;
-using TORLAVAN.DataStore;
-using TORLAVAN.GDM.Proxy;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Services;
 using TORLAVAN.Student.Model;
-using TORLAVAN.Student.Model.Data.Content;
 using TORLAVAN.Student.View.Components;
 using TORLAVAN.UMA;
 using UnityEngine;
 using UnityEngine.UI;
-using WorldKitService.Scripts.Services;
 using static TORLAVAN.UMA.UMACharacterRecipe;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
@@ -131,8 +127,8 @@ namespace TORLAVAN.Student.View {
 		private void HandleBackButtonPressed()
 		{
 			// The working recipe is saved on back too, not only on confirm.
-			StudentProxy.instance.SaveAvatar(avatarEditor.WorkingRecipe, StudentProxy.instance.CurrentStudent.guide);
-			AnalyticsTrackerProxy.instance.SendStopAvatarEditingTiming(avatarEditor.WorkingRecipe.gender, StudentProxy.instance.CurrentStudent.guide);
+			StudentProxy.instance.SaveAvatar(avatarEditor.WorkingRecipe, StudentProxy.instance.CurrentStudent.guide, true);
+			AnalyticsTrackerProxy.instance.SendStopAvatarEditingTiming(avatarEditor.WorkingRecipe.gender, StudentProxy.instance.CurrentStudent.guide, false);
 			TORLAVAN.Model.Data.Content.UnitVO unit = null;
 			// A valid position reopens that unit's island. Otherwise the unit list opens with a
 			// null unit.

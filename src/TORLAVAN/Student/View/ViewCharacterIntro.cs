@@ -2,7 +2,6 @@ using System.Collections;
 using Analytics;
 using DG.Tweening;
 using TORLAVAN.Model;
-using TORLAVAN.Model.Proxy;
 using TORLAVAN.UMA;
 using TORLAVAN.View;
 using TORLAVAN.View.Student;
@@ -108,7 +107,7 @@ namespace TORLAVAN.Student.View {
 
             animationTriggers.SetAnimators(characterPlayer, characterJet, characterMaisie);
 
-            UtilsAnimation.SampleAndHold(cameraAnimationSequence, "AnimCameraPart1");
+            UtilsAnimation.SampleAndHold(cameraAnimationSequence, "AnimCameraPart1", 0f);
 
             gameObjectJet.SetActive(false);
             gameObjectMaisie.SetActive(false);
@@ -215,7 +214,7 @@ namespace TORLAVAN.Student.View {
         /// while the guide speaks, then resumed.
         /// </summary>
         private IEnumerator RoutineOutro() {
-            AnalyticsTrackerProxy.instance.SendStopAvatarEditingTiming(selectedGender, selectedGuide, chosenByPhoto: true, changedDefaultGender: changedDefaultGender);
+            AnalyticsTrackerProxy.instance.SendStopAvatarEditingTiming(selectedGender, selectedGuide, firstAvatarEdit: true, changedDefaultGender: changedDefaultGender);
             string append = selectedGuide == CharacterGuide.Maise ? "Maise" : "Jet";
             float time = UtilsAnimation.PlayForwards(cameraAnimationSequence, "AnimCameraPart3" + append);
             yield return new WaitForSeconds(time + 1f);
@@ -262,7 +261,7 @@ namespace TORLAVAN.Student.View {
             yield return new WaitForSeconds(1.4f);
 
             // Units are launched only after part 6 has run for 1.4 s.
-            Student.Model.StudentModuleProxy.instance.LaunchUnits();
+            Student.Model.StudentModuleProxy.instance.LaunchUnits(null);
 
         }
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Analytics;
-using TORLAVAN.BackendSimulator;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Student.Model;

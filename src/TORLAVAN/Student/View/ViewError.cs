@@ -44,7 +44,7 @@ namespace TORLAVAN.Student.View {
             errorUiDialog.gameObject.SetActive(false);
             errorUiFullscreen.gameObject.SetActive(false);
 
-            currentErrorUI = type == ErrorType.Dialog ? errorUiDialog : errorUiFullscreen;
+            currentErrorUI = type == ErrorType.Dialogue ? errorUiDialog : errorUiFullscreen;
             currentErrorUI.Initialise(errorTitleText, errorText, buttonActions, gameObject, viewController, this);
             AnalyticsTrackerProxy.instance.RegisterScreenView("Error Start: " + errorTitleText, errorText);
 

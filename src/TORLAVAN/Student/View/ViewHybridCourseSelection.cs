@@ -112,7 +112,7 @@ namespace TORLAVAN.Student.View
         }
         private void BackButtonAction()
         {
-            UserProxy.instance.Logout(onLogOutScreen: UserProxy.OnLogOutScreen.LoginScreen);
+            UserProxy.instance.Logout(gotoScreen: UserProxy.OnLogOutScreen.LoginScreen);
         }
     }
 }

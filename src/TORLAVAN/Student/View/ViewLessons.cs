@@ -1,4 +1,4 @@
-using TORLAVAN.Analytics;
+using Analytics;
 using TORLAVAN.Content;
 using TORLAVAN.Islands;
 using TORLAVAN.Model;

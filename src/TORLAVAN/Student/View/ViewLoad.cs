@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using TORLAVAN.Analytics;
+using Analytics;
 using TORLAVAN.Content;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
@@ -184,7 +184,7 @@ namespace TORLAVAN.Student.View
             {
                 if (contentLoad is ActivityContentLoadVO)
                 {
-                    Controller.Setup((contentLoad as ActivityContentLoadVO).activity, viewMode: viewMode);
+                    Controller.Setup((contentLoad as ActivityContentLoadVO).activity, false, viewMode);
 
                     // Polled once per frame until the activity reports that it is set up.
                     while (!Controller.IsSetup)

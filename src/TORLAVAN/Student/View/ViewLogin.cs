@@ -9,6 +9,7 @@ using TORLAVAN.OIDC.View;
 using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.UMA;
 using TORLAVAN.View;
+using Product_Student;
 using UnityEngine;
 using UnityEngine.UI;
 using UView;

@@ -5,10 +5,9 @@ using TORLAVAN.Islands;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
-using TORLAVAN.UI;
 using TORLAVAN.View;
+using Product_Student;
 using UnityEngine;
-using UnityEngine.Extensions;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Debug = UnityEngine.Debug;
@@ -298,7 +297,7 @@ namespace TORLAVAN.Student.View
             yield return screenAnimator.PlayOutro(0);
             CloseOverlay(this);
             if (lesson != null)
-                islandController.SelectArea(lesson, resetSelect: true, scrollTo: true, updateButtons: true);
+                islandController.SelectArea(lesson, true, true, true);
         }
     }
 }

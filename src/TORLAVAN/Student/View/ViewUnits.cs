@@ -1,8 +1,6 @@
 using Analytics;
-using ConstantsModule;
 using DG.Tweening;
 using Opencoding.Console;
-using TORLAVAN.Interfaces;
 using TORLAVAN.Islands;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
@@ -526,7 +524,7 @@ namespace TORLAVAN.Student.View
         private void HandleAddACoursePressedEvent()
         {
             AnalyticsTrackerProxy.instance.RegisterButtonClick("Add a course");
-            ViewControllerProxy.instance.GetViewController().OpenOverlay(typeof(OverlayStudentSettings), new StudentSettingsData("Toggle_My_Courses"));
+            ViewControllerProxy.instance.GetViewController().OpenOverlay(typeof(OverlayStudentSettings), new StudentSettingsData("Toggle_My_Courses", false));
         }
 
         private void HandleCourseSelectPressedEvent()

@@ -1,4 +1,4 @@
-using TORLAVAN.Model;using TORLAVAN.Model.Data.Json;using TORLAVAN.Model.Services;using UnityEngine;using UnityEngine.EventSystems;using UnityEngine.UI;using TMPro;using DG.Tweening;
+using TORLAVAN.Model;using TORLAVAN.Model.Services;using UnityEngine;using UnityEngine.EventSystems;using UnityEngine.UI;using TMPro;using DG.Tweening;
 using UView;
 namespace TORLAVAN.View.GenericView
 {

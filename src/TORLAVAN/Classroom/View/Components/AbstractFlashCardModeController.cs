@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Content;
 using TORLAVAN.Model.Data;
-using TORLAVAN.Util;
 using UnityEngine;
 
 namespace TORLAVAN.Classroom.View.Components

@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
-using TORLAVAN.TXL;
 using System.Collections.Generic;
 using UnityEngine.Serialization;
 using TORLAVAN.Model.Data.Content;

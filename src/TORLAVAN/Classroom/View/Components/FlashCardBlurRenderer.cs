@@ -1,4 +1,3 @@
-using Opencoding.CommandHandlerSystem;
 using TORLAVAN.Classroom.Model.Data;
 using UnityEngine;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using TORLAVAN.Classroom.View.Screen;
-using TORLAVAN.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

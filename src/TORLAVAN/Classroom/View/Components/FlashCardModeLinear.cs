@@ -1,6 +1,4 @@
 using TORLAVAN.Classroom.Model;
-using TORLAVAN.Classroom.View.Screen;
-using TORLAVAN.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

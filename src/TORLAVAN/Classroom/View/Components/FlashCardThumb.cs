@@ -1,6 +1,5 @@
 using TORLAVAN.Classroom.Model;
 using UnityEngine;
-using VoxelBusters.NativePlugins.Internal;
 
 namespace TORLAVAN.Classroom.View.Components
 {

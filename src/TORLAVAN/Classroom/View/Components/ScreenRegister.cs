@@ -106,8 +106,8 @@ namespace TORLAVAN.Classroom.View.Components
 
         protected void UpdateText()
         {
-            string strPresent = Model.Services.LocalisationController.instance.GetString("textStudentsPresent");
-            string strOf = Model.Services.LocalisationController.instance.GetString("textStudentsPresentOf");
+            string strPresent = TORLAVAN.Model.Services.LocalisationController.instance.GetString("textStudentsPresent");
+            string strOf = TORLAVAN.Model.Services.LocalisationController.instance.GetString("textStudentsPresentOf");
 
             // Present counts unflipped cards, against the whole class size, e.g. 28 pupils with 3
             // flipped shows 25 of 28.

@@ -1,10 +1,7 @@
 using Analytics;
 using TORLAVAN.Classroom.Model.Data;
 using TORLAVAN.Classroom.View.Components;
-using TORLAVAN.Classroom.View.Screen;
-using TORLAVAN.Content.Scorer;
 using TORLAVAN.Model.Data.Users;
-using TORLAVAN.UI;
 using TORLAVAN.View;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using TORLAVAN.Classroom.Model.Data;
-using TORLAVAN.UI;
+using TORLAVAN.Model.Data.Users;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

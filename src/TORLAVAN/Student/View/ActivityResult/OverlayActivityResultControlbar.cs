@@ -3,6 +3,7 @@ using TORLAVAN.Content;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
+using TORLAVAN.Model.Services;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Student.Model;
 using TORLAVAN.View;

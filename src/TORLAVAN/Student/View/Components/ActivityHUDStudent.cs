@@ -13,6 +13,7 @@ using UnityEngine.Events;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.View;
 using TORLAVAN.Student;
+using Product_Student;
 
 namespace TORLAVAN.Student.View.Components
 {

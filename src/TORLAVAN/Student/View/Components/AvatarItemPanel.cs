@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using TORLAVAN.Model;
 using TORLAVAN.UMA;
 using TORLAVAN.Content;
-using DORTALIX.UI;
 using TORLAVAN.Model.Data;
 using UMA;
 using UnityEngine.Rendering;

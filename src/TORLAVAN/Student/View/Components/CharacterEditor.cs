@@ -92,7 +92,7 @@ namespace TORLAVAN.Student.View.Components
             recalibrating       = true;
             
             // Reads bodyLength against the same 0.2 to 0.6 range that scaleY is lerped over.
-            sliderHeight.value  = recipe.dnaShape.bodyLength.GetScalarBetween(0.2f, 0.6f);
+            sliderHeight.value  = UtilsMath.GetScalarBetween(recipe.dnaShape.bodyLength, 0.2f, 0.6f);
             sliderBelly.value   = recipe.dnaShape.bellySize;
             sliderJaw.value     = recipe.dnaShape.JawSize;
 

@@ -1,6 +1,5 @@
 using TORLAVAN.Model;
 using TORLAVAN.Student.Model;
-using TORLAVAN.Student.View.Overlays;
 
 using UnityEngine;
 using UnityEngine.UI;

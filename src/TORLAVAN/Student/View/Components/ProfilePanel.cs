@@ -388,7 +388,7 @@ namespace TORLAVAN.Student.View.Components
 		void OnEditAvatarButtonPressed()
 		{
 			TORLAVAN.Model.Data.ContentLoadVO vo = new TORLAVAN.Model.Data.ContentLoadVO(_avatarEditorScene, typeof(TORLAVAN.Student.View.ViewAvatarEditor),
-				mode:TORLAVAN.Model.Data.LoadingMode.Standard, allowCache:true);
+				mode:TORLAVAN.Model.Data.LoadingMode.Standard);
 			// Opens the avatar editor through a 0.75 s transition overlay to ViewLoad.
 			var transition = TORLAVAN.Model.Data.TransitionVO.To<TORLAVAN.Student.View.ViewLoad>(.75f, vo);
 			TORLAVAN.Student.Model.StudentModuleProxy.instance.viewController.OpenOverlay<TORLAVAN.Student.View.OverlayTransition>(transition);

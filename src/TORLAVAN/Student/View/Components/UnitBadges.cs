@@ -8,8 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using TORLAVAN.Student.Model;
-using TORLAVAN.Student.Common;
-using TORLAVAN.Student.View.Overlays;
 
 using System.Collections.Generic;
 

@@ -12,9 +12,7 @@ using TORLAVAN.UMA;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Student.Model;
-using TORLAVAN.Student.Common;
-using TORLAVAN.Student.View.Overlays;
-using TORLAVAN.Student.View.Screens.Map;
+using Product_Student;
 
 namespace TORLAVAN.Student.View.Components
 {

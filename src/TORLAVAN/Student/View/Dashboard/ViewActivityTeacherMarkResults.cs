@@ -10,7 +10,6 @@ using UView;
 namespace TORLAVAN.Student.View.Dashboard
 {
 	using TORLAVAN.IXVALIN;
-	using TORLAVAN.IXVALIN.Mathquizz1;
 	using TORLAVAN.Student.Model;
 	using UnityEngine.Serialization;
 	using UnityEngine.UI;

@@ -1,15 +1,11 @@
 using Analytics;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Core;
-using TORLAVAN.Core.Constants;
 using TORLAVAN.Model;
-using TORLAVAN.Model.BackendProxy;
+using static TORLAVAN.Model.BackendProxy;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Serializer;
-using TORLAVAN.Teacher.Controller.Commands;
 using TORLAVAN.View;
-using TORLAVAN.View.ComponentsTeacher;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,13 +1,10 @@
 using UnityEngine;
 using UView;
 using UnityEngine.UI;
-using TORLAVAN.Utils;
 using TORLAVAN.Model;
 using System;
 using TORLAVAN.Student;
-using TORLAVAN.Model.AppBundle;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Navio.Core;
 using System.Linq;
 namespace TORLAVAN.Teacher.View.CourseSelection
 {

@@ -1,7 +1,6 @@
 using TORLAVAN.Core;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;
-using TORLAVAN.USBSubscription;
 using UnityEngine;
 using UnityEngine.UI;
 

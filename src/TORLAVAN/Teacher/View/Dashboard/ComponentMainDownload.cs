@@ -5,9 +5,6 @@ using TORLAVAN.Teacher.View;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model.Data.Users;
 using Analytics;
-using TORLAVAN.Cache;
-using TORLAVAN.Teacher.View.Overlays;
-using TORLAVAN.Model.Services.FaultController;
 
 namespace TORLAVAN.Teacher.View.Dashboard
 {

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TORLAVAN.Model.Services;
 using Object = UnityEngine.Object;
-using TORLAVAN.Model.Services.FaultController;
 using TORLAVAN.Teacher.View;
 
 namespace TORLAVAN.Teacher.View.Dashboard

@@ -130,7 +130,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 			else
 			{
 				// Downloading or paused.
-				this.State = this.Downloading ? DownloadMode.IsDownloading : DownloadMode.Paused;
+				this.State = this.Downloading ? DownloadMode.Downloading : DownloadMode.Paused;
 			}
 
 			return this.Progress;

@@ -15,7 +15,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
 		protected override void OnCreate()
 		{
-			_buttonConfirm.onClick.AddListener(() => { Model.UserProxy.instance.Logout(false, false, false); });
+			_buttonConfirm.onClick.AddListener(() => { TORLAVAN.Model.UserProxy.instance.Logout(false, false, false); });
 			_buttonRevert.onClick.AddListener(() => { CloseOverlay(this); });
 
 			Analytics.AnalyticsTrackerProxy.instance.RegisterScreenView("Logout Confirmation Popup");

@@ -25,18 +25,18 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
 		protected override void OnShowStart(object data)
 		{
-			RCF.RCFLoader rcfLoader = FindFirstObjectByType<RCF.RCFLoader>();
+			IXVALIN.RCFLoader rcfLoader = FindFirstObjectByType<IXVALIN.RCFLoader>();
 			rcfInputBlocker = new RCFInputBlocker(rcfLoader, this);
 
-			Model.OverlayAndroidProxy.instance.AddCameraToOverlayIfAvailable(uiCamera, true);
+			TORLAVAN.Model.OverlayAndroidProxy.instance.AddCameraToOverlayIfAvailable(uiCamera, true);
 			rcfInputBlocker.BlockInput();
-			_imageFade.color = Utils.UtilsColor.WithAlpha(_imageFade.color, 0);
+			_imageFade.color = UtilsColor.WithAlpha(_imageFade.color, 0);
 			// Reset on every show so each appearance animates from the same start.
 			_container.localScale = new Vector3(kScale, kScale, kScale);
 			DOTween.Kill(_container);
 			_container.DOScale(Vector3.one, 0.4f).SetEase(Ease.OutBack).OnComplete(OnShowComplete);
 			DOTween.Kill(_imageFade);
-			_imageFade.DOColor(Utils.UtilsColor.WithAlpha(_imageFade.color, 0.274f), 0.3f, false).SetEase(Ease.OutQuad);
+			_imageFade.DOColor(UtilsColor.WithAlpha(_imageFade.color, 0.274f), 0.3f, false).SetEase(Ease.OutQuad);
 			base.OnShowStart(null);
 		}
 
@@ -47,8 +47,8 @@ namespace TORLAVAN.Teacher.View.Dashboard
 			DOTween.Kill(_imageFade);
 			// OnHideComplete runs when the 0.3 s fade ends, after the 0.25 s scale. Input is
 			// unblocked only then.
-			_imageFade.DOColor(Utils.UtilsColor.WithAlpha(_imageFade.color, 0), 0.3f, false).SetEase(Ease.InQuad).OnComplete(OnHideComplete);
-			Model.OverlayAndroidProxy.instance.RemoveCamera(uiCamera);
+			_imageFade.DOColor(UtilsColor.WithAlpha(_imageFade.color, 0), 0.3f, false).SetEase(Ease.InQuad).OnComplete(OnHideComplete);
+			TORLAVAN.Model.OverlayAndroidProxy.instance.RemoveCamera(uiCamera);
 			base.OnHideStart();
 		}
 

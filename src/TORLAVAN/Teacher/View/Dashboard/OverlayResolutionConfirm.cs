@@ -21,7 +21,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 		[SerializeField]
 		private Text _fullScreen;
 
-		private Model.Services.VideoSettings _revertSettings;
+		private TORLAVAN.Model.Services.VideoSettings _revertSettings;
 
 		protected override void OnCreate()
 		{
@@ -36,14 +36,14 @@ namespace TORLAVAN.Teacher.View.Dashboard
 			Analytics.AnalyticsTrackerProxy.instance.RegisterScreenView("Resolution Change Confirmation Popup");
 
 			// The show data must be the VideoSettings to revert to; any other type becomes null.
-			_revertSettings = data as Model.Services.VideoSettings;
+			_revertSettings = data as TORLAVAN.Model.Services.VideoSettings;
 
-			var fullScreenString = Model.Services.LocalisationController.instance.GetString("settingsFullscreen");
-			var onString = Model.Services.LocalisationController.instance.GetString("optionOn");
-			var offString = Model.Services.LocalisationController.instance.GetString("optionOff");
+			var fullScreenString = TORLAVAN.Model.Services.LocalisationController.instance.GetString("settingsFullscreen");
+			var onString = TORLAVAN.Model.Services.LocalisationController.instance.GetString("optionOn");
+			var offString = TORLAVAN.Model.Services.LocalisationController.instance.GetString("optionOff");
 
-			_currentResolution.text = Model.DisplayProxy.instance.VideoSettings.width.ToString() + "x" + Model.DisplayProxy.instance.VideoSettings.height.ToString();
-			_fullScreen.text = fullScreenString + " " + ((Model.DisplayProxy.instance.VideoSettings.fullscreen) ? onString : offString);
+			_currentResolution.text = TORLAVAN.Model.DisplayProxy.instance.VideoSettings.width.ToString() + "x" + TORLAVAN.Model.DisplayProxy.instance.VideoSettings.height.ToString();
+			_fullScreen.text = fullScreenString + " " + ((TORLAVAN.Model.DisplayProxy.instance.VideoSettings.fullscreen) ? onString : offString);
 
 			// Started by name because a coroutine started by name can only be stopped by name, as
 			// in OnHideStart.
@@ -67,7 +67,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 			{
 				// Counts 10 down to 1: at 0.0 s it shows 10, at 9.95 s it shows 1.
 				int seconds = 10 - Mathf.FloorToInt(Time.time - startTime);
-				_textMessage.text = string.Format(Model.Services.LocalisationController.instance.GetString("teacherResolutionConfirmBody"), seconds);
+				_textMessage.text = string.Format(TORLAVAN.Model.Services.LocalisationController.instance.GetString("teacherResolutionConfirmBody"), seconds);
 
 				// Refreshes ten times a second so the shown number changes close to each whole
 				// second.
@@ -85,7 +85,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
 		private void HandleRevertPressed()
 		{
-			Model.DisplayProxy.instance.UpdateVideoSettings(_revertSettings);
+			TORLAVAN.Model.DisplayProxy.instance.UpdateVideoSettings(_revertSettings);
 			CloseOverlay(this);
 		}
 	}

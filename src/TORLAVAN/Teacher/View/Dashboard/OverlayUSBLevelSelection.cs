@@ -40,7 +40,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
             DisableErrorMessage();
             RegisterCallbacks();
 
-            List<SubscriptionVO> subscriptions = SubscriptionProxy.instance.GetSubscriptions(SubscriptionVO.SubscriptionType.APPSTORE);
+            List<SubscriptionVO> subscriptions = SubscriptionProxy.instance.GetSubscriptions(SubscriptionVO.SubscriptionType.TapAndTeach);
             StartCoroutine(SetupLevelPlans (subscriptions));
 
             // No rows exist yet, so the create button starts disabled until a row is ticked.
@@ -83,7 +83,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
                     // and 5 get unevenColor.
                     Color color = i % 2 == 0 ? this.evenColor : this.unevenColor;
 
-                    CourseVO courseVO = USBManager.GetOrCacheSubscriptionToCourse(subscriptions[i], RCFContent.CurrentPlatform);
+                    CourseVO courseVO = USBManager.GetOrCacheSubscriptionToCourse(subscriptions[i], new[] { RCFContent.CurrentPlatform });
 
                     string bundleDisplayName;
 

@@ -216,7 +216,7 @@ namespace TORLAVAN.Teacher.View.Dashboard {
 			else
 			{
 				// Downloading all set.
-				this.State = this.Downloading ? DownloadMode.IsDownloading : DownloadMode.Paused;
+				this.State = this.Downloading ? DownloadMode.Downloading : DownloadMode.Paused;
 			}
 
 			return this.Progress;

@@ -1,9 +1,7 @@
 using Newtonsoft.Json.Linq;
-using TORLAVAN.Core.Constants;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.IXVALIN;
-using TORLAVAN.Serializer;
 using TORLAVAN.Teacher.View.Admin;
 using TORLAVAN.View;
 using UnityEngine;

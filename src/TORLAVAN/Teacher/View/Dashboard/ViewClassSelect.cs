@@ -2,20 +2,19 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TORLAVAN.Analytics;
+using Analytics;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Core;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model;
-using TORLAVAN.Model.Commands;
 using TORLAVAN.Model.Services;
-using TORLAVAN.Network.Requests;
 using TORLAVAN.View;
 using UnityEngine;
 using UnityEngine.UI;
 using UView;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View;
+using TORLAVAN.Teacher.View.Admin;
 
 using UnityEngine.Serialization;
 

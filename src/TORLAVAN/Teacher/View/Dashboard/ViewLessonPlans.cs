@@ -1,14 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TORLAVAN.Analytics;
+using Analytics;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.Model.Data;
 using TORLAVAN.Classroom.View;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Data.Network;
 using TORLAVAN.Model;
 using TORLAVAN.View;
+using TORLAVAN.Core;
+using TORLAVAN.Teacher.View.Admin;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -113,7 +114,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
                 components[i].Download();
             }
             
-            AnalyticsTrackerProxy.instance.RegisterButtonClick("Download All", forceDelivery: false);
+            AnalyticsTrackerProxy.instance.RegisterButtonClick("Download All");
         }
 
         private void OnDeleteAllClicked()
@@ -123,7 +124,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
                 components[i].DeleteImmediately();
             }
             
-            AnalyticsTrackerProxy.instance.RegisterButtonClick("Delete All", forceDelivery: false);
+            AnalyticsTrackerProxy.instance.RegisterButtonClick("Delete All");
         }
 
         protected virtual void CreateHeader()

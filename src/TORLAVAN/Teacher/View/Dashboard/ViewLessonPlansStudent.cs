@@ -1,12 +1,10 @@
-using TORLAVAN.Analytics;
+using Analytics;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.Model.Data;
 using TORLAVAN.Classroom.View;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model;
-using TORLAVAN.Model.Commands;
-using TORLAVAN.Network.Requests;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View;
 using TORLAVAN.View;

@@ -2,23 +2,16 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UView;
-using TORLAVAN.Utils;
-using TORLAVAN.Navio.Core;
 using TORLAVAN.Model;
 using TORLAVAN.Content;
-using TORLAVAN.Navio.Provider.Assets;
-using TORLAVAN.Navio.Provider.Assets.Commands;
-using TORLAVAN.Navio.Components;
-using TORLAVAN.Navio.Location;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;
-using TORLAVAN.Player;
 using TORLAVAN.Student;
 using TORLAVAN.Student.View;
+using TORLAVAN.Teacher.View.Admin;
 using Analytics;
 using TORLAVAN.Islands;
 using TORLAVAN.UMA;
-using TORLAVAN.Student.Commands;
 
 namespace TORLAVAN.Teacher.View.Dashboard
 {
@@ -117,7 +110,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
 			WebServicesProxy.instance.Webservices.RemoveSessionData();
 
-			ViewControllerProxy.instance.GetViewController().ChangeLocation<ViewAppStart>(new LoginScreenData(showLogin:false, doAnonLogin: false, doAutoLogin:false, fromStudentApp: true));
+			ViewControllerProxy.instance.GetViewController().ChangeLocation<ViewAppStart>(new LoginScreenData(false, false, false));
 		}
 
 		private void HandleEventBack(ComponentTeacherHeader sender)

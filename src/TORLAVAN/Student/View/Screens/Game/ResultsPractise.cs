@@ -1,14 +1,11 @@
 using UnityEngine;
 
 using TORLAVAN.Model;
-using TORLAVAN.Student.Common;
 using TORLAVAN.Student.Model;
 using TORLAVAN.UMA;
 using TORLAVAN.IXVALIN;
 using TORLAVAN.Content;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.Student.View.Screens.Map;
-using TORLAVAN.Student.View.Overlays;
 
 using DG.Tweening;
 

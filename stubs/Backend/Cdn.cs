@@ -1,0 +1,35 @@
+// Stands in for the CDN buckets (files under Cdn/ beside the assembly: versionInfo.txt, menuconfig/meeplatform/*.json,
+// bundleInfo.txt, asset bundles, content packages) and for the web pages the client opens (portal, help, redirect
+// targets), which are plain pages naming the address asked for.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+
+namespace Backend
+{
+    public partial class BackendServer
+    {
+        /// <summary>GET/HEAD cdn-*/{relative path}: the file under Cdn/, whichever bucket is named.</summary>
+        Reply Cdn(Call c)
+        {
+            string root = Path.GetFullPath(Path.Combine(Home, "Cdn"));
+            string file = Path.GetFullPath(Path.Combine(root, string.Join("/", c.Seg.Skip(1))));
+            if (!file.StartsWith(root + Path.DirectorySeparatorChar) || !File.Exists(file))
+                return Error(404, "notfound", "No file " + string.Join("/", c.Seg.Skip(1)));
+            var info = new FileInfo(file);
+            string ext = info.Extension.ToLowerInvariant();
+            var r = new Reply { FilePath = file, Type = ext == ".json" ? "application/json" : ext == ".txt" ? "text/plain" : ext == ".png" ? "image/png" : ext == ".jpg" ? "image/jpeg" : "application/octet-stream" };
+            r.Headers.Add(new System.Collections.Generic.KeyValuePair<string, string>("ETag", "\"" + info.Length.ToString("x") + "-" + info.LastWriteTimeUtc.Ticks.ToString("x") + "\""));
+            return r;
+        }
+
+        /// <summary>Any other address: a plain page naming the path and query asked for.</summary>
+        Reply Page(Call c)
+        {
+            string path = "/" + string.Join("/", c.Seg);
+            return Html(path, "<h1>" + WebUtility.HtmlEncode(path) + "</h1><ul>"
+                + string.Concat(c.Fields.Properties().Select(p => "<li>" + WebUtility.HtmlEncode(p.Name + ": " + p.Value) + "</li>")) + "</ul>");
+        }
+    }
+}

@@ -1,0 +1,227 @@
+// Stand-in for Unity's animation types. No clips or controller graphs exist (they are engine
+// content), so nothing moves: Animator keeps its parameters and the state last played, and a
+// trigger enters the state of its own name (trigger and state names match in this project);
+// every state and clip is blank and zero-length, so it has played through as soon as it is
+// entered. Animation keeps its states; AnimationCurve evaluates its keys as Unity does.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class RuntimeAnimatorController : Object { }
+
+    public class AnimationClip : Object
+    {
+        public float length { get; internal set; }
+    }
+
+    public sealed class AnimationEvent
+    {
+        public float floatParameter { get; set; }
+        public string stringParameter { get; set; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal bool entered;
+
+        public int shortNameHash { get; internal set; }
+        public float length { get { return 0f; } }
+        public float normalizedTime { get { return entered ? 1f : 0f; } }
+
+        public bool IsName(string name)
+        {
+            return entered && Animator.StringToHash(name) == shortNameHash;
+        }
+
+        /// <summary>Tags come from the controller, which is missing: every state is untagged.</summary>
+        public bool IsTag(string tag)
+        {
+            return tag == "";
+        }
+    }
+
+    public class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        AnimatorStateInfo state;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float speed { get; set; } = 1f;
+
+        public static int StringToHash(string name)
+        {
+            int hash = 0;
+            foreach (char c in name)
+                hash = hash * 31 + c;
+            return hash;
+        }
+
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public void SetBool(int id, bool value) { parameters[id] = value; }
+        public bool GetBool(string name) { return parameters.TryGetValue(StringToHash(name), out object v) && v is bool b && b; }
+        public void SetInteger(int id, int value) { parameters[id] = value; }
+        public void SetFloat(int id, float value) { parameters[id] = value; }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void ResetTrigger(string name) { parameters[StringToHash(name)] = false; }
+
+        public void SetTrigger(int id)
+        {
+            parameters[id] = true;
+            Play(id, 0, 0f);
+        }
+
+        public void Play(string stateName)
+        {
+            Play(StringToHash(stateName), 0, 0f);
+        }
+
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            state = new AnimatorStateInfo { shortNameHash = stateNameHash, entered = true };
+        }
+
+        public void Update(float deltaTime) { }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return state;
+        }
+
+        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
+        {
+            return behaviours.OfType<T>().ToArray();
+        }
+
+        /// <summary>
+        /// With no controller content, a behaviour asked for is made on a blank zero-length state,
+        /// which it has entered (and played through) at once.
+        /// </summary>
+        public T GetBehaviour<T>() where T : StateMachineBehaviour
+        {
+            T found = behaviours.OfType<T>().FirstOrDefault();
+            if (found == null)
+            {
+                found = ScriptableObject.CreateInstance<T>();
+                behaviours.Add(found);
+                found.OnStateEnter(this, new AnimatorStateInfo { entered = true }, 0);
+            }
+            return found;
+        }
+    }
+
+    public sealed class AnimationState
+    {
+        public string name { get; internal set; }
+        public AnimationClip clip { get; internal set; }
+        public float length { get { return clip.length; } }
+        public bool enabled { get; set; }
+        public float weight { get; set; }
+        public float speed { get; set; } = 1f;
+        public float normalizedSpeed { get; set; } = 1f;
+        public float time { get; set; }
+        public float normalizedTime { get; set; }
+    }
+
+    /// <summary>Legacy Animation: a blank clip state per name asked for; the default clip is named after its object.</summary>
+    public class Animation : Behaviour, IEnumerable
+    {
+        readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        AnimationClip defaultClip;
+
+        public bool playAutomatically { get; set; } = true;
+
+        public AnimationClip clip
+        {
+            get { return defaultClip ?? (defaultClip = this[name].clip); }
+            set { defaultClip = value; }
+        }
+
+        public AnimationState this[string name]
+        {
+            get
+            {
+                if (!states.TryGetValue(name, out AnimationState s))
+                    states[name] = s = new AnimationState { name = name, clip = new AnimationClip { name = name } };
+                return s;
+            }
+        }
+
+        public AnimationClip GetClip(string name)
+        {
+            return this[name].clip;
+        }
+
+        public bool Play()
+        {
+            return clip != null;
+        }
+
+        public void Stop()
+        {
+            foreach (AnimationState s in states.Values)
+                s.enabled = false;
+        }
+
+        public void Sample() { }
+
+        public IEnumerator GetEnumerator()
+        {
+            return states.Values.ToList().GetEnumerator();
+        }
+    }
+
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+        public float inTangent;
+        public float outTangent;
+
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time;
+            this.value = value;
+            this.inTangent = inTangent;
+            this.outTangent = outTangent;
+        }
+    }
+
+    /// <summary>Cubic Hermite between keys, clamped outside them; an infinite tangent steps.</summary>
+    [Serializable]
+    public class AnimationCurve
+    {
+        public Keyframe[] keys { get; set; } = new Keyframe[0];
+
+        public float Evaluate(float time)
+        {
+            Keyframe[] k = keys.OrderBy(x => x.time).ToArray();
+            if (k.Length == 0)
+                return 0f;
+            if (time <= k[0].time)
+                return k[0].value;
+            for (int i = 1; i < k.Length; i++)
+            {
+                if (time > k[i].time)
+                    continue;
+                Keyframe a = k[i - 1], b = k[i];
+                float dt = b.time - a.time;
+                if (dt <= 0f || float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent))
+                    return a.value;
+                float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
+                return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent
+                    + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+            }
+            return k[k.Length - 1].value;
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for Unity's Canvas, CanvasGroup and RectTransformUtility: they keep what the code sets;
+// nothing is drawn, and screen points map one to one onto the canvas's world space.
+namespace UnityEngine
+{
+    public sealed class Canvas : Behaviour
+    {
+        public Camera worldCamera { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+
+        /// <summary>Lays out every active ContentSizeFitter at once.</summary>
+        public static void ForceUpdateCanvases()
+        {
+            foreach (UI.ContentSizeFitter f in Object.FindObjectsOfType<UI.ContentSizeFitter>())
+                if (f.enabled)
+                    f.Fit();
+        }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    public static class RectTransformUtility
+    {
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = rect.InverseTransformPoint(screenPoint);
+            return true;
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
+        {
+            return rect.rect.Contains(rect.InverseTransformPoint(screenPoint));
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            return RectangleContainsScreenPoint(rect, screenPoint);
+        }
+    }
+}

@@ -1,0 +1,135 @@
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUILayoutOption,
+// TextEditor): nothing is drawn; each OnGUI pass records its controls in GUI.Drawn, and a button
+// returns true on the pass after GUI.Click named its text.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class GUIStyle
+    {
+        public GUIStyle() { }
+
+        public GUIStyle(GUIStyle other)
+        {
+            fontSize = other.fontSize;
+            fontStyle = other.fontStyle;
+            alignment = other.alignment;
+        }
+
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+    }
+
+    public sealed class GUISkin : Object
+    {
+        public GUIStyle box { get; } = new GUIStyle();
+        public GUIStyle label { get; } = new GUIStyle();
+        public GUIStyle button { get; } = new GUIStyle();
+        public GUIStyle textField { get; } = new GUIStyle();
+        public GUIStyle verticalScrollbar { get; } = new GUIStyle();
+    }
+
+    public sealed class GUILayoutOption { }
+
+    public static class GUI
+    {
+        static readonly List<string> drawn = new List<string>();
+        static int drawnFrame = -1;
+        static string clicked;
+
+        public static GUISkin skin { get; set; } = new GUISkin();
+        public static Color color { get; set; } = Color.white;
+        public static Color contentColor { get; set; } = Color.white;
+        public static bool enabled { get; set; } = true;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        // ---- The stand-in's own surface (Unity has none) ----
+
+        /// <summary>The controls of the last frame's OnGUI pass ("label: ...", "button: ...", "textfield: ...").</summary>
+        public static IReadOnlyList<string> Drawn { get { return drawnFrame == Time.frameCount ? drawn : new List<string>(); } }
+
+        /// <summary>The enabled button with this text returns true in the next frame's OnGUI pass.</summary>
+        public static void Click(string text) { clicked = text; }
+
+        internal static void Record(string kind, string text)
+        {
+            if (drawnFrame != Time.frameCount)
+            {
+                drawn.Clear();
+                drawnFrame = Time.frameCount;
+            }
+            drawn.Add(kind + (enabled ? ": " : " (disabled): ") + text);
+        }
+
+        internal static bool Pressed(string text)
+        {
+            Record("button", text);
+            if (!enabled || text != clicked)
+                return false;
+            clicked = null;
+            return true;
+        }
+
+        internal static void EndFrame()
+        {
+            if (drawnFrame == Time.frameCount)
+                clicked = null;
+        }
+
+        public static void Box(Rect position, string text) { Record("box", text); }
+    }
+
+    public static class GUILayout
+    {
+        public static void Label(string text, params GUILayoutOption[] options) { GUI.Record("label", text); }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Record("label", text); }
+        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+        public static bool RepeatButton(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+
+        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options)
+        {
+            GUI.Record("textfield", text);
+            return text;
+        }
+
+        public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+        public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
+        public static void Space(float pixels) { }
+        public static void FlexibleSpace() { }
+        public static void BeginHorizontal(params GUILayoutOption[] options) { }
+        public static void EndHorizontal() { }
+        public static void BeginVertical(params GUILayoutOption[] options) { }
+        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
+        public static void EndVertical() { }
+        public static void BeginArea(Rect screenRect, GUIStyle style) { }
+        public static void EndArea() { }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
+        public static void EndScrollView() { }
+    }
+
+    public class TextEditor
+    {
+        public string text { get; set; } = "";
+        int selectStart, selectEnd;
+
+        public void SelectAll()
+        {
+            selectStart = 0;
+            selectEnd = text.Length;
+        }
+
+        /// <summary>Puts the selection on the stand-in's clipboard, GUIUtility.systemCopyBuffer.</summary>
+        public void Copy()
+        {
+            if (selectEnd > selectStart)
+                GUIUtility.systemCopyBuffer = text.Substring(selectStart, selectEnd - selectStart);
+        }
+    }
+
+    public static class GUIUtility
+    {
+        public static string systemCopyBuffer { get; set; } = "";
+    }
+}

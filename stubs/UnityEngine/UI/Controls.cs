@@ -1,0 +1,230 @@
+// Stand-in for Unity UI's Toggle, Slider, Scrollbar, ScrollRect and InputField: they keep their
+// values and fire their events as Unity does; nothing is drawn.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        bool on;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        /// <summary>Fires onValueChanged when the value changes.</summary>
+        public bool isOn
+        {
+            get { return on; }
+            set
+            {
+                if (on == value)
+                    return;
+                on = value;
+                onValueChanged.Invoke(on);
+            }
+        }
+
+        void Flip()
+        {
+            if (IsActive() && IsInteractable())
+                isOn = !isOn;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left)
+                Flip();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Flip();
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+
+        float min, max = 1f, current;
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public bool wholeNumbers { get; set; }
+        public float minValue { get { return min; } set { min = value; Set(current); } }
+        public float maxValue { get { return max; } set { max = value; Set(current); } }
+
+        /// <summary>Clamped to minValue..maxValue (rounded with wholeNumbers); fires onValueChanged on change.</summary>
+        public virtual float value { get { return current; } set { Set(value); } }
+
+        public float normalizedValue
+        {
+            get { return Mathf.InverseLerp(min, max, value); }
+            set { this.value = Mathf.Lerp(min, max, value); }
+        }
+
+        void Set(float input)
+        {
+            float v = Mathf.Clamp(input, Mathf.Min(min, max), Mathf.Max(min, max));
+            if (wholeNumbers)
+                v = Mathf.Round(v);
+            if (current == v)
+                return;
+            current = v;
+            onValueChanged.Invoke(v);
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        public class ScrollEvent : UnityEvent<float> { }
+
+        float current;
+
+        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
+
+        public float value
+        {
+            get { return current; }
+            set
+            {
+                value = Mathf.Clamp01(value);
+                if (current == value)
+                    return;
+                current = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        [SerializeField] RectTransform m_Content;
+        [SerializeField] RectTransform m_Viewport;
+        [SerializeField] Scrollbar m_HorizontalScrollbar;
+        [SerializeField] Scrollbar m_VerticalScrollbar;
+        Vector2 position;
+
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+        public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
+        public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+
+        /// <summary>Fires onValueChanged on change and moves the scrollbars along, as Unity does.</summary>
+        public Vector2 normalizedPosition
+        {
+            get { return position; }
+            set
+            {
+                if (position == value)
+                    return;
+                position = value;
+                if (m_HorizontalScrollbar)
+                    m_HorizontalScrollbar.value = value.x;
+                if (m_VerticalScrollbar)
+                    m_VerticalScrollbar.value = value.y;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public float horizontalNormalizedPosition
+        {
+            get { return position.x; }
+            set { normalizedPosition = new Vector2(value, position.y); }
+        }
+
+        public float verticalNormalizedPosition
+        {
+            get { return position.y; }
+            set { normalizedPosition = new Vector2(position.x, value); }
+        }
+
+        void ScrollH(float v) { horizontalNormalizedPosition = v; }
+        void ScrollV(float v) { verticalNormalizedPosition = v; }
+
+        /// <summary>Dragging a scrollbar scrolls the rect.</summary>
+        protected override void OnEnable()
+        {
+            if (m_HorizontalScrollbar)
+                m_HorizontalScrollbar.onValueChanged.AddListener(ScrollH);
+            if (m_VerticalScrollbar)
+                m_VerticalScrollbar.onValueChanged.AddListener(ScrollV);
+        }
+
+        protected override void OnDisable()
+        {
+            if (m_HorizontalScrollbar)
+                m_HorizontalScrollbar.onValueChanged.RemoveListener(ScrollH);
+            if (m_VerticalScrollbar)
+                m_VerticalScrollbar.onValueChanged.RemoveListener(ScrollV);
+        }
+    }
+
+    public class InputField : Selectable, IPointerClickHandler
+    {
+        public class OnChangeEvent : UnityEvent<string> { }
+        public class SubmitEvent : UnityEvent<string> { }
+
+        string current = "";
+        int caret;
+
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        public int characterLimit { get; set; }
+        public bool isFocused { get; private set; }
+        public int caretPosition { get { return caret; } set { caret = Mathf.Clamp(value, 0, current.Length); } }
+
+        /// <summary>Cut to characterLimit; fires onValueChanged on change.</summary>
+        public string text
+        {
+            get { return current; }
+            set
+            {
+                value = value ?? "";
+                if (characterLimit > 0 && value.Length > characterLimit)
+                    value = value.Substring(0, characterLimit);
+                if (current == value)
+                    return;
+                current = value;
+                caret = Mathf.Min(caret, value.Length);
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public void ActivateInputField()
+        {
+            if (IsActive() && IsInteractable())
+                isFocused = true;
+        }
+
+        /// <summary>Editing ends: onEndEdit gets the text.</summary>
+        public void DeactivateInputField()
+        {
+            isFocused = false;
+            onEndEdit.Invoke(current);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            ActivateInputField();
+        }
+
+        public override void OnSelect(BaseEventData eventData)
+        {
+            base.OnSelect(eventData);
+            ActivateInputField();
+        }
+
+        public override void OnDeselect(BaseEventData eventData)
+        {
+            DeactivateInputField();
+            base.OnDeselect(eventData);
+        }
+    }
+}
