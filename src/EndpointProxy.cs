@@ -142,10 +142,10 @@ public static class EndpointProxy
             Load();
         }
 
-        // The current endpoint is always liveEndPoint, whatever currentStream holds.
+        // The current stream's endpoint from EndpointInfo, else the live one.
         SetLiveURLs();
 
-        baseUrlForCurrentStream = liveEndPoint;
+        baseUrlForCurrentStream = parsed?.SelectToken("BaseURL." + currentStream)?.ToObject<Endpoint>() ?? liveEndPoint;
     }
 
     private static JObject parsed = null;
