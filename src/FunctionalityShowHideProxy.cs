@@ -50,7 +50,7 @@ public static class FunctionalityShowHideProxy
         else
         {
             // Empty input falls back to a default entry, with every flag false.
-            _detailedFunctionalityShowHideConfig.Add(_currentStream, new List<FunctionalityShowHideComponents> { new FunctionalityShowHideComponents() });
+            _detailedFunctionalityShowHideConfig[_currentStream] = new List<FunctionalityShowHideComponents> { new FunctionalityShowHideComponents() };
         }
         Debug.Log("Current env: " + _currentStream);
     }

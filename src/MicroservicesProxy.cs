@@ -46,7 +46,7 @@ public static class MicroservicesProxy
         if (!string.IsNullOrEmpty(msConfigJson))
             _detailedMsConfig = JsonConvert.DeserializeObject<Dictionary<string, List<MsConfigComponents>>>(msConfigJson);
         else
-            _detailedMsConfig.Add(_currentMicroservicesStream, new List<MsConfigComponents>() { new MsConfigComponents() });
+            _detailedMsConfig[_currentMicroservicesStream] = new List<MsConfigComponents>() { new MsConfigComponents() };
 
         Debug.Log("Current MS env: " + _currentMicroservicesStream);
     }

@@ -163,7 +163,7 @@ public class TeacherBrushTool : BaseDrawingTool
                 Cursor.SetCursor(cursorIcons.CurrentDrawCursor, cursorIcons.drawOffset, CursorMode.Auto);
                 brushMenuRoot.gameObject.SetActive(false);
             }
-            if (Vector2.Distance(mousePosition, lastMousePosition) >= pathPointCaptureDistance)
+            if (Vector2.Distance(mousePosition, Vector2.Scale(lastMousePosition, new Vector2(Screen.width, Screen.height))) >= pathPointCaptureDistance)
             {
                 currentPath.Add(textureRectSpaceMousePoint);
                 RenderLine(lastMousePosition, textureRectSpaceMousePoint);

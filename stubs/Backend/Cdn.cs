@@ -1,8 +1,10 @@
 // Stands in for the CDN buckets (files under Cdn/ beside the assembly: versionInfo.txt, menuconfig/meeplatform/*.json,
-// bundleInfo.txt, asset bundles, content packages) and for the web pages the client opens (portal, help, redirect
+// bundleInfo.txt, asset bundles, content packages; a NAME.zip asked for where a folder NAME stands is that folder zipped
+// on the fly) and for the web pages the client opens (portal, help, redirect
 // targets), which are plain pages naming the address asked for.
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 
@@ -15,6 +17,12 @@ namespace Backend
         {
             string root = Path.GetFullPath(Path.Combine(Home, "Cdn"));
             string file = Path.GetFullPath(Path.Combine(root, string.Join("/", c.Seg.Skip(1))));
+            if (file.StartsWith(root + Path.DirectorySeparatorChar) && !File.Exists(file) && file.EndsWith(".zip") && Directory.Exists(file[..^4]))
+            {
+                var zip = new MemoryStream();
+                ZipFile.CreateFromDirectory(file[..^4], zip);
+                return new Reply { Type = "application/zip", Body = zip.ToArray() };
+            }
             if (!file.StartsWith(root + Path.DirectorySeparatorChar) || !File.Exists(file))
                 return Error(404, "notfound", "No file " + string.Join("/", c.Seg.Skip(1)));
             var info = new FileInfo(file);

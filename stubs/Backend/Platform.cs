@@ -12,7 +12,7 @@ namespace Backend
     public partial class BackendServer
     {
         /// <summary>GET UserAccessControlService/Account/HealthCheck: the server time as a JSON string.</summary>
-        Reply HealthCheck(Call c) => Json(DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fff"));
+        Reply HealthCheck(Call c) => Json((DateTime.Now + ClockOffset).ToString("yyyy-MM-ddTHH:mm:ss.fff"));
 
         static JObject UserJson(User u) => new JObject
         {

@@ -114,6 +114,18 @@ namespace Backend
 
         // ---- test-only calls (no HTTP route does these) ----
 
+        /// <summary>How far the server's clock runs ahead of the machine's (the health check answers its time).</summary>
+        public TimeSpan ClockOffset { get; set; }
+
+        readonly Dictionary<string, int> failures = new Dictionary<string, int>();
+
+        /// <summary>The route (its last path segment, e.g. "getplayerdata") answers 500 the next given number of times.</summary>
+        public void FailRoute(string route, int times)
+        {
+            lock (this)
+                failures[route.ToLowerInvariant()] = times;
+        }
+
         /// <summary>The only way a user gets a subscription: to every component of the bundle, for the given days from now.</summary>
         public void GiveSubscription(string userName, string bundleId, int days = 365)
         {
@@ -307,6 +319,11 @@ namespace Backend
             int group = Array.FindIndex(c.Seg, s => s.Equals("Groups", StringComparison.OrdinalIgnoreCase) || s.Equals("UserAvatar", StringComparison.OrdinalIgnoreCase));
             string name = c.Seg[c.Seg.Length - 1].ToLowerInvariant();
             (bool open, Func<Call, Reply> handle) route;
+            if (failures.TryGetValue(name, out int left) && left > 0)
+            {
+                failures[name] = left - 1;
+                return Error(500, "servererror", "The server failed on purpose.");
+            }
             if (group > 0)
                 route = (false, c.Seg[group].Equals("Groups", StringComparison.OrdinalIgnoreCase) ? Groups : Avatars);
             else if (c.Seg[0] == "identity")

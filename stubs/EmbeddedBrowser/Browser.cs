@@ -1,9 +1,14 @@
 // Stand-in for ZenFulcrum Embedded Browser's Browser (a Chromium view): it fetches the page's text (over HTTP, from a
 // file or through BrowserNative.webResources), keeps what the code gives it and records the calls into the page.
-// Nothing is drawn and no script runs: SendFromPage and OpenFromPage act as the page.
+// Nothing is drawn and no script runs: SendFromPage and OpenFromPage act as the page, FillField and Submit as its user
+// on a plain HTML form; a page function the code calls hands the page's JSON message block to the registered function
+// that its body calls, as the page's script would.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -78,13 +83,53 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
         public void CallFunction(string name, params JSONNode[] arguments)
         {
             FunctionCalls.Add(new KeyValuePair<string, JSONNode[]>(name, arguments));
+            string page = PageText ?? "";
+            Match body = Regex.Match(page, "function " + Regex.Escape(name) + @"\([^)]*\)\{([^}]*)\}");
+            Match block = Regex.Match(page, "<script type=\"application/json\"[^>]*>(.*?)</script>", RegexOptions.Singleline);
+            if (body.Success && block.Success)
+                foreach (string f in _functions.Keys.Where(f => body.Groups[1].Value.Contains(f + "(")).ToList())
+                    Engine.Post(() => SendFromPage(f, block.Groups[1].Value));
+        }
+
+        /// <summary>The values typed into the loaded page's form, by field name.</summary>
+        public Dictionary<string, string> FormValues { get; } = new Dictionary<string, string>();
+
+        /// <summary>The names of the loaded page's form inputs.</summary>
+        public IEnumerable<string> FormInputs => Regex.Matches(PageText ?? "", "<input[^>]*name=\"([^\"]*)\"").Select(m => m.Groups[1].Value);
+
+        /// <summary>The loaded page's form buttons: name, label.</summary>
+        public IEnumerable<KeyValuePair<string, string>> FormButtons => Regex.Matches(PageText ?? "", "<button[^>]*name=\"([^\"]*)\"[^>]*>([^<]*)<")
+            .Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
+
+        /// <summary>The text of the page's element with id "error", or null.</summary>
+        public string PageError => Regex.Match(PageText ?? "", "id=\"error\"[^>]*>([^<]*)<") is Match m && m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+
+        /// <summary>Acts as the user typing into the page's form field; false when the page has none of that name.</summary>
+        public bool FillField(string name, string text)
+        {
+            if (!FormInputs.Contains(name))
+                return false;
+            FormValues[name] = text;
+            return true;
+        }
+
+        /// <summary>Acts as the user pressing the form's button: posts the form's fields to its action and loads the answer; false when there is no such button.</summary>
+        public bool Submit(string button)
+        {
+            if (!FormButtons.Any(b => b.Key == button))
+                return false;
+            string action = WebUtility.HtmlDecode(Regex.Match(PageText, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+            var fields = FormInputs.Select(f => new KeyValuePair<string, string>(f, FormValues.TryGetValue(f, out string v) ? v : ""));
+            LoadURL(new Uri(new Uri(_url), action).ToString(), true, new System.Net.Http.FormUrlEncodedContent(fields.Append(new KeyValuePair<string, string>(button, ""))));
+            return true;
         }
 
         public void Resize(int width, int height)
         {
             Width = width;
             Height = height;
-            Texture = new Texture2D(width, height);
+            // Nothing is drawn: the page's texture is 1 to 4096 pixels a side whatever size the layout asks for.
+            Texture = new Texture2D(Math.Clamp(width, 1, 4096), Math.Clamp(height, 1, 4096));
             afterResize(Texture);
         }
 
@@ -102,7 +147,7 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
         /// Fetches the page in the background and then fires onLoad ({"status", "url"}) on the frame loop's thread,
         /// or onFetchError ({"error", "url"}) when it can't be had. Only the latest load reports.
         /// </summary>
-        public void LoadURL(string url, bool force)
+        public void LoadURL(string url, bool force, System.Net.Http.HttpContent post = null)
         {
             _url = url;
             int load = ++_loads;
@@ -114,6 +159,7 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
                 if (status >= 200 && status < 400)
                 {
                     PageText = text;
+                    FormValues.Clear();
                     onLoad(new JSONNode(result));
                 }
                 else
@@ -143,7 +189,7 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
                             answer(200, await File.ReadAllTextAsync(new Uri(url).LocalPath));
                             return;
                         }
-                        using var response = await Net.GetAsync(url);
+                        using var response = post == null ? await Net.GetAsync(url) : await Net.PostAsync(url, post);
                         answer((int)response.StatusCode, await response.Content.ReadAsStringAsync());
                     }
                     catch (Exception e)

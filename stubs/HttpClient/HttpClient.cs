@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
@@ -192,10 +193,10 @@ namespace CI.HttpClient
                     message.StatusCode = response.StatusCode;
                     message.ReasonPhrase = response.ReasonPhrase;
                     var headers = new WebHeaderCollection();
-                    foreach (var header in response.Headers)
-                        headers.Add(header.Key, string.Join(",", header.Value));
-                    foreach (var header in response.Content.Headers)
-                        headers.Add(header.Key, string.Join(",", header.Value));
+                    // Each value on its own (a Set-Cookie header per cookie), as the server sent them.
+                    foreach (var header in response.Headers.Concat(response.Content.Headers))
+                        foreach (string value in header.Value)
+                            headers.Add(header.Key, value);
                     message.OriginalResponse = new HttpResponseInfo { StatusCode = response.StatusCode, Headers = headers, ResponseUri = response.RequestMessage?.RequestUri ?? uri };
                     using Stream stream = await response.Content.ReadAsStreamAsync(cts.Token);
                     if (!response.IsSuccessStatusCode)

@@ -4,7 +4,23 @@ namespace UnityEngine
 {
     public sealed class Canvas : Behaviour
     {
-        public Camera worldCamera { get; set; }
+        Camera camera;
+
+        /// <summary>A canvas on a blank placeholder (a prefab's canvas) holds a blank placeholder camera, as
+        /// a prefab's serialized reference would be.</summary>
+        public Camera worldCamera
+        {
+            get
+            {
+                if (camera == null && gameObject.isPlaceholder)
+                {
+                    camera = new GameObject("worldCamera").AddComponent<Camera>();
+                    camera.transform.SetParent(transform, false);
+                }
+                return camera;
+            }
+            set { camera = value; }
+        }
         public float scaleFactor { get; set; } = 1f;
 
         /// <summary>Lays out every active ContentSizeFitter at once.</summary>

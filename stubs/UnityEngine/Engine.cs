@@ -17,7 +17,7 @@ namespace UnityEngine
     public static class Engine
     {
         internal const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        const int MaxPlaceholderDepth = 3;
+        const int MaxPlaceholderDepth = 4;
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -31,6 +31,18 @@ namespace UnityEngine
 
         /// <summary>Scene name -> root objects (name, component types) that a loaded scene holds.</summary>
         public static readonly Dictionary<string, List<KeyValuePair<string, Type[]>>> SceneTable = new Dictionary<string, List<KeyValuePair<string, Type[]>>>();
+
+        /// <summary>"DeclaringType.field" -> the subclass of the field's type that its prefab holds there (from the Player).</summary>
+        public static readonly Dictionary<string, Type> PrefabFields = new Dictionary<string, Type>();
+
+        /// <summary>"DeclaringType.field" -> how many items its prefab holds in that array (from the Player); each is a placeholder named field + index.</summary>
+        public static readonly Dictionary<string, int> PrefabArrays = new Dictionary<string, int>();
+
+        /// <summary>"DeclaringType.field" whose placeholder its prefab keeps inside a container of its own, named field + "Group" (from the Player).</summary>
+        public static readonly HashSet<string> PrefabWrapped = new HashSet<string>();
+
+        /// <summary>Type -> builds what its prefab holds beyond placeholders (e.g. a list of tabs) on the component before it wakes (from the Player).</summary>
+        public static readonly Dictionary<Type, Action<MonoBehaviour>> PrefabBuilders = new Dictionary<Type, Action<MonoBehaviour>>();
 
         /// <summary>Folder standing for the machine's persistent data path.</summary>
         public static string DataRoot { get; set; }
@@ -276,6 +288,8 @@ namespace UnityEngine
             {
                 mb.awoken = true;
                 FillSerializedFields(mb);
+                if (PrefabBuilders.TryGetValue(mb.GetType(), out Action<MonoBehaviour> build))
+                    build(mb);
                 CallMessage(mb, "Awake");
             }
             if (mb.enabled && !mb.enableSent && mb.gameObject.activeInHierarchy && !mb.destroyed)
@@ -367,14 +381,29 @@ namespace UnityEngine
             foreach (FieldInfo f in SerializedFields(target.GetType()).OrderBy(f => f.Name.TrimStart('_').ToLowerInvariant() != "maincontainer"))
             {
                 Type ft = f.FieldType;
+                if (ft.IsArray && f.GetValue(target) == null && PrefabArrays.TryGetValue(f.DeclaringType.Name + "." + f.Name, out int count))
+                {
+                    Array items = Array.CreateInstance(ft.GetElementType(), count);
+                    for (int i = 0; i < count; i++)
+                        items.SetValue(MakePlaceholder(ft.GetElementType(), f.Name + i, owner, parent), i);
+                    f.SetValue(target, items);
+                    continue;
+                }
                 if (!typeof(Object).IsAssignableFrom(ft))
                 {
                     FillPlainField(target, f, 0);
+                    // a serializable class's own references (a group of a view's controls) get placeholders too
+                    if (IsSerializableClass(ft) && f.GetValue(target) is object inner)
+                        foreach (FieldInfo g in SerializedFields(ft).Where(g => typeof(Object).IsAssignableFrom(g.FieldType) && g.GetValue(inner) == null))
+                            g.SetValue(inner, MakePlaceholder(g.FieldType, g.Name, owner, parent));
                     continue;
                 }
                 if (f.GetValue(target) is Object o && !ReferenceEquals(o, null))
                     continue;
-                Object made = MakePlaceholder(ft, f.Name, owner, parent);
+                Transform at = parent;
+                if (PrefabWrapped.Contains(f.DeclaringType.Name + "." + f.Name) && owner != null)
+                    (at = new GameObject(f.Name + "Group").transform).SetParent(parent, false);
+                Object made = MakePlaceholder(PrefabFields.TryGetValue(f.DeclaringType.Name + "." + f.Name, out Type pt) ? pt : ft, f.Name, owner, at);
                 if (made != null)
                     f.SetValue(target, made);
                 if (f.Name.TrimStart('_').ToLowerInvariant() == "maincontainer" && made != null)

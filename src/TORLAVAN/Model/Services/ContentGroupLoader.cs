@@ -4,13 +4,14 @@ using System.Collections.Generic;
 using System.Linq;
 using TORLAVAN.Model.Data;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace TORLAVAN.Model.Services
 {
 	/// <summary>
 	/// Loads the asset bundles of one content group from the local store through
-	/// AssetBundleService: first its bundles, then the bundle of its scene. The scene itself is
-	/// opened by the view that shows it.
+	/// AssetBundleService: first its bundles, then the bundle of its scene, then its scene (added to
+	/// the open ones). Unload closes the scene again.
 	/// </summary>
 	public class ContentGroupLoader
 	{
@@ -40,6 +41,7 @@ namespace TORLAVAN.Model.Services
 			}
 		}
 
+		Scene _scene;
 		List<string> _bundles = new List<string>();
 		List<AssetBundleLoader> _stageLoaders = new List<AssetBundleLoader>();
 
@@ -62,10 +64,18 @@ namespace TORLAVAN.Model.Services
 			state = ContentLoaderState.LoadingBundlesAndData;
 			yield return LoadBundles(names);
 
-			if (error == null && sceneBundle != null && ContentDownloadProxy.instance.HasAsset(sceneBundle))
+			if (error == null && !string.IsNullOrEmpty(content.scene))
 			{
 				state = ContentLoaderState.LoadingScene;
-				yield return LoadBundles(new List<string> { sceneBundle });
+				if (sceneBundle != null && ContentDownloadProxy.instance.HasAsset(sceneBundle))
+				{
+					yield return LoadBundles(new List<string> { sceneBundle });
+				}
+				if (error == null)
+				{
+					yield return SceneManager.LoadSceneAsync(content.scene, LoadSceneMode.Additive);
+					_scene = SceneManager.GetSceneByName(content.scene);
+				}
 			}
 
 			state = ContentLoaderState.Done;
@@ -99,10 +109,15 @@ namespace TORLAVAN.Model.Services
 		}
 
 		/// <summary>
-		/// Releases every bundle this loader loaded, destroying the assets loaded from them.
+		/// Closes the scene this loader opened and releases every bundle it loaded, destroying the
+		/// assets loaded from them.
 		/// </summary>
 		public void Unload()
 		{
+			if (_scene.isLoaded)
+			{
+				SceneManager.UnloadSceneAsync(_scene);
+			}
 			foreach (string name in _bundles)
 			{
 				AssetBundleService.UnloadAssetBundle(name, true, true);

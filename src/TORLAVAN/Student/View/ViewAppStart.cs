@@ -417,7 +417,7 @@ namespace TORLAVAN.Student.View {
 			if (thisVersion < minAppVersion)
 			{
 				Debug.LogWarning("required new version available: " + thisVersion + " " + curAppVersion + "");
-				OpenOverlay<UpgradeScreen>(true);
+				OpenOverlay<UpgradeScreen>(new object[] { 1, "", "", "" });
 				while (true)
 					yield return null;
 			}
@@ -425,7 +425,7 @@ namespace TORLAVAN.Student.View {
 			if (thisVersion < curAppVersion)
 			{
 				Debug.LogWarning("new version available: " + thisVersion + " " + curAppVersion + "");
-				OpenOverlay<UpgradeScreen>(false);
+				OpenOverlay<UpgradeScreen>(new object[] { 0, "", "", "" });
 				while (!UpgradeScreen.UpgradeScreenWasShown)
 					yield return null;
 			}
