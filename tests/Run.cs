@@ -23,12 +23,13 @@ public sealed class Run : System.IDisposable
         typeof(UpgradeScreen).GetProperty("UpgradeScreenWasShown").SetValue(null, false);
         Application.logMessageReceived += Record;
         Player = Player.Start(DataRoot, withBackend);
+        // nor the avatar snapshot cache path that a static constructor took from an earlier run (perhaps while it quit)
+        typeof(TORLAVAN.Student.View.Components.AvatarSnapshotCreator).GetField("localPath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, Path.Combine(DataRoot, "AvatarSnapshotCache"));
     }
 
     void Record(string condition, string stack, LogType type)
     {
         Log.Add(type + " " + condition);
-        if (condition.Contains("AvatarSnapshotCreator ctor")) File.AppendAllText("/tmp/signin-dbg2.txt", System.Environment.StackTrace + "\n=====\n");
     }
 
     public bool Until(System.Func<bool> condition, float seconds = 30f)

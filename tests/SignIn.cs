@@ -64,9 +64,7 @@ public class SignIn
             Assert.Contains("_textTitle: Class 2B", run.Player.Execute("show"));
             foreach (string button in new[] { "buttonSelect", "_buttonStudentPractice", "playAsTeacherButton", "noChildLockButton" })
                 run.Player.Execute("click " + button);
-            bool ok = run.Until(() => run.Location == "ViewUnits");
-            if (!ok) File.WriteAllText("/tmp/signin-dbg.txt", run.Player.Execute("show") + "\n----\n" + string.Join("\n", run.Log));
-            Assert.True(ok);
+            Assert.True(run.Until(() => run.Location == "ViewUnits"));
             run.Player.Execute("click _buttonSettings");
             run.Player.Execute("click _buttonLogout");
             Assert.True(run.Until(() => run.Location == "ViewClassMenu"));
