@@ -5,6 +5,7 @@
 //   show               prints the open views with their texts, buttons, toggles and input fields
 //   click NAME         presses a button or toggle (or an IMGUI control with that text, or submits an open page's form through its button NAME)
 //   type NAME TEXT     fills an input field and ends editing (or, with none of that name, a field of an open page's form)
+//   tap NAME           taps the scene object NAME (its collider) where a camera of its scene shows it
 //   wait SECONDS       lets the frames run (for piped input)
 //   page FUNCTION JSON the open page calls the function the code registered with it (e.g. Unity.call) with the JSON
 //                      arguments (an array: its items); `show` lists the calls the code made into the page
@@ -38,6 +39,7 @@ public class Player
             Root("UnityOverlay", typeof(UnityOverlay)),
             // Nothing looks this one up: the scene holds it, and no code opens it (ToggleVisibility is false).
             Root("DebugMenu", typeof(utils.GameDebugMenuService)),
+            Root("UserAudio", typeof(InitializeUserAudioSetting)),
         },
         ["SceneUMA"] = new[]
         {
@@ -45,8 +47,44 @@ public class Player
             Root("UMASlots", typeof(TORLAVAN.UMA.UMASlotLibrary)),
             Root("UMAOverlays", typeof(TORLAVAN.UMA.UMAOverlayLibrary)),
         },
+        ["SceneUnits"] = new[] { Root("CameraUnits", typeof(Camera)), Root("ContainerCamera") },
+        ["SceneCharacterIntro"] = new[]
+        {
+            Root("FirstPlaySequence", typeof(Animation)), Root("FirstPlaySequence/Jet", typeof(BoxCollider), typeof(TORLAVAN.UMA.UMACharacterController)),
+            Root("FirstPlaySequence/Masie", typeof(BoxCollider), typeof(TORLAVAN.UMA.UMACharacterController)),
+            Root("FirstPlaySequence/Player", typeof(TORLAVAN.UMA.UMACharacterController)), Root("FirstPlaySequence/ChangedParticles", typeof(ParticleSystem)),
+            Root("CameraFirstPlaySequence", typeof(Camera)), Root("AnimationTriggers", typeof(TORLAVAN.View.Student.AnimationTriggersFirstPlaySequence)),
+        },
+        // An island: its characters, path (built by LessonStructure's builder), finish, camera and audio; the controller wired to them.
+        ["SceneIsland1"] = new[]
+        {
+            Root("Player", typeof(TORLAVAN.Islands.PlayerController)), Root("Player/Avatar", typeof(TORLAVAN.UMA.UMACharacterController)),
+            Root("Guide", typeof(TORLAVAN.Islands.GuideController)), Root("Guide/Avatar", typeof(TORLAVAN.UMA.UMACharacterController)),
+            Root("LessonStructure", typeof(TORLAVAN.Islands.LessonStructure)), Root("Finish", typeof(FinishIslandScript)),
+            Root("CameraController", typeof(TORLAVAN.Islands.IslandCameraController)), Root("IslandAudio", typeof(TORLAVAN.Islands.IslandAudioController)),
+            Root("IslandScene", typeof(TORLAVAN.Islands.IslandSceneController)),
+        },
         ["SceneActivityRCFSet"] = new[] { Root("RCFActivitySet", typeof(TORLAVAN.IXVALIN.RCFActivitySetController)) },
         ["SceneOverlayResults"] = new[] { Root("ResultsGuide", typeof(TORLAVAN.UMA.UMACharacterController)), Root("CameraCharacter", typeof(Camera)) },
+    };
+
+    /// <summary>"Scene/Object path" -> where the scene places the object (the guides of the character intro side by side before its camera).</summary>
+    static readonly Dictionary<string, Vector3> positions = new Dictionary<string, Vector3>
+    {
+        ["SceneCharacterIntro/FirstPlaySequence/Jet"] = new Vector3(-1f, 0f, 0f), ["SceneCharacterIntro/FirstPlaySequence/Masie"] = new Vector3(1f, 0f, 0f),
+        ["SceneCharacterIntro/CameraFirstPlaySequence"] = new Vector3(0f, 0f, -8f),
+    };
+
+    /// <summary>Animation clip -> what it does when played (the character intro's second camera part brings in the guides).</summary>
+    static readonly Dictionary<string, Action<Animation>> clips = new Dictionary<string, Action<Animation>>
+    {
+        ["AnimCameraPart2"] = a => { a.transform.Find("Jet").gameObject.SetActive(true); a.transform.Find("Masie").gameObject.SetActive(true); },
+    };
+
+    /// <summary>"Type.field" -> the Resources path of the asset held there (the proxy's scenes are the ones it loads itself when unset).</summary>
+    static readonly Dictionary<string, string> assets = new Dictionary<string, string>
+    {
+        ["StudentModuleProxy._sceneCharacterIntro"] = "SceneCharacterIntro", ["StudentModuleProxy._sceneUnits"] = "SceneUnits",
     };
 
     /// <summary>"Type.field" -> the subclass of the field's type that the prefab holds there.</summary>
@@ -56,14 +94,16 @@ public class Player
         ["BrowserManager.browserPrefab"] = typeof(TORLAVAN.IXVALIN.BrowserSprite),
         ["TeacherTimer.addSecondButton"] = typeof(TeacherTimerButton), ["TeacherTimer.addMinuteButton"] = typeof(TeacherTimerButton),
         ["TeacherTimer.removeSecondButton"] = typeof(TeacherTimerButton), ["TeacherTimer.removeMinuteButton"] = typeof(TeacherTimerButton),
+        ["TeamPlayerCardContainer.graphic"] = typeof(Image),
     };
 
-    /// <summary>"Type.field" -> how many items the prefab holds in that array (the error popup's layouts for 1, 2 and 3 buttons, a medal per Medal, a book's 4 page buttons, two texts a digit).</summary>
+    /// <summary>"Type.field" -> how many items the prefab holds in that array (the error popup's layouts for 1, 2 and 3 buttons, a medal per Medal, a book's 4 page buttons, two texts a digit, a unit row's button, footstep clips).</summary>
     static readonly Dictionary<string, int> arrays = new Dictionary<string, int>
     {
         ["ErrorUI.buttonUIs"] = 3, ["ErrorButtonUI.buttons"] = 3, ["ErrorButtonUI.buttonTexts"] = 3,
-        ["OverlayResults._spriteMedals"] = 6,
+        ["OverlayResults._spriteMedals"] = 6, ["OverlayLoadActivityTeacher.icons"] = 3, ["PlayerCard.FullNameText"] = 1,
         ["OverlayBookSpreadView.PageButtons"] = 4, ["TimerDigits.minuteDigits"] = 2, ["TimerDigits.secondDigits"] = 2,
+        ["ComponentLessonPlanUnit.mainButtons"] = 1, ["PlayerController._footStepsGrass"] = 1, ["PlayerController._footStepsWood"] = 1,
         ["TeacherTimer.timerTextMin10"] = 2, ["TeacherTimer.timerTextMin"] = 2, ["TeacherTimer.timerTextSec10"] = 2, ["TeacherTimer.timerTextSec"] = 2,
     };
 
@@ -73,7 +113,49 @@ public class Player
     /// <summary>Type -> builds the content its prefab holds beyond placeholders.</summary>
     static readonly Dictionary<Type, Action<MonoBehaviour>> builders = new Dictionary<Type, Action<MonoBehaviour>>
     {
-        [typeof(TORLAVAN.Student.View.OverlayStudentSettings)] = v => Tabs(v, ("Toggle_Settings", null), ("Toggle_Join_Class", typeof(JoinClassUI)), ("Toggle_My_Courses", typeof(ActivateCourseUI))),
+        // The island's path: a lesson node ahead of the player, then the finish flag.
+        [typeof(TORLAVAN.Islands.LessonStructure)] = l => typeof(TORLAVAN.Islands.LessonStructure).GetField("components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(l,
+            new List<LessonStructureComponent> { Part<TORLAVAN.Islands.LessonNode>(l, "LessonNode1", new Vector3(0f, 0f, 12f)), Part<TORLAVAN.Islands.FinishFlagController>(l, "FinishFlag", new Vector3(0f, 0f, 24f)) }),
+        // A scene's avatar holds no recipe of its own: the code loads one.
+        [typeof(TORLAVAN.UMA.UMACharacterController)] = c => ((TORLAVAN.UMA.UMACharacterController)c).recipe = null,
+        // SceneUMA's libraries list the slot and overlay assets under Resources UMA/Slots and UMA/Overlays.
+        [typeof(TORLAVAN.UMA.UMASlotLibrary)] = l => ((TORLAVAN.UMA.UMASlotLibrary)l).slotAssets.AddRange(Resources.LoadAll<UMA.SlotData>("UMA/Slots").Select(a => new TORLAVAN.UMA.UMAAssetDependency(a.slotName, a.name, "Assets/Resources/UMA/Slots/" + a.name + ".asset"))),
+        [typeof(TORLAVAN.UMA.UMAOverlayLibrary)] = l => ((TORLAVAN.UMA.UMAOverlayLibrary)l).overlayAssets.AddRange(Resources.LoadAll<UMA.OverlayData>("UMA/Overlays").Select(a => new TORLAVAN.UMA.UMAAssetDependency(a.overlayName, a.name, "Assets/Resources/UMA/Overlays/" + a.name + ".asset"))),
+        // a filter button is its own toggle; the filter overlay's first one, "All", has no filter type
+        [typeof(TORLAVAN.Classroom.View.Components.FilterButton)] = v => v.GetType().GetField("toggle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(v, v.GetComponents<Toggle>().FirstOrDefault() ?? v.gameObject.AddComponent<Toggle>()),
+        [typeof(TORLAVAN.Classroom.View.OverlayActivityFilter)] = v =>
+        {
+            GameObject all = new GameObject("All");
+            all.transform.SetParent(v.transform.Find("filterButtonParent"), false);
+            all.AddComponent<Text>().text = "All";
+            all.AddComponent<Image>();
+            all.AddComponent<ContentSizeFitter>();
+            ((List<TORLAVAN.Classroom.View.Components.FilterButton>)v.GetType().GetField("filterButtons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(v)).Add(all.AddComponent<TORLAVAN.Classroom.View.Components.FilterButton>());
+        },
+        [typeof(TORLAVAN.Classroom.View.OverlayControlbar)] = ControlBar, [typeof(TORLAVAN.Classroom.View.OverlayControlbarStudent)] = ControlBar,
+        [typeof(TORLAVAN.Classroom.View.OverlayStudentManagement)] = StudentManagement, [typeof(TeamConfigurationsHandler)] = Teams,
+        // A unit's progress panel: ten lesson nodes, each holding its ring in its first child's first child.
+        [typeof(TORLAVAN.Student.View.Components.UnitPanel)] = p => ((List<Product_Student.ProgressNodeIcon>)p.GetType().GetField("lessonIcons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(p)).AddRange(Enumerable.Range(0, 10).Select(i =>
+        {
+            GameObject icon = new GameObject("lessonIcon" + i), hexagon = new GameObject("hexagon");
+            icon.transform.SetParent(p.transform, false);
+            hexagon.transform.SetParent(icon.transform, false);
+            new GameObject("ring").transform.SetParent(hexagon.transform, false);
+            return icon.AddComponent<Product_Student.ProgressNodeIcon>();
+        })),
+        [typeof(TORLAVAN.Student.View.OverlayStudentSettings)] = v =>
+        {
+            Tabs(v, ("Toggle_Settings", typeof(TORLAVAN.Student.View.AudioSettings)), ("Toggle_Join_Class", typeof(JoinClassUI)), ("Toggle_My_Courses", typeof(ActivateCourseUI)), ("Toggle_Progress", typeof(TORLAVAN.Student.View.Components.StudentProgressPane)));
+            v.transform.Find("Toggle_SettingsPanel").gameObject.AddComponent<TORLAVAN.Student.View.ResolutionSettingsTab>();
+        },
+        // The teacher settings' option groups: each group's button is named after its group (BeforeLastName, FullScreenToggle, ...).
+        // The USB wizard's number of installs is typed into an input field that shows its text in numberOfInstallsInput.
+        [typeof(TORLAVAN.Teacher.View.Dashboard.OverlayUSBSelection)] = v =>
+        {
+            var shown = (Text)v.GetType().GetField("numberOfInstallsInput", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(v);
+            shown.gameObject.AddComponent<InputField>().onValueChanged.AddListener(s => shown.text = s);
+        },
+        [typeof(TORLAVAN.Teacher.View.Dashboard.ViewSettings)] = v => Array.ForEach(v.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), f => { if (f.FieldType.GetField("Button")?.GetValue(f.GetValue(v)) is Button b) b.name = f.Name; }),
     };
 
     /// <summary>Fills the view's toggleSet: for each tab a toggle named after it and the panel it shows, holding the tab's component.</summary>
@@ -95,6 +177,101 @@ public class Player
         }
     }
 
+    /// <summary>
+    /// The control bar's prefab: its controls sit in one panel (drawing mode hides and shows the bar's children), with a
+    /// tool button (named tool + ToolMenu, in a container of its own) per tool.
+    /// </summary>
+    static void ControlBar(MonoBehaviour bar)
+    {
+        const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        Transform panel = new GameObject("bar").transform;
+        foreach (Transform child in bar.transform.Cast<Transform>().ToList())
+            child.SetParent(panel, false);
+        panel.SetParent(bar.transform, false);
+        var tools = Enum.GetValues(typeof(TORLAVAN.Classroom.View.OverlayControlbar.ToolButton.ToolMenu)).Cast<object>().Select(target =>
+        {
+            var tool = new TORLAVAN.Classroom.View.OverlayControlbar.ToolButton();
+            GameObject button = new GameObject("tool" + target), group = new GameObject("tool" + target + "Group");
+            group.transform.SetParent(panel, false);
+            button.transform.SetParent(group.transform, false);
+            typeof(TORLAVAN.Classroom.View.OverlayControlbar.ToolButton).GetField("button", field).SetValue(tool, button.AddComponent<Button>());
+            typeof(TORLAVAN.Classroom.View.OverlayControlbar.ToolButton).GetField("target", field).SetValue(tool, target);
+            return tool;
+        }).ToArray();
+        typeof(TORLAVAN.Classroom.View.OverlayControlbar).GetField("toolButtons", field).SetValue(bar, tools);
+    }
+
+    /// <summary>A part of an island's path: a child of the structure at the given place, with a collider.</summary>
+    static T Part<T>(MonoBehaviour structure, string name, Vector3 at) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(structure.transform, false);
+        go.transform.localPosition = at;
+        go.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>Resources prefab -> what it holds (a point of interest sits on a child of its prefab).</summary>
+    static readonly Dictionary<string, Action<GameObject>> prefabContent = new Dictionary<string, Action<GameObject>>
+    {
+        ["POI"] = go => { GameObject point = new GameObject("Point"); point.transform.SetParent(go.transform, false); point.AddComponent<PointOfInterest>(); },
+    };
+
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    static void Set(object target, string name, object value)
+    {
+        target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+    }
+
+    /// <summary>The rewards overlay's prefab: a canvas with a tab per screen (its button switches to it, an image marks it).</summary>
+    static void StudentManagement(MonoBehaviour view)
+    {
+        view.gameObject.AddComponent<Canvas>();
+        view.gameObject.AddComponent<CanvasScaler>();
+        var field = view.GetType().GetField("buttons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Type[] screens = { typeof(TORLAVAN.Classroom.View.Components.ScreenRegister), typeof(TORLAVAN.Classroom.View.Components.ScreenRewards), typeof(TORLAVAN.Classroom.View.Components.ScreenLeaderboard) };
+        Array tabs = Array.CreateInstance(field.FieldType.GetElementType(), screens.Length);
+        for (int i = 0; i < screens.Length; i++)
+        {
+            int at = i;
+            object tab = Activator.CreateInstance(field.FieldType.GetElementType());
+            Button button = Child<Button>(view, "tab" + screens[i].Name.Substring(6));
+            button.onClick.AddListener(() => ((TORLAVAN.Classroom.View.OverlayStudentManagement)view).OnSwitchViewButtonPressed(at));
+            Set(tab, "Button", button);
+            Set(tab, "Toggle", Child<Image>(button, "highlight"));
+            GameObject screen = new GameObject(screens[i].Name);
+            screen.transform.SetParent(view.transform, false);
+            Set(tab, "Element", screen.AddComponent(screens[i]));
+            tabs.SetValue(tab, i);
+        }
+        field.SetValue(view, tabs);
+    }
+
+    /// <summary>The team screen's prefab: toggles for 1 to 4 teams (teams1..teams4); n teams show the first n of 4 containers.</summary>
+    static void Teams(MonoBehaviour handler)
+    {
+        const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var containers = Enumerable.Range(0, 4).Select(i => Child<TORLAVAN.Classroom.View.Components.TeamPlayerCardContainer>(handler, "team" + i)).ToList();
+        ((List<TORLAVAN.Classroom.View.Components.TeamPlayerCardContainer>)typeof(TeamConfigurationsHandler).GetField("allTeamContainers", field).GetValue(handler)).AddRange(containers);
+        for (int n = 1; n <= 4; n++)
+        {
+            object toggle = new TeamConfigurationsHandler.Toggle2TeamsNumber();
+            Set(toggle, "toggle", Child<Toggle>(handler, "teams" + n));
+            Set(toggle, "howManyTeams", n);
+            ((List<TeamConfigurationsHandler.Toggle2TeamsNumber>)typeof(TeamConfigurationsHandler).GetField("howManyTeamsToggles", field).GetValue(handler)).Add((TeamConfigurationsHandler.Toggle2TeamsNumber)toggle);
+            var list = new TeamConfigurationsHandler.Teams2Containers();
+            Set(list, "howManyTeams", n);
+            list.TeamContainers.AddRange(containers.Take(n));
+            ((List<TeamConfigurationsHandler.Teams2Containers>)typeof(TeamConfigurationsHandler).GetField("teamContainerLists", field).GetValue(handler)).Add(list);
+        }
+    }
+
     static KeyValuePair<string, Type[]> Root(string name, params Type[] components)
     {
         return new KeyValuePair<string, Type[]>(name, components);
@@ -110,6 +287,14 @@ public class Player
         Engine.SceneTable.Clear();
         foreach (var scene in scenes)
             Engine.SceneTable[scene.Key] = scene.Value.ToList();
+        foreach (var asset in assets)
+            Engine.PrefabAssets[asset.Key] = asset.Value;
+        foreach (var content in prefabContent)
+            Resources.PrefabContent[content.Key] = content.Value;
+        foreach (var clip in clips)
+            Animation.ClipContent[clip.Key] = clip.Value;
+        foreach (var position in positions)
+            Engine.ScenePositions[position.Key] = position.Value;
         foreach (var prefab in prefabs)
             Engine.PrefabFields[prefab.Key] = prefab.Value;
         foreach (var array in arrays)
@@ -187,6 +372,8 @@ public class Player
                 return true;
             case "click" when parts.Length > 1:
                 return Click(line.Trim().Substring(6).Trim(), waited, out output);
+            case "tap" when parts.Length > 1:
+                return Tap(parts[1], waited, out output);
             case "type" when parts.Length > 2:
                 return Type(parts[1], parts[2], waited, out output);
             case "page" when parts.Length > 2:
@@ -251,6 +438,8 @@ public class Player
                     sb.AppendLine("  [button " + go.name + "]" + Label(go) + (b.interactable ? "" : " (disabled)"));
                 else if (Get<Toggle>(go) is Toggle tg)
                     sb.AppendLine("  [toggle " + go.name + " " + (tg.isOn ? "on" : "off") + "]" + Label(go));
+                else if (Get<Slider>(go) is Slider sl)
+                    sb.AppendLine("  [slider " + go.name + " " + sl.value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "]");
                 else if (Get<InputField>(go) is InputField input)
                     sb.AppendLine("  [input " + go.name + ": " + input.text + "]");
                 else if (Get<Text>(go) is Text text && !string.IsNullOrEmpty(text.text) && !go.GetComponentsInParent<Button>().Any())
@@ -313,12 +502,43 @@ public class Player
         return true;
     }
 
+    bool tapping;
+
+    /// <summary>Presses the mouse where a camera of NAME's scene sees the centre of NAME's collider; releases it on the next frame.</summary>
+    bool Tap(string name, float waited, out string output)
+    {
+        output = "";
+        if (tapping)
+        {
+            Input.SetMouseButton(0, false);
+            return !(tapping = false);
+        }
+        Collider collider = GameObject.Find(name)?.GetComponents<Collider>().FirstOrDefault();
+        if (collider == null)
+        {
+            output = waited < CommandTimeout ? "" : "not found: " + name + "\n";
+            return waited >= CommandTimeout;
+        }
+        Vector3 centre = collider.transform.TransformPoint((collider as BoxCollider)?.center ?? Vector3.zero);
+        Camera camera = Camera.allCameras.FirstOrDefault(c => c.gameObject.scene == collider.gameObject.scene && c.WorldToViewportPoint(centre) is Vector3 v && v.z > 0 && v.x >= 0 && v.x <= 1 && v.y >= 0 && v.y <= 1);
+        if (camera == null)
+        {
+            output = "not in view: " + name + "\n";
+            return true;
+        }
+        Input.SetMousePosition(camera.WorldToScreenPoint(centre));
+        Input.SetMouseButton(0, true);
+        return !(tapping = true);
+    }
+
     bool Type(string name, string text, float waited, out string output)
     {
         output = "";
         GameObject go = FindActive(name);
         InputField input = go == null ? null : Get<InputField>(go);
-        if (input == null)
+        if (go != null && Get<Slider>(go) is Slider slider)
+            slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+        else if (input == null)
         {
             if (OpenPages().Any(p => p.FillField(name, text)))
                 return true;
@@ -327,8 +547,11 @@ public class Player
             output = "not found: " + name + "\n";
             return true;
         }
-        input.text = text;
-        input.DeactivateInputField();
+        else
+        {
+            input.text = text;
+            input.DeactivateInputField();
+        }
         return true;
     }
 

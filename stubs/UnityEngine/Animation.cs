@@ -36,10 +36,13 @@ namespace UnityEngine
             return entered && Animator.StringToHash(name) == shortNameHash;
         }
 
-        /// <summary>Tags come from the controller, which is missing: every state is untagged.</summary>
+        /// <summary>
+        /// Tags come from the controller, which is missing: every state is untagged, but blank states play through at
+        /// once, so the machine is always back in its resting state, which the project's controllers tag "Idle".
+        /// </summary>
         public bool IsTag(string tag)
         {
-            return tag == "";
+            return tag == "" || tag == "Idle";
         }
     }
 
@@ -161,8 +164,13 @@ namespace UnityEngine
             return this[name].clip;
         }
 
+        /// <summary>Clip name -> what the clip does to its object's hierarchy when played (from the Player: clips are engine content).</summary>
+        public static readonly Dictionary<string, Action<Animation>> ClipContent = new Dictionary<string, Action<Animation>>();
+
         public bool Play()
         {
+            if (clip != null && ClipContent.TryGetValue(clip.name, out Action<Animation> content))
+                content(this);
             return clip != null;
         }
 

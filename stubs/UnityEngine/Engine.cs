@@ -27,13 +27,21 @@ namespace UnityEngine
         static readonly ConcurrentQueue<Action> mainThreadQueue = new ConcurrentQueue<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static int cloning;
+        static List<GameObject> populating;
+        static readonly HashSet<MonoBehaviour> deserialized = new HashSet<MonoBehaviour>();
         static bool inFrame;
 
         /// <summary>Scene name -> root objects (name, component types) that a loaded scene holds.</summary>
         public static readonly Dictionary<string, List<KeyValuePair<string, Type[]>>> SceneTable = new Dictionary<string, List<KeyValuePair<string, Type[]>>>();
 
+        /// <summary>"Scene/Object path" -> where the scene places that object (from the Player); others stand at the origin.</summary>
+        public static readonly Dictionary<string, Vector3> ScenePositions = new Dictionary<string, Vector3>();
+
         /// <summary>"DeclaringType.field" -> the subclass of the field's type that its prefab holds there (from the Player).</summary>
         public static readonly Dictionary<string, Type> PrefabFields = new Dictionary<string, Type>();
+
+        /// <summary>"DeclaringType.field" -> the Resources path of the asset that its prefab references there (from the Player).</summary>
+        public static readonly Dictionary<string, string> PrefabAssets = new Dictionary<string, string>();
 
         /// <summary>"DeclaringType.field" -> how many items its prefab holds in that array (from the Player); each is a placeholder named field + index.</summary>
         public static readonly Dictionary<string, int> PrefabArrays = new Dictionary<string, int>();
@@ -65,6 +73,7 @@ namespace UnityEngine
         {
             objects.Clear();
             behaviours.Clear();
+            deserialized.Clear();
             coroutines.Clear();
             invokes.Clear();
             pendingDestroy.Clear();
@@ -91,20 +100,48 @@ namespace UnityEngine
                 return made;
             Scene previous = ActiveSceneForNewObjects;
             ActiveSceneForNewObjects = scene;
+            populating = made;
             try
             {
-                foreach (var root in roots)
+                cloning++;
+                try
                 {
-                    GameObject go = new GameObject(root.Key);
-                    go.isPlaceholder = true;
-                    foreach (Type t in root.Value)
-                        go.AddComponent(t);
-                    made.Add(go);
+                    foreach (var root in roots)
+                    {
+                        // "Parent/Child": a child of the object made before it under the name Parent
+                        int slash = root.Key.LastIndexOf('/');
+                        GameObject go = new GameObject(root.Key.Substring(slash + 1));
+                        go.isPlaceholder = true;
+                        if (slash > 0)
+                        {
+                            string[] path = root.Key.Substring(0, slash).Split(new[] { '/' }, 2);
+                            Transform p = made.Last(m => m.name == path[0]).transform;
+                            go.transform.SetParent(path.Length > 1 ? p.Find(path[1]) : p, false);
+                        }
+                        if (ScenePositions.TryGetValue(scene.name + "/" + root.Key, out Vector3 at))
+                            go.transform.localPosition = at;
+                        foreach (Type t in root.Value)
+                            go.AddComponent(t);
+                        made.Add(go);
+                    }
+                    // every object of the scene is read before the first Awake
+                    foreach (MonoBehaviour mb in made.SelectMany(m => m.GetComponents<MonoBehaviour>()).ToList())
+                    {
+                        Deserialize(mb);
+                        deserialized.Add(mb);
+                    }
                 }
+                finally
+                {
+                    cloning--;
+                }
+                foreach (GameObject go in made.Where(m => m.transform.parent == null))
+                    HierarchyActiveChanged(go, true);
             }
             finally
             {
                 ActiveSceneForNewObjects = previous;
+                populating = null;
             }
             return made;
         }
@@ -280,6 +317,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>What Unity reads from the scene or prefab: the serialized fields, and what the Player builds.</summary>
+        static void Deserialize(MonoBehaviour mb)
+        {
+            FillSerializedFields(mb);
+            if (PrefabBuilders.TryGetValue(mb.GetType(), out Action<MonoBehaviour> build))
+                build(mb);
+        }
+
         static void Wake(MonoBehaviour mb)
         {
             if (mb.destroyed)
@@ -287,9 +332,8 @@ namespace UnityEngine
             if (!mb.awoken)
             {
                 mb.awoken = true;
-                FillSerializedFields(mb);
-                if (PrefabBuilders.TryGetValue(mb.GetType(), out Action<MonoBehaviour> build))
-                    build(mb);
+                if (!deserialized.Remove(mb))
+                    Deserialize(mb);
                 CallMessage(mb, "Awake");
             }
             if (mb.enabled && !mb.enableSent && mb.gameObject.activeInHierarchy && !mb.destroyed)
@@ -403,7 +447,8 @@ namespace UnityEngine
                 Transform at = parent;
                 if (PrefabWrapped.Contains(f.DeclaringType.Name + "." + f.Name) && owner != null)
                     (at = new GameObject(f.Name + "Group").transform).SetParent(parent, false);
-                Object made = MakePlaceholder(PrefabFields.TryGetValue(f.DeclaringType.Name + "." + f.Name, out Type pt) ? pt : ft, f.Name, owner, at);
+                Object made = PrefabAssets.TryGetValue(f.DeclaringType.Name + "." + f.Name, out string asset) ? Resources.Load(asset, ft)
+                    : MakePlaceholder(PrefabFields.TryGetValue(f.DeclaringType.Name + "." + f.Name, out Type pt) ? pt : ft, f.Name, owner, at);
                 if (made != null)
                     f.SetValue(target, made);
                 if (f.Name.TrimStart('_').ToLowerInvariant() == "maincontainer" && made != null)
@@ -437,9 +482,10 @@ namespace UnityEngine
         {
             // A reference to one of the project's own components that the object or one above it
             // holds (a panel's link back to its view) is that component, not a new copy of it.
+            // So is one that the scene being loaded holds (a scene wires its objects to each other).
             if (owner != null && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Engine).Assembly)
-                for (Transform t = owner.transform; t != null; t = t.parent)
-                    if (t.gameObject.GetComponentNoAdd(type) is Component found)
+                foreach (GameObject g in owner.GetComponentsInParent<Transform>().Select(t => t.gameObject).Concat(populating ?? new List<GameObject>()))
+                    if (g.GetComponentNoAdd(type) is Component found)
                         return found;
             int depth = owner == null ? 0 : owner.placeholderDepth;
             bool asset = IsPrefabName(fieldName);

@@ -1,5 +1,5 @@
 // Stand-in for Unity's physics types: Ray, Plane (real geometry), RaycastHit, layers and
-// colliders that keep their values. Nothing is simulated, so physics raycasts hit nothing.
+// colliders that keep their values; a collider's own Raycast is real geometry. Nothing is simulated, so Physics.Raycast hits nothing.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -89,10 +89,30 @@ namespace UnityEngine
 
     public class Collider : Component
     {
+        /// <summary>Real geometry: the ray against the collider's box (a unit box unless a BoxCollider) in its transform.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default(RaycastHit);
-            return false;
+            Vector3 o = transform.InverseTransformPoint(ray.origin), d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+            BoxCollider box = this as BoxCollider;
+            Vector3 c = box != null ? box.center : Vector3.zero, half = (box != null ? box.size : Vector3.one) * 0.5f;
+            float near = 0f, far = maxDistance;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Mathf.Approximately(d[i], 0f))
+                {
+                    if (Mathf.Abs(o[i] - c[i]) > half[i])
+                        return false;
+                    continue;
+                }
+                float a = (c[i] - half[i] - o[i]) / d[i], b = (c[i] + half[i] - o[i]) / d[i];
+                near = Mathf.Max(near, Mathf.Min(a, b));
+                far = Mathf.Min(far, Mathf.Max(a, b));
+            }
+            if (near > far || !gameObject.activeInHierarchy)
+                return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(near), collider = this };
+            return true;
         }
     }
 

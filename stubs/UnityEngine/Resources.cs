@@ -1,6 +1,6 @@
 // Stand-in for Unity's Resources, reading the folder Engine.ResourcesRoot (src/Resources copied
 // beside the program). Text files load as TextAsset; a ".asset" file is a ScriptableObject kept as
-// JSON whose "m_Script" names its class. Art is missing: a sprite, texture, material, clip or mixer
+// JSON whose "m_Script" names its class (a reference to another asset as its Resources path). Art is missing: a sprite, texture, material, clip or mixer
 // loads as a blank placeholder, and a prefab as a blank GameObject asset.
 using System;
 using System.Collections.Generic;
@@ -63,6 +63,9 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        /// <summary>Resources path -> what the prefab holds under its blank root (from the Player: prefabs are engine content).</summary>
+        public static readonly Dictionary<string, Action<GameObject>> PrefabContent = new Dictionary<string, Action<GameObject>>();
         static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml" };
 
         static string Root
@@ -126,6 +129,9 @@ namespace UnityEngine
                 return null;
             ScriptableObject so = ScriptableObject.CreateInstance(scriptType);
             JsonUtility.FromJsonOverwrite(json.ToString(), so);
+            // a reference to another asset (a prefab) is written as its Resources path
+            foreach (var f in scriptType.GetFields(Engine.AnyInstance).Where(f => typeof(Object).IsAssignableFrom(f.FieldType) && json[f.Name]?.Type == JTokenType.String))
+                f.SetValue(so, Load((string)json[f.Name], f.FieldType));
             so.name = Path.GetFileNameWithoutExtension(file);
             return so;
         }
@@ -160,6 +166,8 @@ namespace UnityEngine
                 GameObject go = new GameObject(n);
                 go.isAsset = true;
                 go.isPlaceholder = true;
+                if (PrefabContent.TryGetValue(path, out Action<GameObject> content))
+                    content(go);
                 return type == typeof(GameObject) ? go : (Object)go.GetComponent(type);
             }
             Object blank = (Object)Activator.CreateInstance(type, true);

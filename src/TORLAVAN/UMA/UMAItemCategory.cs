@@ -5,6 +5,6 @@ namespace TORLAVAN.UMA
 	/// </summary>
 	public enum UMAItemCategory
 	{
-		None, Hair, Hats
+		None, Hair, Hats, Tops, Glasses, Shoes
 	}
 }

@@ -96,6 +96,9 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
+
+        /// <summary>The rect moving its scrollbar along sets it without calling back (Unity updates it quietly).</summary>
+        internal void SetQuietly(float v) { current = Mathf.Clamp01(v); }
     }
 
     public class ScrollRect : UIBehaviour
@@ -126,9 +129,9 @@ namespace UnityEngine.UI
                     return;
                 position = value;
                 if (m_HorizontalScrollbar)
-                    m_HorizontalScrollbar.value = value.x;
+                    m_HorizontalScrollbar.SetQuietly(value.x);
                 if (m_VerticalScrollbar)
-                    m_VerticalScrollbar.value = value.y;
+                    m_VerticalScrollbar.SetQuietly(value.y);
                 onValueChanged.Invoke(value);
             }
         }

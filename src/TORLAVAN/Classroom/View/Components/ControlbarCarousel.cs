@@ -197,11 +197,11 @@ namespace TORLAVAN.Classroom.View.Components
 
             Visible = false;
 
-            // With changeToOffset set, closing jumps by offset from the current activity. An
-            // offset of 0 means no jump.
-            if (changeToOffset && offset != 0)
+            // With changeToOffset set, closing jumps to the browsed filtered index offset. The
+            // current index means no jump.
+            if (changeToOffset && offset != ClassLessonProxy.instance.currentActivityFilteredIndex)
             {
-                ClassLessonProxy.instance.JumpToActivity(ClassLessonProxy.instance.currentActivityFilteredIndex + offset, true);
+                ClassLessonProxy.instance.JumpToActivity(offset, true);
             }
 
             ToggleObjectVisibility(true);
