@@ -21,10 +21,12 @@ public sealed class Run : System.IDisposable
         foreach (string field in new[] { "quitting", "lookup" })
             typeof(TORLAVAN.Model.AbstractProxy).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, field == "quitting" ? false : null);
         typeof(UpgradeScreen).GetProperty("UpgradeScreenWasShown").SetValue(null, false);
+        Screen.SetResolution(1920, 1080, true);
         Application.logMessageReceived += Record;
         Player = Player.Start(DataRoot, withBackend);
         // nor the avatar snapshot cache path that a static constructor took from an earlier run (perhaps while it quit)
         typeof(TORLAVAN.Student.View.Components.AvatarSnapshotCreator).GetField("localPath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, Path.Combine(DataRoot, "AvatarSnapshotCache"));
+        typeof(AvatarStorageHelper).GetField("localPath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, Path.Combine(DataRoot, "AvatarCache"));
     }
 
     void Record(string condition, string stack, LogType type)

@@ -21,7 +21,9 @@ namespace Backend
             {
                 var zip = new MemoryStream();
                 ZipFile.CreateFromDirectory(file[..^4], zip);
-                return new Reply { Type = "application/zip", Body = zip.ToArray() };
+                var z = new Reply { Type = "application/zip", Body = zip.ToArray() };
+                z.Headers.Add(new System.Collections.Generic.KeyValuePair<string, string>("ETag", "\"" + Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(z.Body)) + "\""));
+                return z;
             }
             if (!file.StartsWith(root + Path.DirectorySeparatorChar) || !File.Exists(file))
                 return Error(404, "notfound", "No file " + string.Join("/", c.Seg.Skip(1)));

@@ -2,9 +2,9 @@
 // objects of the first scene (SceneMain) that the code looks up, with `_ViewController` starting at
 // ViewAppStart, starts the backend stand-in on 127.0.0.1 and runs the frame loop. Typed commands on
 // standard input stand in for screen, mouse and keyboard:
-//   show               prints the open views with their texts, buttons, toggles and input fields
-//   click NAME         presses a button or toggle (or an IMGUI control with that text, or submits an open page's form through its button NAME)
-//   type NAME TEXT     fills an input field and ends editing (or, with none of that name, a field of an open page's form)
+//   show               prints the open views with their texts, buttons, toggles, sliders and input fields
+//   click NAME         presses a button or toggle, NAME or PARENT/NAME (or an IMGUI control with that text, or submits an open page's form through its button NAME)
+//   type NAME TEXT     fills an input field and ends editing, or sets a slider to the number TEXT (or, with none of that name, a field of an open page's form)
 //   tap NAME           taps the scene object NAME (its collider) where a camera of its scene shows it
 //   wait SECONDS       lets the frames run (for piped input)
 //   page FUNCTION JSON the open page calls the function the code registered with it (e.g. Unity.call) with the JSON
@@ -85,6 +85,9 @@ public class Player
     static readonly Dictionary<string, string> assets = new Dictionary<string, string>
     {
         ["StudentModuleProxy._sceneCharacterIntro"] = "SceneCharacterIntro", ["StudentModuleProxy._sceneUnits"] = "SceneUnits",
+        // the USB wizard's row prefabs
+        ["OverlayUSBSelection.ComponentUSBButton"] = "Prefabs/ComponentUSB", ["OverlayUSBLevelSelection.LevelButtonComponent"] = "Prefabs/ComponentLevelPlan",
+        ["OverlayUSBPlatformSelection.usbPlatformComponent"] = "Prefabs/ComponentUSBPlatformSelector",
     };
 
     /// <summary>"Type.field" -> the subclass of the field's type that the prefab holds there.</summary>
@@ -92,6 +95,9 @@ public class Player
     {
         ["OverlayOIDCLogin.browser"] = typeof(TORLAVAN.OIDC.OIDCBrowser),
         ["BrowserManager.browserPrefab"] = typeof(TORLAVAN.IXVALIN.BrowserSprite),
+        ["AvatarItemPanel.confirmPopupPrefab"] = typeof(TORLAVAN.Student.View.Components.ConfirmPurchasePopup),
+        ["AvatarItemPanel.notEnoughPopupPrefab"] = typeof(TORLAVAN.Student.View.Components.CannotPurchasePopup),
+        ["AvatarItemPanel.notOnlinePopupPrefab"] = typeof(TORLAVAN.Student.View.Components.CannotPurchasePopup),
         ["TeacherTimer.addSecondButton"] = typeof(TeacherTimerButton), ["TeacherTimer.addMinuteButton"] = typeof(TeacherTimerButton),
         ["TeacherTimer.removeSecondButton"] = typeof(TeacherTimerButton), ["TeacherTimer.removeMinuteButton"] = typeof(TeacherTimerButton),
         ["TeamPlayerCardContainer.graphic"] = typeof(Image),
@@ -107,33 +113,43 @@ public class Player
         ["TeacherTimer.timerTextMin10"] = 2, ["TeacherTimer.timerTextMin"] = 2, ["TeacherTimer.timerTextSec10"] = 2, ["TeacherTimer.timerTextSec"] = 2,
     };
 
-    /// <summary>"Type.field" whose object the prefab keeps in a container of its own (the activity HUD shows and hides its buttons' containers).</summary>
-    static readonly string[] wrapped = new[] { "Pause", "Back", "Next", "Done", "CheckAnswers", "OneByOne", "All", "Replay", "TryAgain" }.Select(b => "ActivityHUDStudent.button" + b).ToArray();
+    /// <summary>"Type.field" whose object the prefab keeps in a container of its own (the activity HUD shows and hides its buttons' containers, the results their make points block).</summary>
+    static readonly string[] wrapped = new[] { "Pause", "Back", "Next", "Done", "CheckAnswers", "OneByOne", "All", "Replay", "TryAgain" }.Select(b => "ActivityHUDStudent.button" + b).Append("OverlayResults._textMakePoints").ToArray();
 
     /// <summary>Type -> builds the content its prefab holds beyond placeholders.</summary>
     static readonly Dictionary<Type, Action<MonoBehaviour>> builders = new Dictionary<Type, Action<MonoBehaviour>>
     {
-        // The island's path: a lesson node ahead of the player, then the finish flag.
-        [typeof(TORLAVAN.Islands.LessonStructure)] = l => typeof(TORLAVAN.Islands.LessonStructure).GetField("components", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(l,
-            new List<LessonStructureComponent> { Part<TORLAVAN.Islands.LessonNode>(l, "LessonNode1", new Vector3(0f, 0f, 12f)), Part<TORLAVAN.Islands.FinishFlagController>(l, "FinishFlag", new Vector3(0f, 0f, 24f)) }),
+        // The island's path: a lesson node ahead of the player, its gate, then the finish flag.
+        [typeof(TORLAVAN.Islands.LessonStructure)] = l => Field(l, "components",
+            new List<LessonStructureComponent> { Part<TORLAVAN.Islands.LessonNode>(l, "LessonNode1", new Vector3(0f, 0f, 12f)), Part<TORLAVAN.Islands.LessonGateController>(l, "LessonGate1", new Vector3(0f, 0f, 18f)), Part<TORLAVAN.Islands.FinishFlagController>(l, "FinishFlag", new Vector3(0f, 0f, 24f)) }),
+        // An activity page holds six activity panels, each in a canvas group.
+        [typeof(TORLAVAN.Student.View.Components.ActivityContainerGrid)] = g => { for (int i = 1; i <= 6; i++) Child(((GameObject)Field(g, "pagePrefab")).transform, "Panel" + i, typeof(CanvasGroup), typeof(TORLAVAN.Student.View.Components.ActivityPanel)); },
+        // The profile's tabs; the avatar editor's item panel, its category toggles, and the skin tone toggles.
+        [typeof(TORLAVAN.Student.View.OverlayProfile)] = v => Tabs(v, ("Toggle_Avatar", typeof(TORLAVAN.Student.View.Components.ContentAvatar)),
+            ("Toggle_Badges", typeof(TORLAVAN.Student.View.Components.ContentBadges)), ("Toggle_Settings", typeof(TORLAVAN.Student.View.Components.ContentSettings))),
+        [typeof(TORLAVAN.Student.View.ViewAvatarEditor)] = v => ((List<TORLAVAN.Student.View.Components.AvatarItemPanel>)Field(v, "itemPanels")).Add(Child<TORLAVAN.Student.View.Components.AvatarItemPanel>(v, "ItemPanel")),
+        [typeof(TORLAVAN.Student.View.Components.AvatarItemPanel)] = p => Toggles(p, "toggle2Tags", "tag", new[] { "Tops", "Hats", "Glasses", "Shoes" }.Select(t => ("Toggle_" + t, (object)Enum.Parse<TORLAVAN.Content.AvatarItemAsset.ItemTag>(t))).ToArray()),
+        [typeof(TORLAVAN.Student.View.Components.SkinToneEditor)] = e => Toggles(e, "toggleSets", "skinTone", Enumerable.Range(1, 3).Select(i => ("Toggle_SkinTone" + i, (object)Resources.Load<TORLAVAN.Content.SkinTone>("UMA/SkinTones/SkinTone" + i))).ToArray()),
         // A scene's avatar holds no recipe of its own: the code loads one.
         [typeof(TORLAVAN.UMA.UMACharacterController)] = c => ((TORLAVAN.UMA.UMACharacterController)c).recipe = null,
         // SceneUMA's libraries list the slot and overlay assets under Resources UMA/Slots and UMA/Overlays.
         [typeof(TORLAVAN.UMA.UMASlotLibrary)] = l => ((TORLAVAN.UMA.UMASlotLibrary)l).slotAssets.AddRange(Resources.LoadAll<UMA.SlotData>("UMA/Slots").Select(a => new TORLAVAN.UMA.UMAAssetDependency(a.slotName, a.name, "Assets/Resources/UMA/Slots/" + a.name + ".asset"))),
         [typeof(TORLAVAN.UMA.UMAOverlayLibrary)] = l => ((TORLAVAN.UMA.UMAOverlayLibrary)l).overlayAssets.AddRange(Resources.LoadAll<UMA.OverlayData>("UMA/Overlays").Select(a => new TORLAVAN.UMA.UMAAssetDependency(a.overlayName, a.name, "Assets/Resources/UMA/Overlays/" + a.name + ".asset"))),
         // a filter button is its own toggle; the filter overlay's first one, "All", has no filter type
-        [typeof(TORLAVAN.Classroom.View.Components.FilterButton)] = v => v.GetType().GetField("toggle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(v, v.GetComponents<Toggle>().FirstOrDefault() ?? v.gameObject.AddComponent<Toggle>()),
+        [typeof(TORLAVAN.Classroom.View.Components.FilterButton)] = v => Field(v, "toggle", v.GetComponents<Toggle>().FirstOrDefault() ?? v.gameObject.AddComponent<Toggle>()),
         [typeof(TORLAVAN.Classroom.View.OverlayActivityFilter)] = v =>
         {
-            GameObject all = new GameObject("All");
-            all.transform.SetParent(v.transform.Find("filterButtonParent"), false);
-            all.AddComponent<Text>().text = "All";
-            all.AddComponent<Image>();
-            all.AddComponent<ContentSizeFitter>();
-            ((List<TORLAVAN.Classroom.View.Components.FilterButton>)v.GetType().GetField("filterButtons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(v)).Add(all.AddComponent<TORLAVAN.Classroom.View.Components.FilterButton>());
+            GameObject all = Child(v.transform.Find("filterButtonParent"), "All", typeof(Image), typeof(ContentSizeFitter), typeof(Text));
+            all.GetComponent<Text>().text = "All";
+            ((List<TORLAVAN.Classroom.View.Components.FilterButton>)Field(v, "filterButtons")).Add(all.AddComponent<TORLAVAN.Classroom.View.Components.FilterButton>());
         },
         [typeof(TORLAVAN.Classroom.View.OverlayControlbar)] = ControlBar, [typeof(TORLAVAN.Classroom.View.OverlayControlbarStudent)] = ControlBar,
         [typeof(TORLAVAN.Classroom.View.OverlayStudentManagement)] = StudentManagement, [typeof(TeamConfigurationsHandler)] = Teams,
+        // A pupil's card starts unselected (its outline hidden); the class select button's label starts at "select class".
+        [typeof(TORLAVAN.Classroom.View.Components.PlayerCard)] = c => ((GameObject)Field(c, "outline")).SetActive(false),
+        [typeof(TORLAVAN.Classroom.View.Components.ScreenRewards)] = r => { foreach (string f in new[] { "selectClassText", "selectClassTextBlue" }) Field(Field(r, f), "_key", "teacherRewardsSelectClass"); },
+        // The units view holds the class rewards' collector, its popup counting up on the view's profile badge.
+        [typeof(TORLAVAN.Student.View.ViewUnits)] = v => Field(Field(Child<TORLAVAN.Student.View.HandleClassroomPoints>(v, "classroomPoints"), "popup"), "profileBadgeContainer", ((Component)Field(v, "_profileContainer")).gameObject),
         // A unit's progress panel: ten lesson nodes, each holding its ring in its first child's first child.
         [typeof(TORLAVAN.Student.View.Components.UnitPanel)] = p => ((List<Product_Student.ProgressNodeIcon>)p.GetType().GetField("lessonIcons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(p)).AddRange(Enumerable.Range(0, 10).Select(i =>
         {
@@ -143,6 +159,14 @@ public class Player
             new GameObject("ring").transform.SetParent(hexagon.transform, false);
             return icon.AddComponent<Product_Student.ProgressNodeIcon>();
         })),
+        // The course carousel: one planet template, planets 10 apart, a next and a previous button.
+        [typeof(TORLAVAN.Student.View.ViewCourseSelect)] = v =>
+        {
+            Field(v, "PlanetTemplates", new List<GameObject> { Resources.Load<GameObject>("Planets/Planet") });
+            Field(v, "PlanetOffset", new Vector3(10f, 0f, 0f));
+            foreach (string b in new[] { "next", "prev" })
+                Field(v, b + "Buttons", new List<Button> { Child<Button>(v, b + "Button") });
+        },
         [typeof(TORLAVAN.Student.View.OverlayStudentSettings)] = v =>
         {
             Tabs(v, ("Toggle_Settings", typeof(TORLAVAN.Student.View.AudioSettings)), ("Toggle_Join_Class", typeof(JoinClassUI)), ("Toggle_My_Courses", typeof(ActivateCourseUI)), ("Toggle_Progress", typeof(TORLAVAN.Student.View.Components.StudentProgressPane)));
@@ -183,29 +207,44 @@ public class Player
     /// </summary>
     static void ControlBar(MonoBehaviour bar)
     {
-        const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
         Transform panel = new GameObject("bar").transform;
         foreach (Transform child in bar.transform.Cast<Transform>().ToList())
             child.SetParent(panel, false);
         panel.SetParent(bar.transform, false);
-        var tools = Enum.GetValues(typeof(TORLAVAN.Classroom.View.OverlayControlbar.ToolButton.ToolMenu)).Cast<object>().Select(target =>
+        Field(bar, "toolButtons", Enum.GetValues(typeof(TORLAVAN.Classroom.View.OverlayControlbar.ToolButton.ToolMenu)).Cast<object>().Select(target =>
         {
             var tool = new TORLAVAN.Classroom.View.OverlayControlbar.ToolButton();
-            GameObject button = new GameObject("tool" + target), group = new GameObject("tool" + target + "Group");
-            group.transform.SetParent(panel, false);
-            button.transform.SetParent(group.transform, false);
-            typeof(TORLAVAN.Classroom.View.OverlayControlbar.ToolButton).GetField("button", field).SetValue(tool, button.AddComponent<Button>());
-            typeof(TORLAVAN.Classroom.View.OverlayControlbar.ToolButton).GetField("target", field).SetValue(tool, target);
+            Field(tool, "button", Child(Child(panel, "tool" + target + "Group").transform, "tool" + target, typeof(Button)).GetComponent<Button>());
+            Field(tool, "target", target);
             return tool;
-        }).ToArray();
-        typeof(TORLAVAN.Classroom.View.OverlayControlbar).GetField("toolButtons", field).SetValue(bar, tools);
+        }).ToArray());
+    }
+
+    /// <summary>Fills a list of toggle pairs (a struct with "toggle" and the named value field): for each, a toggle named as given.</summary>
+    static void Toggles(MonoBehaviour owner, string listField, string valueField, params (string name, object value)[] pairs)
+    {
+        var list = (System.Collections.IList)Field(owner, listField);
+        foreach (var pair in pairs)
+        {
+            object item = Activator.CreateInstance(list.GetType().GetGenericArguments()[0]);
+            Field(item, "toggle", Child<Toggle>(owner, pair.name));
+            Field(item, valueField, pair.value);
+            list.Add(item);
+        }
+    }
+
+    static GameObject Child(Transform parent, string name, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        Array.ForEach(components, c => go.AddComponent(c));
+        return go;
     }
 
     /// <summary>A part of an island's path: a child of the structure at the given place, with a collider.</summary>
     static T Part<T>(MonoBehaviour structure, string name, Vector3 at) where T : Component
     {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(structure.transform, false);
+        GameObject go = Child(structure.transform, name);
         go.transform.localPosition = at;
         go.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
         return go.AddComponent<T>();
@@ -214,19 +253,26 @@ public class Player
     /// <summary>Resources prefab -> what it holds (a point of interest sits on a child of its prefab).</summary>
     static readonly Dictionary<string, Action<GameObject>> prefabContent = new Dictionary<string, Action<GameObject>>
     {
-        ["POI"] = go => { GameObject point = new GameObject("Point"); point.transform.SetParent(go.transform, false); point.AddComponent<PointOfInterest>(); },
+        ["POI"] = go => Child(go.transform, "Point", typeof(PointOfInterest)),
+        // An island's outro holds a finish behaviour where its first part pauses, and one at its end.
+        ["Islands/OutroIsland1"] = go => Array.ForEach(new[] { "pause", "" }, id =>
+        {
+            var finished = ScriptableObject.CreateInstance<AnimatorFinishedComponent>();
+            Field(finished, "identifier", id);
+            go.GetComponent<Animator>().AddBehaviour(finished);
+        }),
     };
 
-    static T Child<T>(Component parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
-    }
+    static T Child<T>(Component parent, string name) where T : Component => Child(parent.transform, name, typeof(T)).GetComponent<T>();
 
-    static void Set(object target, string name, object value)
+    /// <summary>Sets the field, or with no value reads it.</summary>
+    static object Field(object target, string name, object value = null)
     {
-        target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+        var field = target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+        if (value == null)
+            return field.GetValue(target);
+        field.SetValue(target, value);
+        return value;
     }
 
     /// <summary>The rewards overlay's prefab: a canvas with a tab per screen (its button switches to it, an image marks it).</summary>
@@ -234,41 +280,37 @@ public class Player
     {
         view.gameObject.AddComponent<Canvas>();
         view.gameObject.AddComponent<CanvasScaler>();
-        var field = view.GetType().GetField("buttons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         Type[] screens = { typeof(TORLAVAN.Classroom.View.Components.ScreenRegister), typeof(TORLAVAN.Classroom.View.Components.ScreenRewards), typeof(TORLAVAN.Classroom.View.Components.ScreenLeaderboard) };
-        Array tabs = Array.CreateInstance(field.FieldType.GetElementType(), screens.Length);
+        Array tabs = Array.CreateInstance(Field(view, "buttons").GetType().GetElementType(), screens.Length);
         for (int i = 0; i < screens.Length; i++)
         {
             int at = i;
-            object tab = Activator.CreateInstance(field.FieldType.GetElementType());
+            object tab = Activator.CreateInstance(tabs.GetType().GetElementType());
             Button button = Child<Button>(view, "tab" + screens[i].Name.Substring(6));
             button.onClick.AddListener(() => ((TORLAVAN.Classroom.View.OverlayStudentManagement)view).OnSwitchViewButtonPressed(at));
-            Set(tab, "Button", button);
-            Set(tab, "Toggle", Child<Image>(button, "highlight"));
-            GameObject screen = new GameObject(screens[i].Name);
-            screen.transform.SetParent(view.transform, false);
-            Set(tab, "Element", screen.AddComponent(screens[i]));
+            Field(tab, "Button", button);
+            Field(tab, "Toggle", Child<Image>(button, "highlight"));
+            Field(tab, "Element", Child(view.transform, screens[i].Name, screens[i]).GetComponent(screens[i]));
             tabs.SetValue(tab, i);
         }
-        field.SetValue(view, tabs);
+        Field(view, "buttons", tabs);
     }
 
     /// <summary>The team screen's prefab: toggles for 1 to 4 teams (teams1..teams4); n teams show the first n of 4 containers.</summary>
     static void Teams(MonoBehaviour handler)
     {
-        const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
         var containers = Enumerable.Range(0, 4).Select(i => Child<TORLAVAN.Classroom.View.Components.TeamPlayerCardContainer>(handler, "team" + i)).ToList();
-        ((List<TORLAVAN.Classroom.View.Components.TeamPlayerCardContainer>)typeof(TeamConfigurationsHandler).GetField("allTeamContainers", field).GetValue(handler)).AddRange(containers);
+        ((List<TORLAVAN.Classroom.View.Components.TeamPlayerCardContainer>)Field(handler, "allTeamContainers")).AddRange(containers);
         for (int n = 1; n <= 4; n++)
         {
             object toggle = new TeamConfigurationsHandler.Toggle2TeamsNumber();
-            Set(toggle, "toggle", Child<Toggle>(handler, "teams" + n));
-            Set(toggle, "howManyTeams", n);
-            ((List<TeamConfigurationsHandler.Toggle2TeamsNumber>)typeof(TeamConfigurationsHandler).GetField("howManyTeamsToggles", field).GetValue(handler)).Add((TeamConfigurationsHandler.Toggle2TeamsNumber)toggle);
+            Field(toggle, "toggle", Child<Toggle>(handler, "teams" + n));
+            Field(toggle, "howManyTeams", n);
+            ((List<TeamConfigurationsHandler.Toggle2TeamsNumber>)Field(handler, "howManyTeamsToggles")).Add((TeamConfigurationsHandler.Toggle2TeamsNumber)toggle);
             var list = new TeamConfigurationsHandler.Teams2Containers();
-            Set(list, "howManyTeams", n);
+            Field(list, "howManyTeams", n);
             list.TeamContainers.AddRange(containers.Take(n));
-            ((List<TeamConfigurationsHandler.Teams2Containers>)typeof(TeamConfigurationsHandler).GetField("teamContainerLists", field).GetValue(handler)).Add(list);
+            ((List<TeamConfigurationsHandler.Teams2Containers>)Field(handler, "teamContainerLists")).Add(list);
         }
     }
 
@@ -409,12 +451,12 @@ public class Player
         return go.GetComponents<T>().FirstOrDefault();
     }
 
-    /// <summary>Active objects by name, the views last opened first.</summary>
+    /// <summary>Active objects by name (or PARENT/NAME), the views last opened first.</summary>
     static GameObject FindActive(string name)
     {
         foreach (GameObject view in OpenViews().Reverse())
             foreach (Transform t in view.GetComponentsInChildren<Transform>())
-                if (t.gameObject.name == name)
+                if (t.gameObject.name == name || name.Contains('/') && name.EndsWith("/" + t.gameObject.name) && t.parent != null && t.parent.name == name.Split('/')[^2])
                     return t.gameObject;
         return GameObject.Find(name);
     }

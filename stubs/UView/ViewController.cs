@@ -1,6 +1,6 @@
 // Stand-in for uView's ViewController: one location at a time and a stack of overlays. A view that
 // opens is a new GameObject from a blank view prefab (Resources "Views/<type name>") carrying the
-// view's component, under this object; it is then created, shown, and later hidden and destroyed.
+// view's component, under this object's child Views; it is then created, shown, and later hidden and destroyed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +25,18 @@ namespace UView
 
         public AbstractView currentLocation { get; private set; }
         public Type lastLocation { get; private set; }
-        public Transform viewParent { get { return transform; } }
+        Transform views;
+
+        /// <summary>Views open in a child of this object (as under a prefab's canvas, whose root holds the UI camera).</summary>
+        public Transform viewParent
+        {
+            get
+            {
+                if (views == null)
+                    (views = new GameObject("Views").transform).SetParent(transform, false);
+                return views;
+            }
+        }
         public AbstractView[] showingOverlays { get { return overlays.ToArray(); } }
         public int showingOverlaysCount { get { return overlays.Count; } }
 

@@ -55,7 +55,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
-        readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
         AnimatorStateInfo state;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -113,12 +113,15 @@ namespace UnityEngine
         {
             T found = behaviours.OfType<T>().FirstOrDefault();
             if (found == null)
-            {
-                found = ScriptableObject.CreateInstance<T>();
-                behaviours.Add(found);
-                found.OnStateEnter(this, new AnimatorStateInfo { entered = true }, 0);
-            }
+                AddBehaviour(found = ScriptableObject.CreateInstance<T>());
             return found;
+        }
+
+        /// <summary>The stand-in's own surface (a prefab's controller content, from the Player): a behaviour on a blank state, entered at once.</summary>
+        public void AddBehaviour(StateMachineBehaviour behaviour)
+        {
+            behaviours.Add(behaviour);
+            behaviour.OnStateEnter(this, new AnimatorStateInfo { entered = true }, 0);
         }
     }
 

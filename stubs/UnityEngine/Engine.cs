@@ -84,6 +84,7 @@ namespace UnityEngine
             DontDestroyScene = SceneManager.CreateSceneData("DontDestroyOnLoad", -1);
             ActiveSceneForNewObjects = SceneManager.GetActiveScene();
             PlayerPrefs.Reload();
+            Resources.Forget();
         }
 
         /// <summary>Runs an action on the frame loop's thread at the start of the next frame.</summary>
@@ -449,6 +450,8 @@ namespace UnityEngine
                     (at = new GameObject(f.Name + "Group").transform).SetParent(parent, false);
                 Object made = PrefabAssets.TryGetValue(f.DeclaringType.Name + "." + f.Name, out string asset) ? Resources.Load(asset, ft)
                     : MakePlaceholder(PrefabFields.TryGetValue(f.DeclaringType.Name + "." + f.Name, out Type pt) ? pt : ft, f.Name, owner, at);
+                if (made is Component held && ft == typeof(GameObject))
+                    made = held.gameObject;
                 if (made != null)
                     f.SetValue(target, made);
                 if (f.Name.TrimStart('_').ToLowerInvariant() == "maincontainer" && made != null)

@@ -73,6 +73,12 @@ namespace UnityEngine
             get { return Engine.ResourcesRoot ?? Path.Combine(AppContext.BaseDirectory, "Resources"); }
         }
 
+        /// <summary>A new start has loaded nothing yet.</summary>
+        internal static void Forget()
+        {
+            loaded.Clear();
+        }
+
         public static T Load<T>(string path) where T : Object
         {
             return Load(path, typeof(T)) as T;

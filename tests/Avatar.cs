@@ -1,0 +1,165 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using TORLAVAN;
+using TORLAVAN.Model;
+using TORLAVAN.UMA;
+using Xunit;
+
+public class Avatar
+{
+    /// <summary>
+    /// Anna, given the course (and the backend state that seed sets up), signs in and passes the character intro,
+    /// picking Jet: the units view opens.
+    /// </summary>
+    static Run Started(System.Action<Backend.State> seed = null)
+    {
+        Run run = new Run();
+        try
+        {
+            run.Backend.GiveSubscription("anna", "b-navio-l1");
+            seed?.Invoke(run.Backend.State);
+            Assert.True(run.SignIn("anna", "anna-pw"));
+            Assert.True(run.Until(() => run.Shows("[button closePopupButton]"), 60));
+            run.Player.Execute("click closePopupButton");
+            Assert.True(run.Until(() => run.Location == "ViewCharacterIntro"));
+            // The confirm button shows once the intro has played (1.2 s).
+            run.Player.Execute("wait 2");
+            run.Player.Execute("click _buttonConfirm");
+            run.Player.Execute("tap Jet");
+            Assert.True(run.Until(() => run.Location == "ViewUnits" && run.Shows("_textName: Unit 1: Hello")));
+            // The camera brings the unit's island into focus.
+            run.Player.Execute("wait 2");
+            return run;
+        }
+        catch
+        {
+            run.Dispose();
+            throw;
+        }
+    }
+
+    static JObject PlayerData(Run run) => (JObject)run.Backend.State.ProgressOf("u-anna", "cu-navio-l1")["playerData"];
+
+    /// <summary>From the units view: the profile badge, its avatar tab, then the avatar editor with its item categories.</summary>
+    static void OpenEditor(Run run)
+    {
+        run.Player.Execute("click _button");
+        run.Player.Execute("click Toggle_Avatar");
+        run.Player.Execute("wait 0.2");
+        run.Player.Execute("click buttonAvatarEditing");
+        Assert.True(run.Until(() => run.Location == "ViewAvatarEditor" && run.Shows("[toggle Toggle_Hats")));
+    }
+
+    /// <summary>The editor's item category, then its (only) item.</summary>
+    static void Pick(Run run, string category)
+    {
+        run.Player.Execute("click Toggle_" + category);
+        run.Player.Execute("wait 0.1");
+        run.Player.Execute("click _button");
+    }
+
+    [Fact]
+    public void TheGuidePickedInTheCharacterIntroIsSavedWithTheAvatar()
+    {
+        using (Run run = Started())
+        {
+            Assert.Equal(CharacterGuide.Jet, StudentProxy.instance.CurrentStudent.guide);
+            Assert.True(run.Until(() => PlayerData(run) != null));
+            Assert.Equal(((int)CharacterGuide.Jet).ToString(), (string)PlayerData(run)["guide"]);
+            Assert.StartsWith("{_time_:", (string)PlayerData(run)["avatar"][0]);
+        }
+    }
+
+    [Fact]
+    public void TheAvatarsGenderSkinToneAndItemAreSavedAndComeBackFromTheServerAfterANewStart()
+    {
+        string dataRoot;
+        CharacterGender gender;
+        using (Run run = Started())
+        {
+            dataRoot = run.DataRoot;
+            OpenEditor(run);
+            gender = StudentProxy.instance.AvatarRecipe.gender == CharacterGender.Boy ? CharacterGender.Girl : CharacterGender.Boy;
+            run.Player.Execute(gender == CharacterGender.Girl ? "click buttonFemale" : "click buttonMale");
+            run.Player.Execute("click Toggle_SkinTone3");
+            Pick(run, "Tops");
+            run.Player.Execute("click confirmButton");
+            Assert.True(run.Until(() => run.Location == "ViewUnits"));
+        }
+        // A new start on this machine, without the local avatar copy: the avatar comes from the server.
+        Directory.Delete(Path.Combine(dataRoot, "AvatarCache"), true);
+        using (Run run = new Run(dataRoot: dataRoot))
+        {
+            Assert.True(run.SignIn("anna", "anna-pw"));
+            Assert.True(run.Until(() => run.Location == "ViewUnits"));
+            UMACharacterRecipe recipe = StudentProxy.instance.AvatarRecipe;
+            Assert.Equal(gender, recipe.gender);
+            Assert.Equal(new byte[] { 141, 85, 36 }, new[] { recipe.skinColour.r, recipe.skinColour.g, recipe.skinColour.b });
+            Assert.Contains(recipe.slots, s => s.itemCategory == UMAItemCategory.Tops && s.data.slotName == "Top01");
+        }
+    }
+
+    [Fact]
+    public void AnItemIsBoughtWithEnoughCraftPointsAndRefusedWithTooFewOrWhileTheServerFails()
+    {
+        // 75 craft points, a green medal's worth, earned earlier: the server holds them.
+        using (Run run = Started(s => s.ProgressOf("u-anna", "cu-navio-l1")["playerData"] = new JObject { ["worldPosition"] = "", ["currency"] = 75 }))
+        {
+            JToken purchased = run.Backend.State.ProgressOf("u-anna", "cu-navio-l1")["purchased"];
+            OpenEditor(run);
+            // The course's two green medals (150 points) spread over the items' cost factors: the hat (10 of 60) costs 25.
+            Pick(run, "Hats");
+            Assert.Contains("makePointsField: 25?", run.Player.Execute("show"));
+            run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
+            Assert.True(run.Until(() => ItemProxy.instance.CraftPoints == 50));
+            Assert.Equal(new JArray("hat_01"), purchased);
+            Assert.Contains(ItemProxy.instance.GetAllOwnedItems(), i => i.id == "HAT_01");
+            // The shoes (30 of 60) cost 75: too many.
+            Pick(run, "Shoes");
+            Assert.Equal("", run.Player.Execute("click notEnoughPopupPrefab(Clone)/confirmButton"));
+            // The glasses (20 of 60) cost 50, but the server's health check fails: the offline popup.
+            run.Backend.FailRoute("healthcheck", 1);
+            Pick(run, "Glasses");
+            run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
+            Assert.Equal("", run.Player.Execute("click notOnlinePopupPrefab(Clone)/confirmButton"));
+            Assert.Equal(50, ItemProxy.instance.CraftPoints);
+            Assert.Equal(new JArray("hat_01"), purchased);
+        }
+    }
+
+    [Fact]
+    public void ThePlayerWalksToALessonNodeAndItsLessonsOpen()
+    {
+        using (Run run = Started())
+        {
+            run.Player.Execute("click _buttonPlay");
+            Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button _buttonMap]")));
+            // Once the camera has settled behind the player, a tap on the node.
+            run.Player.Execute("wait 3");
+            run.Player.Execute("tap LessonNode1");
+            Assert.True(run.Until(() => run.Shows("== OverlayActivitySelect")));
+            Assert.Contains("_textLessonTitle: Meet the class", run.Player.Execute("show"));
+            var island = UnityEngine.Object.FindFirstObjectByType<TORLAVAN.Islands.IslandSceneController>();
+            Assert.Equal("lesson-1", island.selectedNode.Lesson.lessonID);
+            Assert.True(UnityEngine.Vector3.Distance(island.player.transform.position, island.selectedNode.transform.position) < 0.1f);
+        }
+    }
+
+    [Fact]
+    public void AFinishedIslandPlaysItsOutroAndMovesOnToTheUnits()
+    {
+        // Both activity sets of the unit's lesson were completed earlier.
+        using (Run run = Started(s => new[] { "set-1", "set-2" }.ToList().ForEach(set => s.ProgressOf("u-anna", "cu-navio-l1")["results"][set] =
+            new JObject { ["activitySetId"] = set, ["playCount"] = 1, ["highScore"] = 1, ["totalScore"] = 1, ["complete"] = true })))
+        {
+            run.Player.Execute("click _buttonPlay");
+            Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button nextUnitButton] \"Finish!\"")));
+            Assert.NotNull(UnityEngine.GameObject.Find("OutroIsland1(Clone)"));
+            run.Player.Execute("click nextUnitButton");
+            Assert.True(run.Until(() => run.Shows("== OverlayTransition")));
+            Assert.True(run.Until(() => run.Location == "ViewUnits"));
+            Assert.Null(UnityEngine.GameObject.Find("OutroIsland1(Clone)"));
+        }
+    }
+}

@@ -1,0 +1,209 @@
+using System.IO;
+using Newtonsoft.Json;
+using TORLAVAN.Model;
+using Xunit;
+
+public class Students
+{
+    /// <summary>An avatar as the code serialises it (no items).</summary>
+    const string Avatar = "{_time_: _20240101000000_+_sc_: [200+150+120]+_ge_: 0+_dna_: {_d00_: 0.5+_d01_: 0.5+_d02_: 0.5+_d03_: 0.5+_d04_: 0.5+_d05_: 0.5+_d06_: 0.5+_d07_: 0.5+_d08_: 0.5+_d09_: 0.5+_d10_: 0.5+_d11_: 0.5+_d12_: 0.5+_d13_: 0.5+_d14_: 0.5}+_slots_: []}";
+
+    /// <summary>
+    /// Anna, given the courses' bundles, who made her avatar (guide Jet) for each on this machine before, signs in
+    /// and reaches the islands past the new-content popup.
+    /// </summary>
+    static Run Student(params string[] bundles)
+    {
+        Run run = new Run();
+        Directory.CreateDirectory(Path.Combine(run.DataRoot, "AvatarCache"));
+        foreach (string bundle in bundles)
+        {
+            run.Backend.GiveSubscription("anna", bundle);
+            File.WriteAllLines(Path.Combine(run.DataRoot, "AvatarCache", "u-anna" + bundle.Replace("b-", "cu-") + ".dat"), new[] { Avatar, "1" });
+        }
+        Assert.True(run.SignIn("anna", "anna-pw"));
+        Assert.True(run.Until(() => run.Shows("[button closePopupButton]"), 60));
+        run.Player.Execute("click closePopupButton");
+        Assert.True(run.Until(() => run.Location == "ViewUnits"));
+        return run;
+    }
+
+    /// <summary>The typed command for the player page sending Unity.call({"name": name, "response": response}).</summary>
+    static string Page(string name, string response = null)
+    {
+        return "page Unity.call " + JsonConvert.ToString("{\"name\":\"" + name + "\"" + (response == null ? "" : ",\"response\":" + response) + "}");
+    }
+
+    /// <summary>From the islands: Play, the lesson's node on the island, the activity's panel, then the page loads it.</summary>
+    static void Open(Run run, string panel)
+    {
+        run.Player.Execute("click _buttonPlay");
+        Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button _buttonIslandSelect]"), 60));
+        run.Player.Execute("tap LessonNode1");
+        Assert.True(run.Until(() => run.Shows("_textLessonTitle: Meet the class")));
+        run.Player.Execute("click " + panel + "/_button");
+        Assert.True(run.Until(() => run.Shows("(page calls) main(")));
+        run.Player.Execute(Page("rcfLibraryLoaded"));
+        Assert.True(run.Until(() => run.Shows("loadActivity(")));
+        run.Player.Execute(Page("contentLoaded"));
+        Assert.True(run.Until(() => run.Location == "ViewActivity" || run.Location == "OverlayActivityResultControlbar"));
+    }
+
+    /// <summary>Plays "Hello!" (the first panel) and answers its item right.</summary>
+    static void PlayHello(Run run)
+    {
+        Open(run, "Panel1");
+        run.Player.Execute("click buttonDone");
+        Assert.True(run.Until(() => run.Shows("getResults()")));
+        run.Player.Execute(Page("checkedAnswersItemBased", "{\"item\":\"item-1\",\"answers\":{\"activity_id\":\"act-1\",\"score\":1}}"));
+        run.Player.Execute(Page("submitAnswers", "{\"activity_id\":\"act-1\",\"score\":1}"));
+        Assert.True(run.Until(() => run.Shows("== OverlayResults")));
+    }
+
+    [Fact]
+    public void AnActivityChosenOnTheIslandIsPlayedAndItsResultsShowItsScore()
+    {
+        using (Run run = Student("b-navio-l1"))
+        {
+            PlayHello(run);
+            string results = run.Player.Execute("show");
+            Assert.Contains("_textTitle: Practice complete!", results);
+            Assert.Contains("_textScoreProgress: 1/1", results);
+            run.Player.Execute("click _buttonMenu");
+            Assert.True(run.Until(() => run.Location == "ViewLessons" && !run.Shows("== OverlayResults")));
+        }
+    }
+
+    [Fact]
+    public void ThePauseMenuResumesTheActivityAndQuitsToTheIsland()
+    {
+        using (Run run = Student("b-navio-l1"))
+        {
+            Open(run, "Panel1");
+            run.Player.Execute("click buttonPause");
+            Assert.True(run.Until(() => run.Shows("== OverlayPause") && run.Shows("pauseContent()")));
+            run.Player.Execute("click _buttonPlay");
+            Assert.True(run.Until(() => !run.Shows("== OverlayPause") && run.Shows("resumeContent()")));
+            run.Player.Execute("click buttonPause");
+            run.Player.Execute("click _buttonBack");
+            Assert.True(run.Until(() => run.Location == "ViewLessons" && !run.Shows("== OverlayPause")));
+        }
+    }
+
+    [Fact]
+    public void AMarkedOpenGradableAnswerIsReviewedFromTheResultsList()
+    {
+        using (Run run = Student("b-navio-l1"))
+        {
+            Open(run, "Panel2");
+            run.Player.Execute("click buttonDone");
+            Assert.True(run.Until(() => run.Shows("getResults()")));
+            run.Player.Execute(Page("submitAnswers", "{\"activity_id\":\"act-2\",\"score\":0,\"answers\":[{\"id\":\"q1\",\"text\":\"I am Anna\",\"max_score\":5}]}"));
+            Assert.True(run.Until(() => run.Shows("_textTitle: Activity sent!")));
+            // The teacher marks the answer 4 of 5.
+            run.Backend.GradeOpenGradable("anna", "set-2", 4);
+            run.Backend.Edit(s => s.Assessments[0].Answers[0]["value"] = Newtonsoft.Json.Linq.JObject.Parse("{\"teacher\":{\"score\":4}}"));
+            run.Player.Execute("click _OGControls");
+            run.Player.Execute("click buttonPause");
+            run.Player.Execute("click _buttonBack");
+            Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button _buttonIslandSelect]"), 60));
+            run.Player.Execute("click _buttonIslandSelect");
+            Assert.True(run.Until(() => run.Location == "ViewUnits", 60));
+            // ViewUnits loads the marked work only for users off the platform; every sign-in here is a platform
+            // user, so the test loads it as ViewUnits would.
+            NotificationProxy.instance.LoadNotification(true, null);
+            Assert.True(run.Until(() => run.Shows("_textActivityResultsCount: 1")));
+            run.Player.Execute("click _buttonActivityResults");
+            Assert.True(run.Until(() => run.Shows("activityDetailsNameText: Unit 1: Hello, Meet the class, Write about you")));
+            Assert.Contains("attemptText: Attempt 1, Score 4", run.Player.Execute("show"));
+            run.Player.Execute("click viewReadOnlyButton");
+            Assert.True(run.Until(() => run.Shows("(page calls) main(")));
+            run.Player.Execute(Page("rcfLibraryLoaded"));
+            Assert.True(run.Until(() => run.Shows("loadActivity(")));
+            run.Player.Execute(Page("contentLoaded"));
+            Assert.True(run.Until(() => run.Shows("attemptText: Total score for this activity: 4/5")));
+            run.Player.Execute("click _seePointsButton");
+            Assert.True(run.Until(() => run.Shows("setAnswers(")));
+            run.Player.Execute(Page("setAnswers", "{\"activity_id\":\"act-2\",\"score\":4,\"answers\":[{\"id\":\"q1\",\"text\":\"I am Anna\",\"max_score\":5}]}"));
+            Assert.True(run.Until(() => run.Shows("seePointScoreText: 4/5")));
+        }
+    }
+
+    [Fact]
+    public void TheProgressTabShowsTheMedalsEarned()
+    {
+        using (Run run = Student("b-navio-l1"))
+        {
+            PlayHello(run);
+            run.Player.Execute("click _buttonMenu");
+            Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button _buttonIslandSelect]"), 60));
+            run.Player.Execute("click _buttonIslandSelect");
+            Assert.True(run.Until(() => run.Location == "ViewUnits", 60));
+            run.Player.Execute("click _buttonSettings");
+            run.Player.Execute("click Toggle_Progress");
+            Assert.True(run.Until(() => run.Shows("islandNameField: Unit 1: Hello")));
+            string progress = run.Player.Execute("show");
+            Assert.Contains("green: 1/2", progress);
+            Assert.Contains("green: 1\n", progress);
+        }
+    }
+
+    [Fact]
+    public void TheCourseSelectionSwitchesToTheOtherCourse()
+    {
+        using (Run run = Student("b-navio-l1", "b-navio-l2"))
+        {
+            Assert.Contains("_courseLabel: Navio Level 1", run.Player.Execute("show"));
+            run.Player.Execute("click buttonCourseSelectionOpenDropdown");
+            run.Player.Execute("click buttonCourseSelect");
+            Assert.True(run.Until(() => run.Shows("CourseNameText: Navio Level 1")));
+            run.Player.Execute("click nextButton");
+            Assert.True(run.Until(() => run.Shows("CourseNameText: Navio Level 2")));
+            run.Player.Execute("click PlayButton");
+            Assert.True(run.Until(() => run.Location == "ViewUnits" && run.Shows("_courseLabel: Navio Level 2") && run.Shows("_textName: Unit 1: Again"), 60));
+            Assert.Equal("Navio Level 2", CourseProxy.instance.CurrentCourse.Series);
+        }
+    }
+
+    [Fact]
+    public void TheMusicVolumeIsKeptForTheUserOnANewStart()
+    {
+        string data;
+        using (Run run = Student("b-navio-l1"))
+        {
+            run.Player.Execute("click _buttonSettings");
+            Assert.Contains("[slider musicSlider 0.7]", run.Player.Execute("show"));
+            run.Player.Execute("type musicSlider 0.25");
+            run.Player.Execute("click buttonClose");
+            Assert.True(run.Until(() => !run.Shows("== OverlayStudentSettings")));
+            data = run.DataRoot;
+        }
+        using (Run run = new Run(dataRoot: data))
+        {
+            Assert.True(run.SignIn("anna", "anna-pw"));
+            Assert.True(run.Until(() => run.Location == "ViewUnits", 60));
+            run.Player.Execute("click _buttonSettings");
+            Assert.Equal(0.25f, AudioProxy.instance.MusicVolume, 3);
+            Assert.Contains("[slider musicSlider 0.2", run.Player.Execute("show"));
+        }
+    }
+
+    [Fact]
+    public void ATeacherPlayingAsAStudentWithTheChildLockOnQuitsToTheLogin()
+    {
+        using (Run run = new Run())
+        {
+            run.Backend.GiveSubscription("tom", "b-navio-l1");
+            Assert.True(run.SignIn("tom", "tom-pw"));
+            run.Player.Execute("click closePopupButton");
+            Assert.True(run.Until(() => run.Location == "ViewClassSelect"));
+            foreach (string button in new[] { "buttonSelect", "_buttonStudentPractice", "playAsTeacherButton", "yesChildLockButton" })
+                run.Player.Execute("click " + button);
+            Assert.True(run.Until(() => run.Location == "ViewUnits"));
+            run.Player.Execute("click _buttonSettings");
+            Assert.True(run.Until(() => run.Shows("== OverlayStudentTeacherSettings")));
+            run.Player.Execute("click _buttonLogout");
+            Assert.True(run.Until(() => run.Location == "ViewLogin", 60));
+        }
+    }
+}
