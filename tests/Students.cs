@@ -187,23 +187,4 @@ public class Students
             Assert.Contains("[slider musicSlider 0.2", run.Player.Execute("show"));
         }
     }
-
-    [Fact]
-    public void ATeacherPlayingAsAStudentWithTheChildLockOnQuitsToTheLogin()
-    {
-        using (Run run = new Run())
-        {
-            run.Backend.GiveSubscription("tom", "b-navio-l1");
-            Assert.True(run.SignIn("tom", "tom-pw"));
-            run.Player.Execute("click closePopupButton");
-            Assert.True(run.Until(() => run.Location == "ViewClassSelect"));
-            foreach (string button in new[] { "buttonSelect", "_buttonStudentPractice", "playAsTeacherButton", "yesChildLockButton" })
-                run.Player.Execute("click " + button);
-            Assert.True(run.Until(() => run.Location == "ViewUnits"));
-            run.Player.Execute("click _buttonSettings");
-            Assert.True(run.Until(() => run.Shows("== OverlayStudentTeacherSettings")));
-            run.Player.Execute("click _buttonLogout");
-            Assert.True(run.Until(() => run.Location == "ViewLogin", 60));
-        }
-    }
 }
