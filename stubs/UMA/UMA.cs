@@ -75,7 +75,6 @@ namespace UMA
 
     public class RaceData : ScriptableObject
     {
-        public string raceName;
         /// <summary>Run, in order, on the avatar's skeleton each time its shape is built.</summary>
         public DnaConverterBehaviour[] dnaConverterList = new DnaConverterBehaviour[0];
     }

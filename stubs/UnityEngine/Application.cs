@@ -13,10 +13,6 @@ namespace UnityEngine
         Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
     }
 
-    public enum SystemLanguage { English = 10, Unknown = 43 }
-
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -35,9 +31,6 @@ namespace UnityEngine
         public static string companyName { get; set; } = "Program";
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static bool runInBackground { get; set; } = true;
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
         public static string persistentDataPath
         {
@@ -50,7 +43,6 @@ namespace UnityEngine
             }
         }
 
-        public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "cache"); } }
         public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Data"); } }
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 

@@ -35,11 +35,6 @@ namespace UnityEngine
     {
         internal Dictionary<string, string[]> direct = new Dictionary<string, string[]>();
 
-        public string[] GetAllAssetBundles()
-        {
-            return direct.Keys.ToArray();
-        }
-
         /// <summary>Every bundle the named one needs, directly or through another.</summary>
         public string[] GetAllDependencies(string assetBundleName)
         {
@@ -99,17 +94,6 @@ namespace UnityEngine
             return request;
         }
 
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
-        {
-            return loadedBundles.ToArray();
-        }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (AssetBundle b in loadedBundles.ToList())
-                b.Unload(unloadAllObjects);
-        }
-
         string Find(string assetName)
         {
             return assets.Keys.FirstOrDefault(k => string.Equals(k, assetName, StringComparison.OrdinalIgnoreCase))
@@ -120,16 +104,6 @@ namespace UnityEngine
         public bool Contains(string name)
         {
             return Find(name) != null;
-        }
-
-        public string[] GetAllAssetNames()
-        {
-            return assets.Keys.ToArray();
-        }
-
-        public string[] GetAllScenePaths()
-        {
-            return (string[])scenes.Clone();
         }
 
         public T LoadAsset<T>(string name) where T : Object

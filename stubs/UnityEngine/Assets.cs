@@ -8,12 +8,8 @@ namespace UnityEngine
     {
         public virtual int width { get; set; } = 2;
         public virtual int height { get; set; } = 2;
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture2D : Texture
@@ -31,13 +27,6 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 
-        public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
-
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < width && y < height)
@@ -47,11 +36,6 @@ namespace UnityEngine
         public Color[] GetPixels()
         {
             return (Color[])pixels.Clone();
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            pixels = (Color[])colors.Clone();
         }
 
         public void Apply() { }
@@ -111,13 +95,10 @@ namespace UnityEngine
         public Texture mainTexture { get; set; }
 
         public void SetColor(string name, Color value) { properties[name] = value; }
-        public Color GetColor(string name) { return properties.TryGetValue(name, out object v) ? (Color)v : Color.white; }
         public void SetFloat(string name, float value) { properties[name] = value; }
         public float GetFloat(string name) { return properties.TryGetValue(name, out object v) ? (float)v : 0f; }
         public void SetInt(string name, int value) { properties[name] = value; }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
-        public Texture GetTexture(string name) { return properties.TryGetValue(name, out object v) ? v as Texture : null; }
-        public bool HasProperty(string name) { return true; }
     }
 
     public class AudioClip : Object
@@ -136,7 +117,6 @@ namespace UnityEngine
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public Bounds bounds { get; set; }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
-        public void RecalculateBounds() { }
         public void RecalculateNormals() { }
     }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
 
         /// <summary>When false, only warnings and errors reach the console.</summary>
         public static bool Verbose { get; set; } = true;

@@ -186,17 +186,6 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
-        /// <summary>Sends OnApplicationFocus and OnApplicationPause to every live behaviour.</summary>
-        public static void SetFocus(bool focus)
-        {
-            foreach (MonoBehaviour mb in behaviours.ToList())
-                if (mb.isActiveAndEnabled)
-                {
-                    CallMessage(mb, "OnApplicationFocus", focus);
-                    CallMessage(mb, "OnApplicationPause", !focus);
-                }
-        }
-
         static void Guard(Action a)
         {
             try

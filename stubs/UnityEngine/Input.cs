@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetMouseButton(int button) { return buttonHeld[button]; }
         public static bool GetMouseButtonDown(int button) { return buttonDown[button]; }
         public static bool GetMouseButtonUp(int button) { return buttonUp[button]; }
@@ -64,10 +63,6 @@ namespace UnityEngine
 
         /// <summary>A wheel turn for the coming frame.</summary>
         public static void SetMouseScrollDelta(Vector2 delta) { mouseScrollDelta = delta; }
-
-        public static void SetTouches(params Touch[] current) { touchList = current ?? new Touch[0]; }
-
-        public static void SetDeviceOrientation(DeviceOrientation orientation) { deviceOrientation = orientation; }
 
         /// <summary>Called by Engine.Step at the end of each frame: the one-frame edges end.</summary>
         internal static void EndFrame()

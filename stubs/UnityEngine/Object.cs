@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
 
     public class Object
     {
@@ -17,16 +16,10 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get; set; }
-        public HideFlags hideFlags { get; set; }
 
         public Object()
         {
             name = "";
-        }
-
-        public int GetInstanceID()
-        {
-            return id;
         }
 
         public override string ToString()
@@ -105,14 +98,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            T clone = (T)Engine.Clone(original, null, false);
-            Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return clone;
+            return Instantiate(original, position, rotation, null);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object

@@ -123,8 +123,6 @@ namespace UnityEngine
             return op;
         }
 
-        public static void UnloadAsset(Object assetToUnload) { }
-
         static Object LoadFile(string file, Type type)
         {
             if (!File.Exists(file))

@@ -14,10 +14,6 @@ namespace UnityEngine.Events
     {
         public abstract int GetListenerCount();
 
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
     }
 
     [Serializable]

@@ -9,8 +9,6 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
     internal class SceneData
     {
         public string name;
@@ -33,17 +31,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get { return data?.buildIndex ?? -1; } }
         public bool isLoaded { get { return data != null && data.isLoaded; } }
         public string path { get { return "Assets/Scenes/" + name + ".unity"; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
-
-        public bool IsValid()
-        {
-            return data != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return data == null ? new GameObject[0] : Engine.RootsOf(this).ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b)
         {
