@@ -2,7 +2,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using TORLAVAN.Classroom.View.Components;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -44,7 +43,7 @@ public class Classroom
 
     static void Press(Component card)
     {
-        ExecuteEvents.Execute(card.GetComponentInChildren<Button>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Run.Press(card.GetComponentInChildren<Button>().gameObject);
     }
 
     static PlayerCard Card(string firstName) => Object.FindObjectsOfType<PlayerCard>().Single(c => c.Student.firstName == firstName);

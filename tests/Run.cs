@@ -63,6 +63,12 @@ public sealed class Run : System.IDisposable
         return Until(() => Location != null && Location != "ViewLogin" && Location != "ViewAppStart");
     }
 
+    /// <summary>A pointer click on the object, as a press on the screen sends it.</summary>
+    public static void Press(GameObject target)
+    {
+        UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+    }
+
     public bool Shows(string text)
     {
         return Player.Show().Contains(text);

@@ -7,7 +7,6 @@ using TORLAVAN.IXVALIN;
 using TORLAVAN.Model;
 using TORLAVAN.Teacher.View.Dashboard;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -36,8 +35,6 @@ public class Teacher
     }
 
     static GameObject Child(Component parent, string name) => parent.transform.Find(name).gameObject;
-
-    static void Press(GameObject button) => ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
     static string ContentFile(string relative) => Path.Combine(RCFConstants.ContentPath, relative);
 
@@ -103,17 +100,17 @@ public class Teacher
             // The row shows its state every 15th frame (the first unit on frames 0, 15, ...): download on the frame before.
             while (Time.frameCount % 15 != 14)
                 run.Player.Step(0.1f);
-            Press(Child(unit, "notDownloadedIcon"));
+            Run.Press(Child(unit, "notDownloadedIcon"));
             run.Player.Step(0.1f);
             Assert.True(Child(unit, "inProgressIcon").activeSelf);
-            Press(Child(unit, "inProgressIcon"));
+            Run.Press(Child(unit, "inProgressIcon"));
             run.Player.Execute("wait 2");
             Assert.True(Child(unit, "notDownloadedIcon").activeSelf);
             Assert.False(File.Exists(ContentFile("content/set-1/index.html")));
-            Press(Child(unit, "notDownloadedIcon"));
+            Run.Press(Child(unit, "notDownloadedIcon"));
             Assert.True(run.Until(() => Child(unit, "downloadedIcon").activeSelf));
             Assert.True(File.Exists(ContentFile("content/set-2/index.html")));
-            Press(Child(unit, "downloadedIcon"));
+            Run.Press(Child(unit, "downloadedIcon"));
             Assert.Contains("sizeText: (2 KB)", run.Player.Execute("show"));
             run.Player.Execute("click deleteButton");
             Assert.True(run.Until(() => Child(unit, "notDownloadedIcon").activeSelf));

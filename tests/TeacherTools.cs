@@ -178,7 +178,7 @@ public class TeacherTools
 
     static void Press(Component root, string button)
     {
-        ExecuteEvents.Execute(Child<Button>(root, button).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Run.Press(Child<Button>(root, button).gameObject);
     }
 
     [Fact]
