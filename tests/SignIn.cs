@@ -137,16 +137,27 @@ public class SignIn
     }
 
     [Fact]
-    public void AFailingClassCallShowsTheServerErrorPopupWhoseRetryGoesOn()
+    public void AFailingClassCallShowsTheServerErrorPopupWhoseGoBackEndsOnTheLoginAndWhoseRetryGoesOn()
     {
         using (Run run = new Run())
         {
             run.Backend.GiveSubscription("anna", "b-navio-l1");
-            run.Backend.FailRoute("groups", 4);
-            Assert.True(run.SignIn("anna", "anna-pw"));
-            // the last try comes after a token refresh, which the code holds back until five real seconds after sign-in
-            Assert.True(run.Until(() => run.Shows("errorTitleText: Server unavailable") && run.Shows("buttonTexts0: Retry"), 900f));
-            run.Player.Execute("click buttons0");
+            foreach (string button in new[] { "buttons2", "buttons0" })
+            {
+                run.Backend.FailRoute("groups", 4);
+                Assert.True(run.SignIn("anna", "anna-pw"));
+                // the last try comes after a token refresh, which the code holds back until five real seconds after sign-in
+                Assert.True(run.Until(() => run.Shows("errorTitleText: Server unavailable") && run.Shows("buttonTexts2: Go back"), 900f));
+                run.Player.Execute("click " + button);
+                if (button == "buttons2")
+                {
+                    Assert.True(run.Until(() => run.Location == "ViewLogin"));
+                    Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
+                    // the class proxy's own "Some data could not be loaded", whose Go back aborts the load
+                    run.Player.Execute("click buttons0");
+                    Assert.True(run.Until(() => run.Location == "ViewLogin" && !run.Shows("== ViewError")));
+                }
+            }
             Assert.True(run.Until(() => run.Shows("[button closePopupButton]")));
             Assert.Contains(run.Log, l => l.Contains("[TORLAVAN.Model.ClassProxy] Loaded"));
         }

@@ -136,7 +136,7 @@ namespace TORLAVAN.Student.View
 
 			yield return StartCoroutine(RoutineLoadProxy(ManifestProxy.instance, "manifest", 0.26f));
 			// Headers are set again once the manifest has loaded, with the same rule.
-			WebServicesProxy.instance.ResetHeaders(SubscriptionProxy.instance.GetCurrentSubscription()?.IsSOLRARELPlatform ?? true);
+			if(!abortLoading) WebServicesProxy.instance.ResetHeaders(SubscriptionProxy.instance.GetCurrentSubscription()?.IsSOLRARELPlatform ?? true);
 			yield return StartCoroutine(RoutineLoadProxy(LibraryLoadProxy.instance, "RCFlibrary", 0.3f));
 			yield return StartCoroutine(RoutineLoadProxy(CourseProxy.instance, "course", 0.39f));
 
