@@ -75,7 +75,7 @@ public class SignIn
     }
 
     [Fact]
-    public void AStudentWithoutAClassJoinsOneByCodeAfterAnUnknownCodeIsRefused()
+    public void AStudentWithoutAClassJoinsOneByCodeAfterAnUnknownCodeIsRefusedAndGoesOnInIt()
     {
         using (Run run = new Run())
         {
@@ -91,6 +91,9 @@ public class SignIn
             run.Player.Execute("click buttonJoinClass");
             Assert.True(run.Until(() => !run.Shows("== ViewClassMissing"), 900f));
             Assert.Contains("u-cara", run.Backend.State.Classes.Single(c => c.Id == "c-2b").Members);
+            // the load goes on in the joined class, with its members
+            Assert.True(run.Until(() => run.Log.Contains("Log Current class ID: c-2b")));
+            Assert.Contains(TORLAVAN.Model.ClassProxy.instance.Classmates, s => s.id == "u-cara");
         }
     }
 

@@ -211,6 +211,7 @@ namespace TORLAVAN.Student.View
 			if (!abortLoading && ClassActivationProxy.instance.CurrentStatusValue == ClassActivationProxy.Status.Finished)
 			{
 				ClassActivationProxy.instance.DeleteSelf();
+				ClassProxy.instance.DeleteSelf();
 				RestartMainLoadRoutine();
 		    	yield return null;
 		    	yield return null;
