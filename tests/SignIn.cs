@@ -98,6 +98,21 @@ public class SignIn
     }
 
     [Fact]
+    public void AStudentToBeMigratedGetsTheForceMigratePopupWhoseCloseLogsOut()
+    {
+        using (Run run = new Run())
+        {
+            run.Backend.GiveSubscription("dan", "b-navio-l1");
+            foreach (string command in new[] { "click buttonSignIn", "type username dan", "type password dan-pw", "click signin" })
+                run.Player.Execute(command);
+            Assert.True(run.Until(() => run.Shows("== OverlayForceMigratePopup")));
+            Assert.True(TORLAVAN.Model.WebServicesProxy.instance.Webservices.HasSession());
+            run.Player.Execute("click closePopupButton");
+            Assert.True(run.Until(() => !TORLAVAN.Model.WebServicesProxy.instance.Webservices.HasSession()));
+        }
+    }
+
+    [Fact]
     public void StayLoggedInSignsInAgainOnANewStartAndOfflineAsTheStoredUser()
     {
         string data;

@@ -47,11 +47,12 @@ namespace Backend
             return Redirect(Root + "portal/" + Uri.EscapeDataString(c["page"] ?? "") + (c["classId"] == null ? "" : "?classId=" + Uri.EscapeDataString(c["classId"])));
         }
 
-        /// <summary>GET identifyuser: the bundles of the user's active subscriptions.</summary>
+        /// <summary>GET identifyuser: the bundles of the user's active subscriptions, with the user's force-migrate flag.
+        /// Every user signs in on the platform this stand-in serves.</summary>
         Reply IdentifyUser(Call c)
         {
             return Json(new JArray(State.ActiveSubscriptions(c.User.Id).Select(s => s.BundleId).Distinct()
-                .Select(b => new JObject { ["productBundleId"] = b, ["isSolrarelPlatform"] = true, ["isForceMigrate"] = false })));
+                .Select(b => new JObject { ["productBundleId"] = b, ["isSolrarelPlatform"] = true, ["isForceMigrate"] = c.User.ForceMigrate })));
         }
 
         /// <summary>GET getcoursecontent / manifest/getrcfmanifest?contentUnitId&amp;manifestVersion: the manifest, or a short

@@ -13,7 +13,7 @@ namespace Backend
     {
         public string Id, UserName, Password, FirstName, LastName;
         public List<string> Roles = new List<string>();
-        public bool Kmli;
+        public bool Kmli, ForceMigrate;
         [JsonIgnore] public bool IsTeacher => Roles.Contains("ACE Teacher");
     }
 
