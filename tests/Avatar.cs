@@ -9,15 +9,15 @@ using Xunit;
 public class Avatar
 {
     /// <summary>
-    /// Anna, given the course (and the backend state that seed sets up), signs in and passes the character intro,
+    /// Anna, given the course until end (and the backend state that seed sets up), signs in and passes the character intro,
     /// picking Jet: the units view opens.
     /// </summary>
-    static Run Started(System.Action<Backend.State> seed = null)
+    static Run Started(System.Action<Backend.State> seed = null, System.DateTime? end = null)
     {
         Run run = new Run();
         try
         {
-            run.Backend.GiveSubscription("anna", "b-navio-l1");
+            run.Backend.GiveSubscription("anna", "b-navio-l1", System.DateTime.Now.AddMinutes(-1), end ?? System.DateTime.Now.AddDays(365));
             seed?.Invoke(run.Backend.State);
             Assert.True(run.SignIn("anna", "anna-pw"));
             Assert.True(run.Until(() => run.Shows("[button closePopupButton]"), 60));
@@ -101,19 +101,23 @@ public class Avatar
     }
 
     [Fact]
-    public void AnItemIsBoughtWithEnoughCraftPointsAndRefusedWithTooFewOrWhileTheServerFails()
+    public void AnItemIsBoughtForItsPriceAndRefusedWithTooFewPointsOfflineOrOnceTheSubscriptionEnds()
     {
-        // 75 craft points, a green medal's worth, earned earlier: the server holds them.
-        using (Run run = Started(s => s.ProgressOf("u-anna", "cu-navio-l1")["playerData"] = new JObject { ["worldPosition"] = "", ["currency"] = 75 }))
+        // 75 craft points, a green medal's worth, earned earlier: the server holds them. Her subscription ends in 10 s.
+        System.DateTime end = System.DateTime.Now.AddSeconds(10);
+        using (Run run = Started(s => s.ProgressOf("u-anna", "cu-navio-l1")["playerData"] = new JObject { ["worldPosition"] = "", ["currency"] = 75 }, end))
         {
             JToken purchased = run.Backend.State.ProgressOf("u-anna", "cu-navio-l1")["purchased"];
             OpenEditor(run);
             // The course's two green medals (150 points) spread over the items' cost factors: the hat (10 of 60) costs 25.
             Pick(run, "Hats");
             Assert.Contains("makePointsField: 25?", run.Player.Execute("show"));
+            // The app's own save of its balance fails: the server takes the price itself.
+            run.Backend.FailRoute("saveplayerdata", 100);
             run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
             Assert.True(run.Until(() => ItemProxy.instance.CraftPoints == 50));
             Assert.Equal(new JArray("hat_01"), purchased);
+            Assert.Equal(50, (int)PlayerData(run)["currency"]);
             Assert.Contains(ItemProxy.instance.GetAllOwnedItems(), i => i.id == "HAT_01");
             // The shoes (30 of 60) cost 75: too many.
             Pick(run, "Shoes");
@@ -123,6 +127,11 @@ public class Avatar
             Pick(run, "Glasses");
             run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
             Assert.Equal("", run.Player.Execute("click notOnlinePopupPrefab(Clone)/confirmButton"));
+            // Once her subscription has ended the server refuses them, though the app's own check lets them through.
+            run.Until(() => System.DateTime.Now > end, 9000);
+            Pick(run, "Glasses");
+            run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
+            Assert.True(run.Until(() => run.Shows("errorTitleText: Access denied"), 600));
             Assert.Equal(50, ItemProxy.instance.CraftPoints);
             Assert.Equal(new JArray("hat_01"), purchased);
         }

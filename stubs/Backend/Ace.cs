@@ -132,12 +132,15 @@ namespace Backend
             return p == null ? Forbidden() : Json(new JObject { ["purchased"] = p["purchased"] });
         }
 
-        /// <summary>POST purchaseitem {userId, contentUnitId, itemID}: buys an item of the course's catalogue once.</summary>
+        /// <summary>POST purchaseitem {userId, contentUnitId, itemID}: buys an item of the course's catalogue once, for a subscriber to
+        /// the course who holds its price in craft points (the saved player data's currency), which it takes off.</summary>
         Reply PurchaseItem(Call c)
         {
             JObject p = Progress(c);
             if (p == null)
                 return Forbidden();
+            if (!State.Subscribed(Subject(c), c["contentUnitId"]))
+                return Error(403, "nosubscription", "The user has no subscription to this course.");
             Course course = State.CourseById(c["contentUnitId"]);
             Item item = course?.Items.FirstOrDefault(i => string.Equals(i.Id, c["itemID"], StringComparison.OrdinalIgnoreCase));
             if (item == null)
@@ -145,6 +148,11 @@ namespace Backend
             var purchased = (JArray)p["purchased"];
             if (purchased.Any(x => (string)x == item.Id))
                 return Error(409, "itemalreadypurchased", "The item is already owned.");
+            int points = (int?)p["playerData"]?["currency"] ?? 0;
+            if (points < item.Price)
+                return Error(403, "notenoughpoints", "The item costs " + item.Price + " craft points; the user has " + points + ".");
+            if (item.Price > 0)
+                p["playerData"]["currency"] = points - item.Price;
             purchased.Add(item.Id);
             return Json(new JObject { ["result"] = true, ["purchased"] = purchased });
         }

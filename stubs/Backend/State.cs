@@ -47,6 +47,8 @@ namespace Backend
     public class Item
     {
         public string Id, Name, Tier;
+        /// <summary>Craft points that purchaseitem takes for it.</summary>
+        public int Price;
     }
 
     public class Subscription
