@@ -1,3 +1,4 @@
+using Opencoding.CommandHandlerSystem;
 using UnityEngine;
 
 public class InitializeUserAudioSetting : MonoBehaviour

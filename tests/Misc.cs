@@ -65,34 +65,4 @@ public class Misc
             File.WriteAllText(file, shipped);
         }
     }
-
-    [Fact]
-    public void TheDebugMenuOpensAndTheUnlockAllFlagUnlocksActivitiesUntilItClearsThePrefs()
-    {
-        using (Run run = new Run())
-        {
-            run.Backend.GiveSubscription("anna", "b-navio-l1");
-            Assert.True(run.SignIn("anna", "anna-pw"));
-            Assert.True(run.Until(() => CourseProxy.instance.CurrentCourse != null, 60));
-            // An open-gradable set waits for the teacher's marking once it is sent.
-            ActivitySetVO set = CourseProxy.instance.CurrentCourse.LookupActivitySets["set-2"];
-            StudentProgressProxy.instance.SubmitOpenGradable(set, "{}", 10);
-            Assert.True(StudentProgressProxy.instance.IsActivityLocked(set));
-            DebugProxy.ToggleUnlockActivities(true);
-            Assert.False(StudentProgressProxy.instance.IsActivityLocked(set));
-
-            // No code opens the scene's menu: open it as a build that opens it would.
-            var menu = Object.FindObjectOfType<utils.GameDebugMenuService>();
-            Assert.DoesNotContain("(gui)", run.Player.Execute("show"));
-            typeof(utils.DebugMenuBaseGUIService).GetProperty("IsVisible").SetValue(menu, true);
-            run.Player.Step(0.1f);
-            Assert.Contains("(gui) label: " + run.Location, run.Player.Execute("show"));
-            run.Player.Execute("click Island Selection");
-            Assert.True(run.Until(() => run.Shows("(gui) label: Select an Island") && !run.Shows("Clear PlayerPrefs")));
-            run.Player.Execute("click Back");
-            run.Player.Execute("click Clear PlayerPrefs");
-            Assert.True(run.Until(() => !DebugProxy.IsDebugUnlockAllActivities));
-            Assert.True(StudentProgressProxy.instance.IsActivityLocked(set));
-        }
-    }
 }

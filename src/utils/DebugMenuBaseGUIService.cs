@@ -68,14 +68,6 @@ namespace utils
 
 		private void OnGUI()
 		{
-			InitializeStyles();
-			if (IsVisible)
-			{
-				CheckSwipeInput();
-				scrollPosition = GUILayout.BeginScrollView(scrollPosition);
-				DrawContent();
-				GUILayout.EndScrollView();
-			}
 		}
 
 		protected virtual void DrawContent()

@@ -3,9 +3,10 @@
 // ViewAppStart, starts the backend stand-in on 127.0.0.1 and runs the frame loop. Typed commands on
 // standard input stand in for screen, mouse and keyboard:
 //   show               prints the open views with their texts, buttons, toggles, sliders and input fields
-//   click NAME         presses a button or toggle, NAME or PARENT/NAME (or an IMGUI control with that text, or submits an open page's form through its button NAME)
+//   click NAME         presses a button or toggle, NAME or PARENT/NAME (or submits an open page's form through its button NAME)
 //   type NAME TEXT     fills an input field and ends editing, or sets a slider to the number TEXT (or, with none of that name, a field of an open page's form)
 //   tap NAME           taps the scene object NAME (its collider) where a camera of its scene shows it
+//   console LINE       hands the line to the debug console, as typed into its input (e.g. ToggleUnlockActivities true)
 //   wait SECONDS       lets the frames run (for piped input)
 //   page FUNCTION JSON the open page calls the function the code registered with it (e.g. Unity.call) with the JSON
 //                      arguments (an array: its items); `show` lists the calls the code made into the page
@@ -420,6 +421,9 @@ public class Player
                 return Type(parts[1], parts[2], waited, out output);
             case "page" when parts.Length > 2:
                 return Page(parts[1], parts[2], waited, out output);
+            case "console" when parts.Length > 1:
+                output = Opencoding.CommandHandlerSystem.CommandHandlers.Execute(line.Trim().Substring(8)) is string printed && printed.Length > 0 ? printed + "\n" : "";
+                return true;
             case "wait" when parts.Length > 1:
                 return waited >= float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
             case "quit":
@@ -501,8 +505,6 @@ public class Player
                         sb.AppendLine("  page error: " + page.PageError);
                 }
         }
-        foreach (string control in GUI.Drawn)
-            sb.AppendLine("  (gui) " + control);
         foreach (var browser in UnityEngine.Object.FindObjectsOfType<ZenFulcrum.v3.EmbeddedBrowser.Browser>().Where(b => b.FunctionCalls.Count > 0))
             sb.AppendLine("  (page calls) " + string.Join(", ", browser.FunctionCalls.TakeLast(12).Select(c => c.Key + "(" + string.Join(",", c.Value.Select(a => a.AsJSON)) + ")")));
         return sb.ToString();
@@ -533,8 +535,6 @@ public class Player
         GameObject go = FindActive(name);
         if (go != null)
             ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-        else if (GUI.Drawn.Any(c => c.Contains(name)))
-            GUI.Click(name);
         else if (OpenPages().Any(p => p.Submit(name)))
             return true;
         else if (waited < CommandTimeout)

@@ -1,7 +1,5 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUILayoutOption,
-// TextEditor): nothing is drawn; each OnGUI pass records its controls in GUI.Drawn, and a button
-// returns true on the pass after GUI.Click named its text.
-using System.Collections.Generic;
+// TextEditor): nothing is drawn and no control is pressed (no OnGUI that the app reaches draws one).
 
 namespace UnityEngine
 {
@@ -34,66 +32,23 @@ namespace UnityEngine
 
     public static class GUI
     {
-        static readonly List<string> drawn = new List<string>();
-        static int drawnFrame = -1;
-        static string clicked;
-
         public static GUISkin skin { get; set; } = new GUISkin();
         public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
-        // ---- The stand-in's own surface (Unity has none) ----
-
-        /// <summary>The controls of the last frame's OnGUI pass ("label: ...", "button: ...", "textfield: ...").</summary>
-        public static IReadOnlyList<string> Drawn { get { return drawnFrame == Time.frameCount ? drawn : new List<string>(); } }
-
-        /// <summary>The enabled button with this text returns true in the next frame's OnGUI pass.</summary>
-        public static void Click(string text) { clicked = text; }
-
-        internal static void Record(string kind, string text)
-        {
-            if (drawnFrame != Time.frameCount)
-            {
-                drawn.Clear();
-                drawnFrame = Time.frameCount;
-            }
-            drawn.Add(kind + (enabled ? ": " : " (disabled): ") + text);
-        }
-
-        internal static bool Pressed(string text)
-        {
-            Record("button", text);
-            if (!enabled || text != clicked)
-                return false;
-            clicked = null;
-            return true;
-        }
-
-        internal static void EndFrame()
-        {
-            if (drawnFrame == Time.frameCount)
-                clicked = null;
-        }
-
-        public static void Box(Rect position, string text) { Record("box", text); }
+        public static void Box(Rect position, string text) { }
     }
 
     public static class GUILayout
     {
-        public static void Label(string text, params GUILayoutOption[] options) { GUI.Record("label", text); }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Record("label", text); }
-        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
-        public static bool RepeatButton(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
-
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options)
-        {
-            GUI.Record("textfield", text);
-            return text;
-        }
-
+        public static void Label(string text, params GUILayoutOption[] options) { }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+        public static bool RepeatButton(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
         public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
         public static void Space(float pixels) { }

@@ -72,7 +72,6 @@ namespace UnityEngine
             System.Array.Clear(buttonDown);
             System.Array.Clear(buttonUp);
             mouseScrollDelta = Vector2.zero;
-            GUI.EndFrame();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
+using Opencoding.CommandHandlerSystem;
 using Analytics;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
+using Opencoding.CommandHandlerSystem;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using UnityEngine;

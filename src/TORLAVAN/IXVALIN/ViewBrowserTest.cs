@@ -1,3 +1,4 @@
+using Opencoding.CommandHandlerSystem;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model;
 using TORLAVAN.View;

@@ -12,6 +12,7 @@ using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.Model.Services;
 using System.Net;
 
+using Opencoding.CommandHandlerSystem;
 using TORLAVAN.View;
 
 namespace TORLAVAN.Model

@@ -1,3 +1,4 @@
+using Opencoding.CommandHandlerSystem;
 using TORLAVAN.Classroom.Model.Data;
 using UnityEngine;
 using UnityEngine;
