@@ -149,6 +149,22 @@ public class Students
     }
 
     [Fact]
+    public void TheProfilesSettingsTabShowsTheVolumesAndResolutionAndItsBadgesTabTheUnits()
+    {
+        using (Run run = Student("b-navio-l1"))
+        {
+            run.Player.Execute("click _button");
+            run.Player.Execute("click Toggle_Settings");
+            string settings = run.Player.Execute("show");
+            Assert.Contains("[slider _sliderSFX 1]", settings);
+            Assert.Contains("[slider _sliderMusic 0.7]", settings);
+            Assert.Contains("_textResolution: 1920x1080@60Hz", settings);
+            run.Player.Execute("click Toggle_Badges");
+            Assert.Contains("_textTitle: Unit 1: Hello", run.Player.Execute("show"));
+        }
+    }
+
+    [Fact]
     public void TheCourseSelectionSwitchesToTheOtherCourse()
     {
         using (Run run = Student("b-navio-l1", "b-navio-l2"))

@@ -197,6 +197,13 @@ public class Player
             item.GetType().GetField("activates", field).SetValue(item, panel);
             if (tab.panel != null)
                 panel.AddComponent(tab.panel);
+            // a profile tab's toggle turns its TabButton on and off (a persistent listener), which shows and hides its content
+            if (panel.GetComponents<TORLAVAN.Student.View.Components.AbstractProfileContent>().FirstOrDefault() is var content && content != null)
+            {
+                var tabButton = Child<TORLAVAN.Student.View.Components.TabButton>(toggle.transform, "tab");
+                Field(tabButton, "_content", content);
+                toggle.GetComponent<Toggle>().onValueChanged.AddListener(on => tabButton.IsOn = on);
+            }
             list.Add(item);
         }
     }
