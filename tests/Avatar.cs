@@ -81,8 +81,14 @@ public class Avatar
             dataRoot = run.DataRoot;
             OpenEditor(run);
             gender = StudentProxy.instance.AvatarRecipe.gender == CharacterGender.Boy ? CharacterGender.Girl : CharacterGender.Boy;
-            run.Player.Execute(gender == CharacterGender.Girl ? "click buttonFemale" : "click buttonMale");
+            string button = gender == CharacterGender.Girl ? "buttonFemale" : "buttonMale";
+            // A second click leaves the gender on; of each toggle group one is on.
+            run.Player.Execute("click " + button);
+            run.Player.Execute("click " + button);
             run.Player.Execute("click Toggle_SkinTone3");
+            string editor = run.Player.Execute("show");
+            Assert.Contains("[toggle " + button + " on]", editor);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(editor, @"\[toggle (button(Male|Female)|Toggle_SkinTone\d) on\]").Count);
             Pick(run, "Tops");
             run.Player.Execute("click confirmButton");
             Assert.True(run.Until(() => run.Location == "ViewUnits"));

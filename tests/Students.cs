@@ -145,22 +145,25 @@ public class Students
             string progress = run.Player.Execute("show");
             Assert.Contains("green: 1/2", progress);
             Assert.Contains("green: 1\n", progress);
+            Assert.Contains("[toggle Toggle_Settings off]", progress);
         }
     }
 
     [Fact]
-    public void TheProfilesSettingsTabShowsTheVolumesAndResolutionAndItsBadgesTabTheUnits()
+    public void TheProfilesSettingsTabShowsTheVolumesAndResolutionAndItsBadgesTabTheUnitsOneTabOnAtATime()
     {
         using (Run run = Student("b-navio-l1"))
         {
             run.Player.Execute("click _button");
             run.Player.Execute("click Toggle_Settings");
+            run.Player.Execute("click Toggle_Settings");
             string settings = run.Player.Execute("show");
+            Assert.Contains("[toggle Toggle_Settings on]", settings);
             Assert.Contains("[slider _sliderSFX 1]", settings);
             Assert.Contains("[slider _sliderMusic 0.7]", settings);
             Assert.Contains("_textResolution: 1920x1080@60Hz", settings);
             run.Player.Execute("click Toggle_Badges");
-            Assert.Contains("_textTitle: Unit 1: Hello", run.Player.Execute("show"));
+            Assert.Contains("_textTitle: Unit 1: Hello\n  _textNumber: 1\n  [toggle Toggle_Settings off]", run.Player.Execute("show"));
         }
     }
 

@@ -129,6 +129,9 @@ public class Player
             ("Toggle_Badges", typeof(TORLAVAN.Student.View.Components.ContentBadges)), ("Toggle_Settings", typeof(TORLAVAN.Student.View.Components.ContentSettings))),
         [typeof(TORLAVAN.Student.View.ViewAvatarEditor)] = v => ((List<TORLAVAN.Student.View.Components.AvatarItemPanel>)Field(v, "itemPanels")).Add(Child<TORLAVAN.Student.View.Components.AvatarItemPanel>(v, "ItemPanel")),
         [typeof(TORLAVAN.Student.View.Components.AvatarItemPanel)] = p => Toggles(p, "toggle2Tags", "tag", new[] { "Tops", "Hats", "Glasses", "Shoes" }.Select(t => ("Toggle_" + t, (object)Enum.Parse<TORLAVAN.Content.AvatarItemAsset.ItemTag>(t))).ToArray()),
+        // The gender toggles and the profile's guide toggles are each in a toggle group, as are the tabs and the toggles above.
+        [typeof(TORLAVAN.Student.View.Components.GenderEditor)] = e => Group(e, new[] { "buttonMale", "buttonFemale" }.Select(f => (Toggle)Field(e, f))),
+        [typeof(TORLAVAN.Student.View.Components.ContentAvatar)] = c => Group(c, new[] { "buttonJet", "buttonMaisie" }.Select(f => (Toggle)Field(c, f))),
         [typeof(TORLAVAN.Student.View.Components.SkinToneEditor)] = e => Toggles(e, "toggleSets", "skinTone", Enumerable.Range(1, 3).Select(i => ("Toggle_SkinTone" + i, (object)Resources.Load<TORLAVAN.Content.SkinTone>("UMA/SkinTones/SkinTone" + i))).ToArray()),
         // A scene's avatar holds no recipe of its own: the code loads one.
         [typeof(TORLAVAN.UMA.UMACharacterController)] = c => ((TORLAVAN.UMA.UMACharacterController)c).recipe = null,
@@ -182,7 +185,7 @@ public class Player
         [typeof(TORLAVAN.Teacher.View.Dashboard.ViewSettings)] = v => Array.ForEach(v.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), f => { if (f.FieldType.GetField("Button")?.GetValue(f.GetValue(v)) is Button b) b.name = f.Name; }),
     };
 
-    /// <summary>Fills the view's toggleSet: for each tab a toggle named after it and the panel it shows, holding the tab's component.</summary>
+    /// <summary>Fills the view's toggleSet: for each tab a toggle named after it (the toggles in one group) and the panel it shows, holding the tab's component.</summary>
     static void Tabs(MonoBehaviour view, params (string name, Type panel)[] tabs)
     {
         const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
@@ -206,6 +209,15 @@ public class Player
             }
             list.Add(item);
         }
+        Group(view, list.Cast<object>().Select(t => (Toggle)Field(t, "toggle")));
+    }
+
+    /// <summary>Puts the toggles in one ToggleGroup on the owner, as the prefab does.</summary>
+    static void Group(MonoBehaviour owner, IEnumerable<Toggle> toggles)
+    {
+        ToggleGroup group = owner.gameObject.AddComponent<ToggleGroup>();
+        foreach (Toggle toggle in toggles)
+            toggle.group = group;
     }
 
     /// <summary>
@@ -227,7 +239,7 @@ public class Player
         }).ToArray());
     }
 
-    /// <summary>Fills a list of toggle pairs (a struct with "toggle" and the named value field): for each, a toggle named as given.</summary>
+    /// <summary>Fills a list of toggle pairs (a struct with "toggle" and the named value field): for each, a toggle named as given (the toggles in one group).</summary>
     static void Toggles(MonoBehaviour owner, string listField, string valueField, params (string name, object value)[] pairs)
     {
         var list = (System.Collections.IList)Field(owner, listField);
@@ -238,6 +250,7 @@ public class Player
             Field(item, valueField, pair.value);
             list.Add(item);
         }
+        Group(owner, list.Cast<object>().Select(t => (Toggle)Field(t, "toggle")));
     }
 
     static GameObject Child(Transform parent, string name, params Type[] components)

@@ -1,5 +1,6 @@
-// Stand-in for Unity UI's Toggle, Slider, Scrollbar, ScrollRect and InputField: they keep their
+// Stand-in for Unity UI's Toggle, ToggleGroup, Slider, Scrollbar, ScrollRect and InputField: they keep their
 // values and fire their events as Unity does; nothing is drawn.
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -11,9 +12,21 @@ namespace UnityEngine.UI
 
         bool on;
 
+        ToggleGroup toggleGroup;
+
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
-        /// <summary>Fires onValueChanged when the value changes.</summary>
+        /// <summary>The group the toggle is in (the prefab's), or null.</summary>
+        public ToggleGroup group
+        {
+            get { return toggleGroup; }
+            set { toggleGroup = value; value.toggles.Add(this); }
+        }
+
+        /// <summary>
+        /// Fires onValueChanged when the value changes. In a group the one on stays on (a click on it fires
+        /// onValueChanged(true) again), and one switched on first switches the others off.
+        /// </summary>
         public bool isOn
         {
             get { return on; }
@@ -21,7 +34,9 @@ namespace UnityEngine.UI
             {
                 if (on == value)
                     return;
-                on = value;
+                on = value || group != null && !group.toggles.Exists(t => t != this && t.on);
+                if (on && group != null)
+                    group.toggles.FindAll(t => t != this).ForEach(t => t.isOn = false);
                 onValueChanged.Invoke(on);
             }
         }
@@ -42,6 +57,12 @@ namespace UnityEngine.UI
         {
             Flip();
         }
+    }
+
+    /// <summary>The toggles of one group (see Toggle.isOn).</summary>
+    public class ToggleGroup : UIBehaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
     }
 
     public class Slider : Selectable
