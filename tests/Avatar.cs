@@ -10,9 +10,9 @@ public class Avatar
 {
     /// <summary>
     /// Anna, given the course (and the backend state that seed sets up), signs in and passes the character intro,
-    /// picking Jet: the units view opens.
+    /// picking the guide (Jet or Masie): the units view opens.
     /// </summary>
-    static Run Started(System.Action<Backend.State> seed = null)
+    static Run Started(System.Action<Backend.State> seed = null, string guide = "Jet")
     {
         Run run = new Run();
         try
@@ -26,7 +26,7 @@ public class Avatar
             // The confirm button shows once the intro has played (1.2 s).
             run.Player.Execute("wait 2");
             run.Player.Execute("click _buttonConfirm");
-            run.Player.Execute("tap Jet");
+            run.Player.Execute("tap " + guide);
             Assert.True(run.Until(() => run.Location == "ViewUnits" && run.Shows("_textName: Unit 1: Hello")));
             // The camera brings the unit's island into focus.
             run.Player.Execute("wait 2");
@@ -72,11 +72,11 @@ public class Avatar
     }
 
     [Fact]
-    public void TheAvatarsGenderSkinToneAndItemAreSavedAndComeBackFromTheServerAfterANewStart()
+    public void TheAvatarsGenderSkinToneItemAndGuideAreSavedAndComeBackFromTheServerAfterANewStart()
     {
         string dataRoot;
         CharacterGender gender;
-        using (Run run = Started())
+        using (Run run = Started(guide: "Masie"))
         {
             dataRoot = run.DataRoot;
             OpenEditor(run);
@@ -103,6 +103,7 @@ public class Avatar
             Assert.Equal(gender, recipe.gender);
             Assert.Equal(new byte[] { 141, 85, 36 }, new[] { recipe.skinColour.r, recipe.skinColour.g, recipe.skinColour.b });
             Assert.Contains(recipe.slots, s => s.itemCategory == UMAItemCategory.Tops && s.data.slotName == "Top01");
+            Assert.Equal(CharacterGuide.Maise, StudentProxy.instance.guide);
         }
     }
 

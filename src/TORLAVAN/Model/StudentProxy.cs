@@ -298,6 +298,7 @@ namespace TORLAVAN.Model
                                 {
                                     Debug.Log("ServerDateTime is newer then local datetime.");
                                     CurrentStudent.avatar = serverData;
+                                    CurrentStudent.guide = (CharacterGuide)int.Parse(data["guide"].ToString());
                                     AvatarStorageHelper.StorePlayerDataLocally(CurrentStudent, subscription);
                                 }
                             }
