@@ -72,7 +72,7 @@ public class Avatar
     }
 
     [Fact]
-    public void TheAvatarsGenderSkinToneItemAndGuideAreSavedAndComeBackFromTheServerAfterANewStart()
+    public void TheAvatarItsGuideAndTheHairAfterARefusedHatAreSavedAndComeBackFromTheServerAfterANewStart()
     {
         string dataRoot;
         CharacterGender gender;
@@ -89,6 +89,9 @@ public class Avatar
             string editor = run.Player.Execute("show");
             Assert.Contains("[toggle " + button + " on]", editor);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(editor, @"\[toggle (button(Male|Female)|Toggle_SkinTone\d) on\]").Count);
+            // A hat refused for want of points is taken off again.
+            Pick(run, "Hats");
+            run.Player.Execute("click notEnoughPopupPrefab(Clone)/confirmButton");
             Pick(run, "Tops");
             run.Player.Execute("click confirmButton");
             Assert.True(run.Until(() => run.Location == "ViewUnits"));
@@ -104,6 +107,7 @@ public class Avatar
             Assert.Equal(new byte[] { 141, 85, 36 }, new[] { recipe.skinColour.r, recipe.skinColour.g, recipe.skinColour.b });
             Assert.Contains(recipe.slots, s => s.itemCategory == UMAItemCategory.Tops && s.data.slotName == "Top01");
             Assert.Equal(CharacterGuide.Maise, StudentProxy.instance.guide);
+            Assert.All(recipe.slots, s => Assert.True(s.enabled));
         }
     }
 

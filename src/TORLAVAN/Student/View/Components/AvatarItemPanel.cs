@@ -519,7 +519,7 @@ namespace TORLAVAN.Student.View.Components
             var category = prospectiveItem.category;
             
             var itemCategorySlot = WorkingRecipe.GetItemCategorySlot(category);
-            var currentItem = UMACharacterItem.CreateInstance(category, itemCategorySlot, false);
+            var currentItem = UMACharacterItem.CreateInstance(category, itemCategorySlot, itemCategorySlot.Length == 0);
 
             EquipItem(prospectiveItem);
 
