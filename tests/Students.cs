@@ -10,11 +10,14 @@ public class Students
 
     /// <summary>
     /// Anna, given the courses' bundles, who made her avatar (guide Jet) for each on this machine before, signs in
-    /// and reaches the islands past the new-content popup.
+    /// and reaches the islands past the new-content popup (the server set up by before, e.g. a failing route).
     /// </summary>
-    static Run Student(params string[] bundles)
+    static Run Student(params string[] bundles) => Student(null, bundles);
+
+    static Run Student(System.Action<Backend.BackendServer> before, params string[] bundles)
     {
         Run run = new Run();
+        before?.Invoke(run.Backend);
         Directory.CreateDirectory(Path.Combine(run.DataRoot, "AvatarCache"));
         foreach (string bundle in bundles)
         {
@@ -34,8 +37,8 @@ public class Students
         return "page Unity.call " + JsonConvert.ToString("{\"name\":\"" + name + "\"" + (response == null ? "" : ",\"response\":" + response) + "}");
     }
 
-    /// <summary>From the islands: Play, the lesson's node on the island, the activity's panel, then the page loads it.</summary>
-    static void Open(Run run, string panel)
+    /// <summary>From the islands: Play, the lesson's node on the island, the activity's panel, then the page loads the library.</summary>
+    static void Choose(Run run, string panel)
     {
         run.Player.Execute("click _buttonPlay");
         Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button _buttonIslandSelect]"), 60));
@@ -44,6 +47,12 @@ public class Students
         run.Player.Execute("click " + panel + "/_button");
         Assert.True(run.Until(() => run.Shows("(page calls) main(")));
         run.Player.Execute(Page("rcfLibraryLoaded"));
+    }
+
+    /// <summary>Choose, then the page loads the activity.</summary>
+    static void Open(Run run, string panel)
+    {
+        Choose(run, panel);
         Assert.True(run.Until(() => run.Shows("loadActivity(")));
         run.Player.Execute(Page("contentLoaded"));
         Assert.True(run.Until(() => run.Location == "ViewActivity" || run.Location == "OverlayActivityResultControlbar"));
@@ -71,6 +80,20 @@ public class Students
             Assert.Contains("_textScoreProgress: 1/1", results);
             run.Player.Execute("click _buttonMenu");
             Assert.True(run.Until(() => run.Location == "ViewLessons" && !run.Shows("== OverlayResults")));
+        }
+    }
+
+    [Fact]
+    public void AnActivityPackageTheCdnFailsToSendShowsTheErrorsTitleAndText()
+    {
+        using (Run run = Student(b => b.FailRoute("set-1.zip", 100), "b-navio-l1"))
+        {
+            Choose(run, "Panel1");
+            // Two retries, a token refresh (after its 5 s throttle on the machine's clock) and its retry fail: then the popup.
+            Assert.True(run.Until(() => run.Shows("== ViewError"), 600));
+            string error = run.Player.Execute("show");
+            Assert.Contains("errorTitleText: Missing data", error);
+            Assert.Contains("errorText: The activity package <color=red>content/set-1/set-1.zip</color> could not be downloaded. /  / If this keeps happening, please contact customer service.", error);
         }
     }
 

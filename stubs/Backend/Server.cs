@@ -119,7 +119,7 @@ namespace Backend
 
         readonly Dictionary<string, int> failures = new Dictionary<string, int>();
 
-        /// <summary>The route (its last path segment, e.g. "getplayerdata") answers 500 the next given number of times.</summary>
+        /// <summary>The route (its last path segment, e.g. "getplayerdata", or a CDN file's name, e.g. "set-1.zip") answers 500 the next given number of times.</summary>
         public void FailRoute(string route, int times)
         {
             lock (this)
@@ -302,7 +302,7 @@ namespace Backend
         {
             string area = c.Seg.Length > 0 ? c.Seg[0].ToLowerInvariant() : "";
             if (area.StartsWith("cdn-"))
-                return Cdn(c);
+                return Failing(c) ?? Cdn(c);
             if (area != "mec" && area != "api" && area != "aceapi" && area != "identity")
                 return Page(c);
             lock (this)
@@ -314,16 +314,26 @@ namespace Backend
             }
         }
 
+        /// <summary>A 500 while FailRoute has failures left for the call's last path segment, else null.</summary>
+        Reply Failing(Call c)
+        {
+            string name = c.Seg[c.Seg.Length - 1].ToLowerInvariant();
+            lock (this)
+            {
+                if (!failures.TryGetValue(name, out int left) || left == 0)
+                    return null;
+                failures[name] = left - 1;
+            }
+            return Error(500, "servererror", "The server failed on purpose.");
+        }
+
         Reply Api(Call c)
         {
             int group = Array.FindIndex(c.Seg, s => s.Equals("Groups", StringComparison.OrdinalIgnoreCase) || s.Equals("UserAvatar", StringComparison.OrdinalIgnoreCase));
             string name = c.Seg[c.Seg.Length - 1].ToLowerInvariant();
             (bool open, Func<Call, Reply> handle) route;
-            if (failures.TryGetValue(name, out int left) && left > 0)
-            {
-                failures[name] = left - 1;
-                return Error(500, "servererror", "The server failed on purpose.");
-            }
+            if (Failing(c) is Reply failed)
+                return failed;
             if (group > 0)
                 route = (false, c.Seg[group].Equals("Groups", StringComparison.OrdinalIgnoreCase) ? Groups : Avatars);
             else if (c.Seg[0] == "identity")
