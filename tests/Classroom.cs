@@ -81,14 +81,16 @@ public class Classroom
     }
 
     [Fact]
-    public void AFilterHidesActivitiesAndIsKeptForTheLesson()
+    public void AFilterHidesActivitiesIsKeptForTheLessonAndFallsBackToAllWithItsLastFilterOff()
     {
         using (Run run = Teach())
         {
             run.Player.Execute("click toolFilter");
             Assert.True(run.Until(() => run.Shows("[toggle All on]")));
             Assert.Contains("[toggle All on] \"All\"\n  [toggle toggle off]\n  [toggle Activity Book off] \"Activity Book\"\n  [toggle toggle off]\n  [toggle Workbook off] \"Workbook\"", run.Player.Execute("show"));
+            int hits = Analytics.AnalyticsCache.Hits.Count;
             run.Player.Execute("click Workbook");
+            Assert.Single(Analytics.AnalyticsCache.Hits.Skip(hits), h => h.kind == "event" && Equals(h.fields["label"], "Tap and Teach Filter"));
             string screen = run.Player.Execute("show");
             Assert.Contains("bottomCountText: 1 filtered activities", screen);
             Assert.DoesNotContain("labelText: Hello!", screen);
@@ -102,6 +104,14 @@ public class Classroom
             Assert.True(run.Until(() => run.Location == "ViewLessonPlans"));
             Play(run, "set-2");
             Assert.Contains("textCurrentSlide: 1\n  textNumSlides: 1\n  textActivityName: Meet the class: Write about you", run.Player.Execute("show"));
+            // Its last filter off, the filter falls back to All: both activities and no count.
+            run.Player.Execute("click toolFilter");
+            Assert.True(run.Until(() => run.Shows("bottomCountText: 1 filtered activities")));
+            run.Player.Execute("click Workbook");
+            screen = run.Player.Execute("show");
+            Assert.Contains("[toggle All on]", screen);
+            Assert.Contains("labelText: Hello!", screen);
+            Assert.DoesNotContain("bottomCountText", screen);
         }
     }
 

@@ -145,6 +145,8 @@ public class Player
             GameObject all = Child(v.transform.Find("filterButtonParent"), "All", typeof(Image), typeof(ContentSizeFitter), typeof(Text));
             all.GetComponent<Text>().text = "All";
             ((List<TORLAVAN.Classroom.View.Components.FilterButton>)Field(v, "filterButtons")).Add(all.AddComponent<TORLAVAN.Classroom.View.Components.FilterButton>());
+            // the count's text sits in the count, which hides while All is on
+            ((Text)Field(v, "bottomCountText")).transform.SetParent(((GameObject)Field(v, "bottomCount")).transform, false);
         },
         [typeof(TORLAVAN.Classroom.View.OverlayControlbar)] = ControlBar, [typeof(TORLAVAN.Classroom.View.OverlayControlbarStudent)] = ControlBar,
         [typeof(TORLAVAN.Classroom.View.OverlayStudentManagement)] = StudentManagement, [typeof(TeamConfigurationsHandler)] = Teams,

@@ -143,7 +143,6 @@ namespace TORLAVAN.Classroom.View
                 var button = filterGO.GetComponent<FilterButton>();
                 // FilterType holds the raw key, not the label, so ActiveFilters holds keys.
                 button.FilterType = filter;
-                button.onFilterToggled += OnFilterSelectedEvent;
 
                 filterButtons.Add(button);
             }
