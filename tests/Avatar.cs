@@ -10,9 +10,9 @@ public class Avatar
 {
     /// <summary>
     /// Anna, given the course until end (and the backend state that seed sets up), signs in and passes the character intro,
-    /// picking Jet: the units view opens.
+    /// picking the guide (Jet or Masie): the units view opens.
     /// </summary>
-    static Run Started(System.Action<Backend.State> seed = null, System.DateTime? end = null)
+    static Run Started(System.Action<Backend.State> seed = null, System.DateTime? end = null, string guide = "Jet")
     {
         Run run = new Run();
         try
@@ -26,7 +26,7 @@ public class Avatar
             // The confirm button shows once the intro has played (1.2 s).
             run.Player.Execute("wait 2");
             run.Player.Execute("click _buttonConfirm");
-            run.Player.Execute("tap Jet");
+            run.Player.Execute("tap " + guide);
             Assert.True(run.Until(() => run.Location == "ViewUnits" && run.Shows("_textName: Unit 1: Hello")));
             // The camera brings the unit's island into focus.
             run.Player.Execute("wait 2");
@@ -72,17 +72,26 @@ public class Avatar
     }
 
     [Fact]
-    public void TheAvatarsGenderSkinToneAndItemAreSavedAndComeBackFromTheServerAfterANewStart()
+    public void TheAvatarItsGuideAndTheHairAfterARefusedHatAreSavedAndComeBackFromTheServerAfterANewStart()
     {
         string dataRoot;
         CharacterGender gender;
-        using (Run run = Started())
+        using (Run run = Started(guide: "Masie"))
         {
             dataRoot = run.DataRoot;
             OpenEditor(run);
             gender = StudentProxy.instance.AvatarRecipe.gender == CharacterGender.Boy ? CharacterGender.Girl : CharacterGender.Boy;
-            run.Player.Execute(gender == CharacterGender.Girl ? "click buttonFemale" : "click buttonMale");
+            string button = gender == CharacterGender.Girl ? "buttonFemale" : "buttonMale";
+            // A second click leaves the gender on; of each toggle group one is on.
+            run.Player.Execute("click " + button);
+            run.Player.Execute("click " + button);
             run.Player.Execute("click Toggle_SkinTone3");
+            string editor = run.Player.Execute("show");
+            Assert.Contains("[toggle " + button + " on]", editor);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(editor, @"\[toggle (button(Male|Female)|Toggle_SkinTone\d) on\]").Count);
+            // A hat refused for want of points is taken off again.
+            Pick(run, "Hats");
+            run.Player.Execute("click notEnoughPopupPrefab(Clone)/confirmButton");
             Pick(run, "Tops");
             run.Player.Execute("click confirmButton");
             Assert.True(run.Until(() => run.Location == "ViewUnits"));
@@ -97,6 +106,8 @@ public class Avatar
             Assert.Equal(gender, recipe.gender);
             Assert.Equal(new byte[] { 141, 85, 36 }, new[] { recipe.skinColour.r, recipe.skinColour.g, recipe.skinColour.b });
             Assert.Contains(recipe.slots, s => s.itemCategory == UMAItemCategory.Tops && s.data.slotName == "Top01");
+            Assert.Equal(CharacterGuide.Maise, StudentProxy.instance.guide);
+            Assert.All(recipe.slots, s => Assert.True(s.enabled));
         }
     }
 

@@ -130,6 +130,9 @@ public class Player
             ("Toggle_Badges", typeof(TORLAVAN.Student.View.Components.ContentBadges)), ("Toggle_Settings", typeof(TORLAVAN.Student.View.Components.ContentSettings))),
         [typeof(TORLAVAN.Student.View.ViewAvatarEditor)] = v => ((List<TORLAVAN.Student.View.Components.AvatarItemPanel>)Field(v, "itemPanels")).Add(Child<TORLAVAN.Student.View.Components.AvatarItemPanel>(v, "ItemPanel")),
         [typeof(TORLAVAN.Student.View.Components.AvatarItemPanel)] = p => Toggles(p, "toggle2Tags", "tag", new[] { "Tops", "Hats", "Glasses", "Shoes" }.Select(t => ("Toggle_" + t, (object)Enum.Parse<TORLAVAN.Content.AvatarItemAsset.ItemTag>(t))).ToArray()),
+        // The gender toggles and the profile's guide toggles are each in a toggle group, as are the tabs and the toggles above.
+        [typeof(TORLAVAN.Student.View.Components.GenderEditor)] = e => Group(e, new[] { "buttonMale", "buttonFemale" }.Select(f => (Toggle)Field(e, f))),
+        [typeof(TORLAVAN.Student.View.Components.ContentAvatar)] = c => Group(c, new[] { "buttonJet", "buttonMaisie" }.Select(f => (Toggle)Field(c, f))),
         [typeof(TORLAVAN.Student.View.Components.SkinToneEditor)] = e => Toggles(e, "toggleSets", "skinTone", Enumerable.Range(1, 3).Select(i => ("Toggle_SkinTone" + i, (object)Resources.Load<TORLAVAN.Content.SkinTone>("UMA/SkinTones/SkinTone" + i))).ToArray()),
         // A scene's avatar holds no recipe of its own: the code loads one.
         [typeof(TORLAVAN.UMA.UMACharacterController)] = c => ((TORLAVAN.UMA.UMACharacterController)c).recipe = null,
@@ -143,6 +146,8 @@ public class Player
             GameObject all = Child(v.transform.Find("filterButtonParent"), "All", typeof(Image), typeof(ContentSizeFitter), typeof(Text));
             all.GetComponent<Text>().text = "All";
             ((List<TORLAVAN.Classroom.View.Components.FilterButton>)Field(v, "filterButtons")).Add(all.AddComponent<TORLAVAN.Classroom.View.Components.FilterButton>());
+            // the count's text sits in the count, which hides while All is on
+            ((Text)Field(v, "bottomCountText")).transform.SetParent(((GameObject)Field(v, "bottomCount")).transform, false);
         },
         [typeof(TORLAVAN.Classroom.View.OverlayControlbar)] = ControlBar, [typeof(TORLAVAN.Classroom.View.OverlayControlbarStudent)] = ControlBar,
         [typeof(TORLAVAN.Classroom.View.OverlayStudentManagement)] = StudentManagement, [typeof(TeamConfigurationsHandler)] = Teams,
@@ -183,7 +188,7 @@ public class Player
         [typeof(TORLAVAN.Teacher.View.Dashboard.ViewSettings)] = v => Array.ForEach(v.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), f => { if (f.FieldType.GetField("Button")?.GetValue(f.GetValue(v)) is Button b) b.name = f.Name; }),
     };
 
-    /// <summary>Fills the view's toggleSet: for each tab a toggle named after it and the panel it shows, holding the tab's component.</summary>
+    /// <summary>Fills the view's toggleSet: for each tab a toggle named after it (the toggles in one group) and the panel it shows, holding the tab's component.</summary>
     static void Tabs(MonoBehaviour view, params (string name, Type panel)[] tabs)
     {
         const System.Reflection.BindingFlags field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
@@ -198,8 +203,24 @@ public class Player
             item.GetType().GetField("activates", field).SetValue(item, panel);
             if (tab.panel != null)
                 panel.AddComponent(tab.panel);
+            // a profile tab's toggle turns its TabButton on and off (a persistent listener), which shows and hides its content
+            if (panel.GetComponents<TORLAVAN.Student.View.Components.AbstractProfileContent>().FirstOrDefault() is var content && content != null)
+            {
+                var tabButton = Child<TORLAVAN.Student.View.Components.TabButton>(toggle.transform, "tab");
+                Field(tabButton, "_content", content);
+                toggle.GetComponent<Toggle>().onValueChanged.AddListener(on => tabButton.IsOn = on);
+            }
             list.Add(item);
         }
+        Group(view, list.Cast<object>().Select(t => (Toggle)Field(t, "toggle")));
+    }
+
+    /// <summary>Puts the toggles in one ToggleGroup on the owner, as the prefab does.</summary>
+    static void Group(MonoBehaviour owner, IEnumerable<Toggle> toggles)
+    {
+        ToggleGroup group = owner.gameObject.AddComponent<ToggleGroup>();
+        foreach (Toggle toggle in toggles)
+            toggle.group = group;
     }
 
     /// <summary>
@@ -221,7 +242,7 @@ public class Player
         }).ToArray());
     }
 
-    /// <summary>Fills a list of toggle pairs (a struct with "toggle" and the named value field): for each, a toggle named as given.</summary>
+    /// <summary>Fills a list of toggle pairs (a struct with "toggle" and the named value field): for each, a toggle named as given (the toggles in one group).</summary>
     static void Toggles(MonoBehaviour owner, string listField, string valueField, params (string name, object value)[] pairs)
     {
         var list = (System.Collections.IList)Field(owner, listField);
@@ -232,6 +253,7 @@ public class Player
             Field(item, valueField, pair.value);
             list.Add(item);
         }
+        Group(owner, list.Cast<object>().Select(t => (Toggle)Field(t, "toggle")));
     }
 
     static GameObject Child(Transform parent, string name, params Type[] components)
