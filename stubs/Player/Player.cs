@@ -6,6 +6,7 @@
 //   click NAME         presses a button or toggle, NAME or PARENT/NAME (or an IMGUI control with that text, or submits an open page's form through its button NAME)
 //   type NAME TEXT     fills an input field and ends editing, or sets a slider to the number TEXT (or, with none of that name, a field of an open page's form)
 //   tap NAME           taps the scene object NAME (its collider) where a camera of its scene shows it
+//   drag NAME X1 Y1 X2 Y2  presses the mouse on NAME at screen point X1 Y1, moves it to X2 Y2 in a few frames, lets go
 //   wait SECONDS       lets the frames run (for piped input)
 //   page FUNCTION JSON the open page calls the function the code registered with it (e.g. Unity.call) with the JSON
 //                      arguments (an array: its items); `show` lists the calls the code made into the page
@@ -143,6 +144,18 @@ public class Player
             all.GetComponent<Text>().text = "All";
             ((List<TORLAVAN.Classroom.View.Components.FilterButton>)Field(v, "filterButtons")).Add(all.AddComponent<TORLAVAN.Classroom.View.Components.FilterButton>());
         },
+        // The drawing tools' prefab is a canvas filling the screen, their drawing surface and mouse area filling it; the
+        // tool buttons sit in the tools' panel, shown in drawing mode.
+        [typeof(TeacherToolset)] = t =>
+        {
+            t.transform.position = new Vector3(Screen.width / 2, Screen.height / 2);
+            foreach (Transform r in new[] { t.transform, ((TeacherToolset)t).surface.transform, (Transform)Field(t, "mouseArea") })
+                ((RectTransform)r).sizeDelta = new Vector2(Screen.width, Screen.height);
+            foreach (string button in new[] { "deleteButton", "undoButton", "redoButton", "maskButton", "penButton", "selectButton", "closeButton" })
+                ((Component)Field(t, button)).transform.SetParent(((GameObject)Field(t, "activeToolsParent")).transform, false);
+        },
+        // The timer settings' controls sit in its root object, which Show and Hide turn on and off.
+        [typeof(TimerSettings)] = t => Array.ForEach(t.transform.Cast<Transform>().Where(c => c.name != "rootGameObject").ToArray(), c => c.SetParent(((GameObject)Field(t, "rootGameObject")).transform, false)),
         [typeof(TORLAVAN.Classroom.View.OverlayControlbar)] = ControlBar, [typeof(TORLAVAN.Classroom.View.OverlayControlbarStudent)] = ControlBar,
         [typeof(TORLAVAN.Classroom.View.OverlayStudentManagement)] = StudentManagement, [typeof(TeamConfigurationsHandler)] = Teams,
         // A pupil's card starts unselected (its outline hidden); the class select button's label starts at "select class".
@@ -416,6 +429,8 @@ public class Player
                 return Click(line.Trim().Substring(6).Trim(), waited, out output);
             case "tap" when parts.Length > 1:
                 return Tap(parts[1], waited, out output);
+            case "drag" when parts.Length > 2:
+                return Drag(parts[1], parts[2], waited, out output);
             case "type" when parts.Length > 2:
                 return Type(parts[1], parts[2], waited, out output);
             case "page" when parts.Length > 2:
@@ -571,6 +586,55 @@ public class Player
         Input.SetMousePosition(camera.WorldToScreenPoint(centre));
         Input.SetMouseButton(0, true);
         return !(tapping = true);
+    }
+
+    const int DragFrames = 4;
+    int dragFrame = -1;
+    GameObject dragTarget;
+    PointerEventData dragPointer;
+
+    /// <summary>
+    /// A frame a call: the press on NAME at the first point (pointer down), DragFrames moves to the second (the drag
+    /// begins where it was pressed, then a drag a move), then the release (end drag, pointer up).
+    /// </summary>
+    bool Drag(string name, string points, float waited, out string output)
+    {
+        output = "";
+        float[] p = points.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Vector2 from = new Vector2(p[0], p[1]), to = new Vector2(p[2], p[3]);
+        if (dragFrame < 0)
+        {
+            // The press lands on what takes pointer input: of the objects named NAME, a graphic that is a raycast target first.
+            if ((dragTarget = UnityEngine.Object.FindObjectsOfType<Graphic>().FirstOrDefault(g => g.name == name && g.enabled && g.raycastTarget)?.gameObject ?? FindActive(name)) == null)
+            {
+                output = waited < CommandTimeout ? "" : "not found: " + name + "\n";
+                return waited >= CommandTimeout;
+            }
+            dragPointer = new PointerEventData(EventSystem.current) { position = from };
+            Input.SetMousePosition(from);
+            Input.SetMouseButton(0, true);
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.pointerDownHandler);
+        }
+        else if (dragFrame < DragFrames)
+        {
+            if (dragFrame == 0)
+                ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.beginDragHandler);
+            Vector2 at = Vector2.Lerp(from, to, (dragFrame + 1) / (float)DragFrames);
+            dragPointer.delta = at - dragPointer.position;
+            dragPointer.position = at;
+            Input.SetMousePosition(at);
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.dragHandler);
+        }
+        else
+        {
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.pointerUpHandler);
+            Input.SetMouseButton(0, false);
+            dragFrame = -1;
+            return true;
+        }
+        dragFrame++;
+        return false;
     }
 
     bool Type(string name, string text, float waited, out string output)
