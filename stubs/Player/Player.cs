@@ -231,6 +231,15 @@ public class Player
             Field(tool, "target", target);
             return tool;
         }).ToArray());
+        // The book popup holds its buttons; the timer sits on the bar, its tool button opening the bar's timer settings.
+        ((Component)Field(bar, "bookButtonsPopupParent")).transform.SetParent(((GameObject)Field(bar, "bookButtonsPopup")).transform, false);
+        GameObject timer = new GameObject("timer");
+        timer.SetActive(false);
+        timer.transform.SetParent(panel, false);
+        TimerTool timerTool = timer.AddComponent<TimerTool>();
+        Field(timerTool, "settingsButton", panel.Find("toolTeacherTimerGroup/toolTeacherTimer").GetComponent<Button>());
+        Field(timerTool, "settingsObject", Field(bar, "timerSettings"));
+        timer.SetActive(true);
     }
 
     /// <summary>Fills a list of toggle pairs (a struct with "toggle" and the named value field): for each, a toggle named as given.</summary>
