@@ -1,5 +1,6 @@
 // Stand-in for ZenFulcrum Embedded Browser's Browser (a Chromium view): it fetches the page's text (over HTTP, from a
-// file or through BrowserNative.webResources), keeps what the code gives it and records the calls into the page.
+// file or through BrowserNative.webResources), starting on the page it was given, keeps what the code gives it and
+// records the calls into the page.
 // Nothing is drawn and no script runs: SendFromPage and OpenFromPage act as the page, FillField and Submit as its user
 // on a plain HTML form; a page function the code calls hands the page's JSON message block to the registered function
 // that its body calls, as the page's script would.
@@ -36,7 +37,8 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
 
         /// <summary>The address last asked for; setting it loads that page.</summary>
         public string Url { get => _url; set => LoadURL(value, true); }
-        private string _url = "";
+        /// <summary>The page the browser starts on (a prefab's browser is given one).</summary>
+        [SerializeField] private string _url = "";
         /// <summary>The text of the page last loaded ("" for about:blank).</summary>
         public string PageText { get; private set; }
         /// <summary>True once the browser is up (the frame after it wakes).</summary>
@@ -60,6 +62,8 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
             Engine.Post(() =>
             {
                 IsReady = true;
+                if (_loads == 0 && _url != "")
+                    LoadURL(_url, true);
                 foreach (var action in _whenReady.ToArray())
                     action();
                 _whenReady.Clear();

@@ -2,7 +2,7 @@
 // objects of the first scene (SceneMain) that the code looks up, with `_ViewController` starting at
 // ViewAppStart, starts the backend stand-in on 127.0.0.1 and runs the frame loop. Typed commands on
 // standard input stand in for screen, mouse and keyboard:
-//   show               prints the open views with their texts, buttons, toggles, sliders and input fields
+//   show               prints the open views with their texts, buttons, toggles, sliders, input fields and pages' text
 //   click NAME         presses a button or toggle, NAME or PARENT/NAME (or an IMGUI control with that text, or submits an open page's form through its button NAME)
 //   type NAME TEXT     fills an input field and ends editing, or sets a slider to the number TEXT (or, with none of that name, a field of an open page's form)
 //   tap NAME           taps the scene object NAME (its collider) where a camera of its scene shows it
@@ -19,6 +19,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -191,6 +192,13 @@ public class Player
         {
             var shown = (Text)v.GetType().GetField("numberOfInstallsInput", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(v);
             shown.gameObject.AddComponent<InputField>().onValueChanged.AddListener(s => shown.text = s);
+        },
+        // The about view's browser starts hidden, on the app's about page.
+        [typeof(TORLAVAN.Teacher.View.Dashboard.ViewAboutWebView)] = v =>
+        {
+            GameObject browser = ((Component)Field(v, "browser")).gameObject;
+            browser.SetActive(false);
+            Field(browser.AddComponent<ZenFulcrum.v3.EmbeddedBrowser.Browser>(), "_url", EndpointProxy.ABOUT_ME);
         },
         [typeof(TORLAVAN.Teacher.View.Dashboard.ViewSettings)] = v => Array.ForEach(v.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), f => { if (f.FieldType.GetField("Button")?.GetValue(f.GetValue(v)) is Button b) b.name = f.Name; }),
     };
@@ -514,9 +522,11 @@ public class Player
                     sb.AppendLine("  " + go.name + ": " + tmp.text.Replace("\n", " / "));
             }
             foreach (TORLAVAN.IXVALIN.BrowserManager manager in view.GetComponentsInChildren<TORLAVAN.IXVALIN.BrowserManager>())
-                if (manager.browser != null && manager.browser.PageText != null)
+                if ((manager.browser ?? Get<ZenFulcrum.v3.EmbeddedBrowser.Browser>(manager.gameObject)) is var page && page != null && page.PageText != null)
                 {
-                    var page = manager.browser;
+                    string text = Regex.Replace(Regex.Replace(page.PageText, @"<(head|script)[^>]*>.*?</\1>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ").Trim();
+                    if (text != "")
+                        sb.AppendLine("  page: " + System.Net.WebUtility.HtmlDecode(text));
                     foreach (string field in page.FormInputs)
                         sb.AppendLine("  [page input " + field + ": " + (page.FormValues.TryGetValue(field, out string v) ? v : "") + "]");
                     foreach (var button in page.FormButtons)

@@ -257,8 +257,8 @@ namespace TORLAVAN.Teacher.View.Dashboard
             PlatformDependentProfileMenu.SettingsButton.onClick.RemoveAllListeners();
             backButton.onClick.RemoveAllListeners();
             // Detach from the DisplayProxy singleton so it does not call back into a destroyed
-            // header.
-            DisplayProxy.instance.EventResolutionChanged -= OnResolutionChange;
+            // header. At quit the proxy is already gone (instance is null).
+            if (DisplayProxy.instance != null) DisplayProxy.instance.EventResolutionChanged -= OnResolutionChange;
         }
 
         protected void Update()
