@@ -295,10 +295,12 @@ public class Player
 
     static T Child<T>(Component parent, string name) where T : Component => Child(parent.transform, name, typeof(T)).GetComponent<T>();
 
-    /// <summary>Sets the field, or with no value reads it.</summary>
+    /// <summary>Sets the field (the target's own or a base class's), or with no value reads it.</summary>
     static object Field(object target, string name, object value = null)
     {
-        var field = target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+        System.Reflection.FieldInfo field = null;
+        for (Type t = target.GetType(); field == null; t = t.BaseType)
+            field = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
         if (value == null)
             return field.GetValue(target);
         field.SetValue(target, value);
