@@ -11,7 +11,7 @@ public class Classroom
     static string Page(string name) => "page Unity.call " + JsonConvert.ToString("{\"name\":\"" + name + "\"}");
 
     /// <summary>Tom signs in, picks Class 1A, Teach lessons, downloads lesson 1 and plays it; its first activity runs.</summary>
-    static Run Teach()
+    internal static Run Teach()
     {
         Run run = new Run();
         run.Backend.GiveSubscription("tom", "b-navio-l1");
@@ -149,6 +149,19 @@ public class Classroom
     }
 
     [Fact]
+    public void AStudentOpensHerClassroomBookFromTheUnitsDropdownAndPlaysItsLesson()
+    {
+        using (Run run = Students.Student("b-navio-l1"))
+        {
+            run.Player.Execute("click buttonDigitalBookOpenDropdown");
+            run.Player.Execute("click dropdownDigitalBookButtonPrefab(Clone)");
+            Assert.True(run.Until(() => run.Location == "ViewLessonPlansStudent" && run.Shows("title: Activity Book") && run.Shows("[button downloadedIcon]")));
+            Play(run, "set-1");
+            Assert.Contains("== OverlayControlbarStudent\n  textCurrentSlide: 1\n  textNumSlides: 1\n  textActivityName: Meet the class: Hello!", run.Player.Execute("show"));
+        }
+    }
+
+    [Fact]
     public void RewardsGivenInClassAreCollectedByTheStudentOnHerNextStart()
     {
         string machine;
@@ -165,6 +178,7 @@ public class Classroom
             Assert.True(run.SignIn("anna", "anna-pw"));
             run.Player.Execute("click closePopupButton");
             // Her first start: she makes her avatar and picks Jet as her guide.
+            Assert.True(run.Until(() => run.Location == "ViewCharacterIntro"));
             run.Player.Execute("wait 2");
             run.Player.Execute("click _buttonConfirm");
             run.Player.Execute("wait 2");

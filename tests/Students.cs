@@ -12,7 +12,7 @@ public class Students
     /// Anna, given the courses' bundles, who made her avatar (guide Jet) for each on this machine before, signs in
     /// and reaches the islands past the new-content popup.
     /// </summary>
-    static Run Student(params string[] bundles)
+    internal static Run Student(params string[] bundles)
     {
         Run run = new Run();
         Directory.CreateDirectory(Path.Combine(run.DataRoot, "AvatarCache"));
