@@ -12,7 +12,7 @@ public class Students
     /// Anna, given the courses' bundles, who made her avatar (guide Jet) for each on this machine before, signs in
     /// and reaches the islands past the new-content popup (the server set up by before, e.g. a failing route).
     /// </summary>
-    static Run Student(params string[] bundles) => Student(null, bundles);
+    internal static Run Student(params string[] bundles) => Student(null, bundles);
 
     static Run Student(System.Action<Backend.BackendServer> before, params string[] bundles)
     {

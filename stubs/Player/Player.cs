@@ -2,11 +2,12 @@
 // objects of the first scene (SceneMain) that the code looks up, with `_ViewController` starting at
 // ViewAppStart, starts the backend stand-in on 127.0.0.1 and runs the frame loop. Typed commands on
 // standard input stand in for screen, mouse and keyboard:
-//   show               prints the open views with their texts, buttons, toggles, sliders and input fields
+//   show               prints the open views with their texts, buttons, toggles, sliders, input fields and pages' text
 //   click NAME         presses a button or toggle, NAME or PARENT/NAME (or submits an open page's form through its button NAME)
 //   type NAME TEXT     fills an input field and ends editing, or sets a slider to the number TEXT (or, with none of that name, a field of an open page's form)
 //   tap NAME           taps the scene object NAME (its collider) where a camera of its scene shows it
 //   console LINE       hands the line to the debug console, as typed into its input (e.g. ToggleUnlockActivities true)
+//   drag NAME X1 Y1 X2 Y2  presses the mouse on NAME at screen point X1 Y1, moves it to X2 Y2 in a few frames, lets go
 //   wait SECONDS       lets the frames run (for piped input)
 //   page FUNCTION JSON the open page calls the function the code registered with it (e.g. Unity.call) with the JSON
 //                      arguments (an array: its items); `show` lists the calls the code made into the page
@@ -19,6 +20,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -149,6 +151,18 @@ public class Player
             // the count's text sits in the count, which hides while All is on
             ((Text)Field(v, "bottomCountText")).transform.SetParent(((GameObject)Field(v, "bottomCount")).transform, false);
         },
+        // The drawing tools' prefab is a canvas filling the screen, their drawing surface and mouse area filling it; the
+        // tool buttons sit in the tools' panel, shown in drawing mode.
+        [typeof(TeacherToolset)] = t =>
+        {
+            t.transform.position = new Vector3(Screen.width / 2, Screen.height / 2);
+            foreach (Transform r in new[] { t.transform, ((TeacherToolset)t).surface.transform, (Transform)Field(t, "mouseArea") })
+                ((RectTransform)r).sizeDelta = new Vector2(Screen.width, Screen.height);
+            foreach (string button in new[] { "deleteButton", "undoButton", "redoButton", "maskButton", "penButton", "selectButton", "closeButton" })
+                ((Component)Field(t, button)).transform.SetParent(((GameObject)Field(t, "activeToolsParent")).transform, false);
+        },
+        // The timer settings' controls sit in its root object, which Show and Hide turn on and off.
+        [typeof(TimerSettings)] = t => Array.ForEach(t.transform.Cast<Transform>().Where(c => c.name != "rootGameObject").ToArray(), c => c.SetParent(((GameObject)Field(t, "rootGameObject")).transform, false)),
         [typeof(TORLAVAN.Classroom.View.OverlayControlbar)] = ControlBar, [typeof(TORLAVAN.Classroom.View.OverlayControlbarStudent)] = ControlBar,
         [typeof(TORLAVAN.Classroom.View.OverlayStudentManagement)] = StudentManagement, [typeof(TeamConfigurationsHandler)] = Teams,
         // A pupil's card starts unselected (its outline hidden); the class select button's label starts at "select class".
@@ -184,6 +198,13 @@ public class Player
         {
             var shown = (Text)v.GetType().GetField("numberOfInstallsInput", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(v);
             shown.gameObject.AddComponent<InputField>().onValueChanged.AddListener(s => shown.text = s);
+        },
+        // The about view's browser starts hidden, on the app's about page.
+        [typeof(TORLAVAN.Teacher.View.Dashboard.ViewAboutWebView)] = v =>
+        {
+            GameObject browser = ((Component)Field(v, "browser")).gameObject;
+            browser.SetActive(false);
+            Field(browser.AddComponent<ZenFulcrum.v3.EmbeddedBrowser.Browser>(), "_url", EndpointProxy.ABOUT_ME);
         },
         [typeof(TORLAVAN.Teacher.View.Dashboard.ViewSettings)] = v => Array.ForEach(v.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), f => { if (f.FieldType.GetField("Button")?.GetValue(f.GetValue(v)) is Button b) b.name = f.Name; }),
     };
@@ -240,6 +261,15 @@ public class Player
             Field(tool, "target", target);
             return tool;
         }).ToArray());
+        // The book popup holds its buttons; the timer sits on the bar, its tool button opening the bar's timer settings.
+        ((Component)Field(bar, "bookButtonsPopupParent")).transform.SetParent(((GameObject)Field(bar, "bookButtonsPopup")).transform, false);
+        GameObject timer = new GameObject("timer");
+        timer.SetActive(false);
+        timer.transform.SetParent(panel, false);
+        TimerTool timerTool = timer.AddComponent<TimerTool>();
+        Field(timerTool, "settingsButton", panel.Find("toolTeacherTimerGroup/toolTeacherTimer").GetComponent<Button>());
+        Field(timerTool, "settingsObject", Field(bar, "timerSettings"));
+        timer.SetActive(true);
     }
 
     /// <summary>Fills a list of toggle pairs (a struct with "toggle" and the named value field): for each, a toggle named as given (the toggles in one group).</summary>
@@ -288,10 +318,12 @@ public class Player
 
     static T Child<T>(Component parent, string name) where T : Component => Child(parent.transform, name, typeof(T)).GetComponent<T>();
 
-    /// <summary>Sets the field, or with no value reads it.</summary>
+    /// <summary>Sets the field (the target's own or a base class's), or with no value reads it.</summary>
     static object Field(object target, string name, object value = null)
     {
-        var field = target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+        System.Reflection.FieldInfo field = null;
+        for (Type t = target.GetType(); field == null; t = t.BaseType)
+            field = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
         if (value == null)
             return field.GetValue(target);
         field.SetValue(target, value);
@@ -439,6 +471,8 @@ public class Player
                 return Click(line.Trim().Substring(6).Trim(), waited, out output);
             case "tap" when parts.Length > 1:
                 return Tap(parts[1], waited, out output);
+            case "drag" when parts.Length > 2:
+                return Drag(parts[1], parts[2], waited, out output);
             case "type" when parts.Length > 2:
                 return Type(parts[1], parts[2], waited, out output);
             case "page" when parts.Length > 2:
@@ -516,9 +550,11 @@ public class Player
                     sb.AppendLine("  " + go.name + ": " + tmp.text.Replace("\n", " / "));
             }
             foreach (TORLAVAN.IXVALIN.BrowserManager manager in view.GetComponentsInChildren<TORLAVAN.IXVALIN.BrowserManager>())
-                if (manager.browser != null && manager.browser.PageText != null)
+                if ((manager.browser ?? Get<ZenFulcrum.v3.EmbeddedBrowser.Browser>(manager.gameObject)) is var page && page != null && page.PageText != null)
                 {
-                    var page = manager.browser;
+                    string text = Regex.Replace(Regex.Replace(page.PageText, @"<(head|script)[^>]*>.*?</\1>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ").Trim();
+                    if (text != "")
+                        sb.AppendLine("  page: " + System.Net.WebUtility.HtmlDecode(text));
                     foreach (string field in page.FormInputs)
                         sb.AppendLine("  [page input " + field + ": " + (page.FormValues.TryGetValue(field, out string v) ? v : "") + "]");
                     foreach (var button in page.FormButtons)
@@ -593,6 +629,55 @@ public class Player
         Input.SetMousePosition(camera.WorldToScreenPoint(centre));
         Input.SetMouseButton(0, true);
         return !(tapping = true);
+    }
+
+    const int DragFrames = 4;
+    int dragFrame = -1;
+    GameObject dragTarget;
+    PointerEventData dragPointer;
+
+    /// <summary>
+    /// A frame a call: the press on NAME at the first point (pointer down), DragFrames moves to the second (the drag
+    /// begins where it was pressed, then a drag a move), then the release (end drag, pointer up).
+    /// </summary>
+    bool Drag(string name, string points, float waited, out string output)
+    {
+        output = "";
+        float[] p = points.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Vector2 from = new Vector2(p[0], p[1]), to = new Vector2(p[2], p[3]);
+        if (dragFrame < 0)
+        {
+            // The press lands on what takes pointer input: of the objects named NAME, a graphic that is a raycast target first.
+            if ((dragTarget = UnityEngine.Object.FindObjectsOfType<Graphic>().FirstOrDefault(g => g.name == name && g.enabled && g.raycastTarget)?.gameObject ?? FindActive(name)) == null)
+            {
+                output = waited < CommandTimeout ? "" : "not found: " + name + "\n";
+                return waited >= CommandTimeout;
+            }
+            dragPointer = new PointerEventData(EventSystem.current) { position = from };
+            Input.SetMousePosition(from);
+            Input.SetMouseButton(0, true);
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.pointerDownHandler);
+        }
+        else if (dragFrame < DragFrames)
+        {
+            if (dragFrame == 0)
+                ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.beginDragHandler);
+            Vector2 at = Vector2.Lerp(from, to, (dragFrame + 1) / (float)DragFrames);
+            dragPointer.delta = at - dragPointer.position;
+            dragPointer.position = at;
+            Input.SetMousePosition(at);
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.dragHandler);
+        }
+        else
+        {
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(dragTarget, dragPointer, ExecuteEvents.pointerUpHandler);
+            Input.SetMouseButton(0, false);
+            dragFrame = -1;
+            return true;
+        }
+        dragFrame++;
+        return false;
     }
 
     bool Type(string name, string text, float waited, out string output)
