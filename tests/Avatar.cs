@@ -9,24 +9,19 @@ using Xunit;
 public class Avatar
 {
     /// <summary>
-    /// Anna, given the course until end (and the backend state that seed sets up), signs in and passes the character intro,
-    /// picking the guide (Jet or Masie): the units view opens.
+    /// The student (anna, or ben, whose progress the seed holds), given the course until end, signs in and passes the
+    /// character intro, picking the guide (Jet or Masie): the units view opens.
     /// </summary>
-    static Run Started(System.Action<Backend.State> seed = null, System.DateTime? end = null, string guide = "Jet")
+    static Run Started(string user = "anna", System.DateTime? end = null, string guide = "Jet")
     {
         Run run = new Run();
         try
         {
-            run.Backend.GiveSubscription("anna", "b-navio-l1", System.DateTime.Now.AddMinutes(-1), end ?? System.DateTime.Now.AddDays(365));
-            seed?.Invoke(run.Backend.State);
-            Assert.True(run.SignIn("anna", "anna-pw"));
+            run.Backend.GiveSubscription(user, "b-navio-l1", System.DateTime.Now.AddMinutes(-1), end ?? System.DateTime.Now.AddDays(365));
+            Assert.True(run.SignIn(user, user + "-pw"));
             Assert.True(run.Until(() => run.Shows("[button closePopupButton]"), 60));
             run.Player.Execute("click closePopupButton");
-            Assert.True(run.Until(() => run.Location == "ViewCharacterIntro"));
-            // The confirm button shows once the intro has played (1.2 s).
-            run.Player.Execute("wait 2");
-            run.Player.Execute("click _buttonConfirm");
-            run.Player.Execute("tap " + guide);
+            Students.Intro(run, guide);
             Assert.True(run.Until(() => run.Location == "ViewUnits" && run.Shows("_textName: Unit 1: Hello")));
             // The camera brings the unit's island into focus.
             run.Player.Execute("wait 2");
@@ -39,7 +34,7 @@ public class Avatar
         }
     }
 
-    static JObject PlayerData(Run run) => (JObject)run.Backend.State.ProgressOf("u-anna", "cu-navio-l1")["playerData"];
+    static JObject PlayerData(Run run, string user = "anna") => (JObject)run.Backend.State.ProgressOf("u-" + user, "cu-navio-l1")["playerData"];
 
     /// <summary>From the units view: the profile badge, its avatar tab, then the avatar editor with its item categories.</summary>
     static void OpenEditor(Run run)
@@ -114,11 +109,11 @@ public class Avatar
     [Fact]
     public void AnItemIsBoughtForItsPriceAndRefusedWithTooFewPointsOfflineOrOnceTheSubscriptionEnds()
     {
-        // 75 craft points, a green medal's worth, earned earlier: the server holds them. Her subscription ends in 10 s.
+        // Ben earned 75 craft points, a green medal's worth, earlier: the server holds them. His subscription ends in 10 s.
         System.DateTime end = System.DateTime.Now.AddSeconds(10);
-        using (Run run = Started(s => s.ProgressOf("u-anna", "cu-navio-l1")["playerData"] = new JObject { ["worldPosition"] = "", ["currency"] = 75 }, end))
+        using (Run run = Started("ben", end))
         {
-            JToken purchased = run.Backend.State.ProgressOf("u-anna", "cu-navio-l1")["purchased"];
+            JToken purchased = run.Backend.State.ProgressOf("u-ben", "cu-navio-l1")["purchased"];
             OpenEditor(run);
             // The course's two green medals (150 points) spread over the items' cost factors: the hat (10 of 60) costs 25.
             Pick(run, "Hats");
@@ -128,7 +123,7 @@ public class Avatar
             run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
             Assert.True(run.Until(() => ItemProxy.instance.CraftPoints == 50));
             Assert.Equal(new JArray("hat_01"), purchased);
-            Assert.Equal(50, (int)PlayerData(run)["currency"]);
+            Assert.Equal(50, (int)PlayerData(run, "ben")["currency"]);
             Assert.Contains(ItemProxy.instance.GetAllOwnedItems(), i => i.id == "HAT_01");
             // The shoes (30 of 60) cost 75: too many.
             Pick(run, "Shoes");
@@ -138,7 +133,7 @@ public class Avatar
             Pick(run, "Glasses");
             run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
             Assert.Equal("", run.Player.Execute("click notOnlinePopupPrefab(Clone)/confirmButton"));
-            // Once her subscription has ended the server refuses them, though the app's own check lets them through.
+            // Once his subscription has ended the server refuses them, though the app's own check lets them through.
             run.Until(() => System.DateTime.Now > end, 9000);
             Pick(run, "Glasses");
             run.Player.Execute("click confirmPopupPrefab(Clone)/confirmButton");
@@ -169,9 +164,8 @@ public class Avatar
     [Fact]
     public void AFinishedIslandPlaysItsOutroAndMovesOnToTheUnits()
     {
-        // Both activity sets of the unit's lesson were completed earlier.
-        using (Run run = Started(s => new[] { "set-1", "set-2" }.ToList().ForEach(set => s.ProgressOf("u-anna", "cu-navio-l1")["results"][set] =
-            new JObject { ["activitySetId"] = set, ["playCount"] = 1, ["highScore"] = 1, ["totalScore"] = 1, ["complete"] = true })))
+        // Ben completed both activity sets of the unit's lesson earlier.
+        using (Run run = Started("ben"))
         {
             run.Player.Execute("click _buttonPlay");
             Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button nextUnitButton] \"Finish!\"")));

@@ -188,11 +188,7 @@ public class Classroom
             Assert.True(run.SignIn("anna", "anna-pw"));
             run.Player.Execute("click closePopupButton");
             // Her first start: she makes her avatar and picks Jet as her guide.
-            Assert.True(run.Until(() => run.Location == "ViewCharacterIntro"));
-            run.Player.Execute("wait 2");
-            run.Player.Execute("click _buttonConfirm");
-            run.Player.Execute("wait 2");
-            run.Player.Execute("tap Jet");
+            Students.Intro(run);
             Assert.True(run.Until(() => run.Shows("pointsField: +5"), 60));
             // The popup counts her badge's points up.
             Assert.True(run.Until(() => run.Shows("_textCount: 5")));

@@ -39,20 +39,6 @@ public class SignIn
     }
 
     [Fact]
-    public void WithASubscriptionAStudentReachesTheCharacterIntroAfterTheNewContentPopup()
-    {
-        using (Run run = new Run())
-        {
-            run.Backend.GiveSubscription("anna", "b-navio-l1");
-            Assert.True(run.SignIn("anna", "anna-pw"));
-            Assert.True(run.Until(() => run.Shows("[button closePopupButton]")));
-            Assert.Contains("Navio Level 1 Student's App", run.Player.Execute("show"));
-            run.Player.Execute("click closePopupButton");
-            Assert.True(run.Until(() => run.Location == "ViewCharacterIntro"));
-        }
-    }
-
-    [Fact]
     public void ATeacherReachesTheClassesPlaysAsStudentAndLogsOutToTheStart()
     {
         using (Run run = new Run())

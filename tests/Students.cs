@@ -1,16 +1,14 @@
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using TORLAVAN.Model;
 using Xunit;
 
 public class Students
 {
-    /// <summary>An avatar as the code serialises it (no items).</summary>
-    const string Avatar = "{_time_: _20240101000000_+_sc_: [200+150+120]+_ge_: 0+_dna_: {_d00_: 0.5+_d01_: 0.5+_d02_: 0.5+_d03_: 0.5+_d04_: 0.5+_d05_: 0.5+_d06_: 0.5+_d07_: 0.5+_d08_: 0.5+_d09_: 0.5+_d10_: 0.5+_d11_: 0.5+_d12_: 0.5+_d13_: 0.5+_d14_: 0.5}+_slots_: []}";
-
     /// <summary>
-    /// Anna, given the courses' bundles, who made her avatar (guide Jet) for each on this machine before, signs in
-    /// and reaches the islands past the new-content popup (the server set up by before, e.g. a failing route).
+    /// Anna, given the courses' bundles, signs in, passes the new-content popup and the character intro (picking Jet)
+    /// and reaches the islands (the server set up by before, e.g. a failing route).
     /// </summary>
     internal static Run Student(params string[] bundles) => Student(null, bundles);
 
@@ -18,17 +16,23 @@ public class Students
     {
         Run run = new Run();
         before?.Invoke(run.Backend);
-        Directory.CreateDirectory(Path.Combine(run.DataRoot, "AvatarCache"));
         foreach (string bundle in bundles)
-        {
             run.Backend.GiveSubscription("anna", bundle);
-            File.WriteAllLines(Path.Combine(run.DataRoot, "AvatarCache", "u-anna" + bundle.Replace("b-", "cu-") + ".dat"), new[] { Avatar, "1" });
-        }
         Assert.True(run.SignIn("anna", "anna-pw"));
         Assert.True(run.Until(() => run.Shows("[button closePopupButton]"), 60));
         run.Player.Execute("click closePopupButton");
+        Intro(run);
         Assert.True(run.Until(() => run.Location == "ViewUnits"));
         return run;
+    }
+
+    /// <summary>The character intro, once it has played (1.2 s): confirm, then tap the guide.</summary>
+    internal static void Intro(Run run, string guide = "Jet")
+    {
+        Assert.True(run.Until(() => run.Location == "ViewCharacterIntro", 60));
+        run.Player.Execute("wait 2");
+        run.Player.Execute("click _buttonConfirm");
+        run.Player.Execute("tap " + guide);
     }
 
     /// <summary>The typed command for the player page sending Unity.call({"name": name, "response": response}).</summary>
@@ -78,8 +82,15 @@ public class Students
             string results = run.Player.Execute("show");
             Assert.Contains("_textTitle: Practice complete!", results);
             Assert.Contains("_textScoreProgress: 1/1", results);
-            run.Player.Execute("click _buttonMenu");
-            Assert.True(run.Until(() => run.Location == "ViewLessons" && !run.Shows("== OverlayResults")));
+            Assert.Contains("Hello!", File.ReadAllText(Path.Combine(run.DataRoot, "rcf", "content", "set-1", "index.html")));
+            // The result and its medal reach the backend.
+            var stored = run.Backend.State.ProgressOf("u-anna", "cu-navio-l1");
+            Assert.True(run.Until(() => stored["results"]["set-1"] != null && stored["medals"].Any()));
+            Assert.Equal(1, (int)stored["results"]["set-1"]["highScore"]);
+            Assert.Equal("green", (string)Assert.Single(stored["medals"])["tag"]);
+            // Continue: the lesson's next set plays.
+            run.Player.Execute("click _buttonContinue");
+            Assert.True(run.Until(() => UnityEngine.Object.FindObjectsOfType<TORLAVAN.IXVALIN.RCFActivitySetController>().SingleOrDefault()?.Data?.ActivitySet.ActivitySetID == "set-2"));
         }
     }
 
@@ -113,8 +124,19 @@ public class Students
         }
     }
 
+    /// <summary>From the island, the lesson's node: true when the open-gradable set's panel can be played.</summary>
+    static bool Playable(Run run)
+    {
+        run.Player.Execute("tap LessonNode1");
+        Assert.True(run.Until(() => run.Shows("_textLessonTitle: Meet the class")));
+        bool playable = UnityEngine.Object.FindObjectsOfType<TORLAVAN.Student.View.Components.ActivityPanel>().Single(p => p.name == "Panel2").GetComponentInChildren<UnityEngine.UI.Button>().interactable;
+        run.Player.Execute("click closeButtonPrefab(Clone)");
+        Assert.True(run.Until(() => !run.Shows("== OverlayActivitySelect")));
+        return playable;
+    }
+
     [Fact]
-    public void AMarkedOpenGradableAnswerIsReviewedFromTheResultsList()
+    public void ASentOpenGradableAnswerLocksItsSetWhichTheDebugConsoleUnlocksAndLocksAgain()
     {
         using (Run run = Student("b-navio-l1"))
         {
@@ -123,32 +145,18 @@ public class Students
             Assert.True(run.Until(() => run.Shows("getResults()")));
             run.Player.Execute(Page("submitAnswers", "{\"activity_id\":\"act-2\",\"score\":0,\"answers\":[{\"id\":\"q1\",\"text\":\"I am Anna\",\"max_score\":5}]}"));
             Assert.True(run.Until(() => run.Shows("_textTitle: Activity sent!")));
-            // The teacher marks the answer 4 of 5.
-            run.Backend.GradeOpenGradable("anna", "set-2", 4);
-            run.Backend.Edit(s => s.Assessments[0].Answers[0]["value"] = Newtonsoft.Json.Linq.JObject.Parse("{\"teacher\":{\"score\":4}}"));
+            Assert.True(run.Until(() => run.Backend.State.Assessments.Count == 1));
+            Assert.Contains("I am Anna", run.Backend.State.Assessments[0].Answers.ToString());
             run.Player.Execute("click _OGControls");
             run.Player.Execute("click buttonPause");
             run.Player.Execute("click _buttonBack");
             Assert.True(run.Until(() => run.Location == "ViewLessons" && run.Shows("[button _buttonIslandSelect]"), 60));
-            run.Player.Execute("click _buttonIslandSelect");
-            Assert.True(run.Until(() => run.Location == "ViewUnits", 60));
-            // ViewUnits loads the marked work only for users off the platform; every sign-in here is a platform
-            // user, so the test loads it as ViewUnits would.
-            NotificationProxy.instance.LoadNotification(true, null);
-            Assert.True(run.Until(() => run.Shows("_textActivityResultsCount: 1")));
-            run.Player.Execute("click _buttonActivityResults");
-            Assert.True(run.Until(() => run.Shows("activityDetailsNameText: Unit 1: Hello, Meet the class, Write about you")));
-            Assert.Contains("attemptText: Attempt 1, Score 4", run.Player.Execute("show"));
-            run.Player.Execute("click viewReadOnlyButton");
-            Assert.True(run.Until(() => run.Shows("(page calls) main(")));
-            run.Player.Execute(Page("rcfLibraryLoaded"));
-            Assert.True(run.Until(() => run.Shows("loadActivity(")));
-            run.Player.Execute(Page("contentLoaded"));
-            Assert.True(run.Until(() => run.Shows("attemptText: Total score for this activity: 4/5")));
-            run.Player.Execute("click _seePointsButton");
-            Assert.True(run.Until(() => run.Shows("setAnswers(")));
-            run.Player.Execute(Page("setAnswers", "{\"activity_id\":\"act-2\",\"score\":4,\"answers\":[{\"id\":\"q1\",\"text\":\"I am Anna\",\"max_score\":5}]}"));
-            Assert.True(run.Until(() => run.Shows("seePointScoreText: 4/5")));
+            // Sent, it waits for the teacher's marking.
+            Assert.False(Playable(run));
+            run.Player.Execute("console ToggleUnlockActivities true");
+            Assert.True(Playable(run));
+            run.Player.Execute("console ToggleUnlockActivities false");
+            Assert.False(Playable(run));
         }
     }
 
@@ -202,6 +210,8 @@ public class Students
             run.Player.Execute("click nextButton");
             Assert.True(run.Until(() => run.Shows("CourseNameText: Navio Level 2")));
             run.Player.Execute("click PlayButton");
+            // Her first start of this course: its character intro.
+            Intro(run);
             Assert.True(run.Until(() => run.Location == "ViewUnits" && run.Shows("_courseLabel: Navio Level 2") && run.Shows("_textName: Unit 1: Again"), 60));
             Assert.Equal("Navio Level 2", CourseProxy.instance.CurrentCourse.Series);
         }

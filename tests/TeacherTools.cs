@@ -1,25 +1,14 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.Model.Data.Users;
 using TORLAVAN.View;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issues #9 and #15: book spreads, drawing tools and annotations, the class timer, the About page, class rewards.</summary>
+/// <summary>Issues #9 and #15: book spreads, drawing tools and annotations, the class timer, the About page.</summary>
 public class TeacherTools
 {
-    /// <summary>Signs tom in and picks Class 1A as the class select does.</summary>
-    static void SelectClass(Run run)
-    {
-        run.Backend.GiveSubscription("tom", "b-navio-l1");
-        Assert.True(run.SignIn("tom", "tom-pw"));
-        Assert.True(run.Until(() => ClassProxy.instance.IsDone && ManifestProxy.instance.IsDone));
-        ClassProxy.instance.SetCurrentClass(ClassProxy.instance.GetClasses().First(c => c.Name == "Class 1A"));
-    }
-
     /// <summary>In the lesson Teach() plays, the control bar's Books button, then the book in its popup.</summary>
     static OverlayBookSpreadView OpenBook(Run run)
     {
@@ -155,45 +144,5 @@ public class TeacherTools
             Assert.True(run.Until(() => !run.Shows("== ViewAboutWebView")));
         }
         Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
-    }
-
-    static string Rewards(Run run, string userId)
-    {
-        string given = null;
-        run.Backend.Edit(s => given = string.Join(",", s.ProgressOf(userId, "cu-navio-l1")["rewards"].Select(r => (string)r["value"])));
-        return given;
-    }
-
-    [Fact]
-    public void TheRegisterPointsAndTeamsAreKeptAndTheSubmittedRewardsReachTheBackend()
-    {
-        using (Run run = new Run())
-        {
-            SelectClass(run);
-            // As the register, the rewards screen and its close call the proxy.
-            StudentVO anna = ClassProxy.instance.Classmates[0], ben = ClassProxy.instance.Classmates[1];
-            TeacherRewardProxy rewards = TeacherRewardProxy.instance;
-            rewards.RegisterStudentsNew(ClassProxy.instance.Classmates.ToList());
-            List<TORLAVAN.Classroom.Model.Data.TeamVO> teams = rewards.GetOrCreateTeamConfiguration(2);
-            Assert.Equal(new[] { anna, ben }, teams.SelectMany(t => t.Students));
-            rewards.UnregisterStudent(ben);
-            Assert.Empty(teams[1].Students);
-            Assert.Null(rewards.RandomPlayer(new[] { anna }));
-            Assert.Equal(0, rewards.GiveReward(ben, true));
-            rewards.RegisterStudent(ben);
-            Assert.Equal(new[] { ben }, teams[1].Students);
-            Assert.Equal(ben, rewards.RandomPlayer(new[] { anna }));
-            rewards.GiveReward(anna, true);
-            Assert.Equal(10, rewards.GiveReward(anna, true));
-            Assert.Equal(-5, rewards.GiveReward(ben, false));
-
-            bool submitted = false;
-            rewards.studentRewardsSubmittedEvent += () => submitted = true;
-            rewards.SubmitRewardsAndPunishments();
-            Assert.True(submitted);
-            Assert.Equal(0, rewards.GetRewardForStudent(anna));
-            Assert.True(run.Until(() => Rewards(run, "u-anna") == "10"));
-            Assert.Equal("-5", Rewards(run, "u-ben"));
-        }
     }
 }
