@@ -2,7 +2,8 @@
 // content), so nothing moves: Animator keeps its parameters and the state last played, and a
 // trigger enters the state of its own name (trigger and state names match in this project);
 // every state and clip is blank and zero-length, so it has played through as soon as it is
-// entered. Animation keeps its states; AnimationCurve evaluates its keys as Unity does.
+// entered. Animation keeps its states; no scene gives an AnimationCurve keys, and a curve
+// without keys evaluates to 0, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -127,7 +128,6 @@ namespace UnityEngine
 
     public sealed class AnimationState
     {
-        public string name { get; internal set; }
         public AnimationClip clip { get; internal set; }
         public float length { get { return clip.length; } }
         public bool enabled { get; set; }
@@ -157,7 +157,7 @@ namespace UnityEngine
             get
             {
                 if (!states.TryGetValue(name, out AnimationState s))
-                    states[name] = s = new AnimationState { name = name, clip = new AnimationClip { name = name } };
+                    states[name] = s = new AnimationState { clip = new AnimationClip { name = name } };
                 return s;
             }
         }
@@ -191,48 +191,13 @@ namespace UnityEngine
         }
     }
 
-    public struct Keyframe
-    {
-        public float time;
-        public float value;
-        public float inTangent;
-        public float outTangent;
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
-        }
-    }
-
-    /// <summary>Cubic Hermite between keys, clamped outside them; an infinite tangent steps.</summary>
+    /// <summary>A curve without keys: no scene gives it any.</summary>
     [Serializable]
     public class AnimationCurve
     {
-        public Keyframe[] keys { get; set; } = new Keyframe[0];
-
         public float Evaluate(float time)
         {
-            Keyframe[] k = keys.OrderBy(x => x.time).ToArray();
-            if (k.Length == 0)
-                return 0f;
-            if (time <= k[0].time)
-                return k[0].value;
-            for (int i = 1; i < k.Length; i++)
-            {
-                if (time > k[i].time)
-                    continue;
-                Keyframe a = k[i - 1], b = k[i];
-                float dt = b.time - a.time;
-                if (dt <= 0f || float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent))
-                    return a.value;
-                float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
-                return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent
-                    + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
-            }
-            return k[k.Length - 1].value;
+            return 0f;
         }
     }
 }

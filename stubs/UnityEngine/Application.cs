@@ -10,7 +10,7 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8,
-        Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
+        Android = 11, LinuxPlayer = 13, LinuxEditor = 16
     }
 
     public static class Application
@@ -55,11 +55,6 @@ namespace UnityEngine
         public static void Quit()
         {
             Engine.QuitRequested = true;
-        }
-
-        public static void Quit(int exitCode)
-        {
-            Quit();
         }
 
         internal static void RaiseLog(string condition, string stack, LogType type)

@@ -1,6 +1,6 @@
 // Stand-in for Unity's AssetBundle, its load requests, AssetBundleManifest and Caching. An asset
 // bundle is a file from the CDN stand-in holding one JSON object:
-//   {"assets": {"<assetName>": <string data or null>, ...}, "scenes": ["<scenePath>", ...]}
+//   {"assets": {"<assetName>": <string data or null>, ...}}
 // A string entry loads as a TextAsset, as a ScriptableObject (the JSON of its fields, with an
 // optional "m_Script" naming its class, as in Resources) or as an AssetBundleManifest (JSON
 // {"<bundle>": ["<direct dependency>", ...], ...}); art and prefabs (Sprite, Texture2D,
@@ -26,11 +26,6 @@ namespace UnityEngine
         public AssetBundle assetBundle { get; internal set; }
     }
 
-    public class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
-
     public class AssetBundleManifest : Object
     {
         internal Dictionary<string, string[]> direct = new Dictionary<string, string[]>();
@@ -53,11 +48,8 @@ namespace UnityEngine
 
     public sealed class AssetBundle : Object
     {
-        static readonly List<AssetBundle> loadedBundles = new List<AssetBundle>();
-
         readonly Dictionary<string, Object> loadedAssets = new Dictionary<string, Object>();
         Dictionary<string, string> assets;
-        string[] scenes;
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -77,9 +69,7 @@ namespace UnityEngine
                 name = Path.GetFileName(path),
                 assets = entries.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.Null ? null
                     : p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Formatting.None)),
-                scenes = json["scenes"]?.ToObject<string[]>() ?? new string[0],
             };
-            loadedBundles.Add(bundle);
             return bundle;
         }
 
@@ -99,11 +89,6 @@ namespace UnityEngine
             return assets.Keys.FirstOrDefault(k => string.Equals(k, assetName, StringComparison.OrdinalIgnoreCase))
                 ?? assets.Keys.FirstOrDefault(k => string.Equals(Path.GetFileName(k), assetName, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(Path.GetFileNameWithoutExtension(k), assetName, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public bool Contains(string name)
-        {
-            return Find(name) != null;
         }
 
         public T LoadAsset<T>(string name) where T : Object
@@ -151,26 +136,9 @@ namespace UnityEngine
             return blank;
         }
 
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
-        {
-            return LoadAssetAsync(name, typeof(T));
-        }
-
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            AssetBundleRequest request = new AssetBundleRequest();
-            Engine.Post(() =>
-            {
-                request.asset = LoadAsset(name, type);
-                request.Complete();
-            });
-            return request;
-        }
-
         /// <summary>Forgets the bundle; with unloadAllLoadedObjects, the assets loaded from it are destroyed too.</summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
-            loadedBundles.Remove(this);
             if (unloadAllLoadedObjects)
                 foreach (Object asset in loadedAssets.Values)
                     if (asset)

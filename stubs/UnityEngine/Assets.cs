@@ -10,7 +10,7 @@ namespace UnityEngine
         public virtual int height { get; set; } = 2;
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture2D : Texture
     {
@@ -56,14 +56,12 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; internal set; } = new Texture2D();
         public Rect rect { get; internal set; } = new Rect(0, 0, 2, 2);
-        public Vector2 pivot { get; internal set; }
         public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0)); } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
+            return new Sprite { rect = rect, name = texture != null ? texture.name : "" };
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
@@ -74,31 +72,20 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        public static Shader Find(string name)
-        {
-            return new Shader { name = name };
-        }
-
         public static void SetGlobalVector(string name, Vector4 value) { }
     }
 
     public class Material : Object
     {
-        readonly System.Collections.Generic.Dictionary<string, object> properties = new System.Collections.Generic.Dictionary<string, object>();
-
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source?.shader; color = source?.color ?? Color.white; }
+        public Material(Material source) { color = source?.color ?? Color.white; }
 
-        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
 
-        public void SetColor(string name, Color value) { properties[name] = value; }
-        public void SetFloat(string name, float value) { properties[name] = value; }
-        public float GetFloat(string name) { return properties.TryGetValue(name, out object v) ? (float)v : 0f; }
-        public void SetInt(string name, int value) { properties[name] = value; }
-        public void SetTexture(string name, Texture value) { properties[name] = value; }
+        public void SetColor(string name, Color value) { }
+        public void SetFloat(string name, float value) { }
+        public void SetTexture(string name, Texture value) { }
     }
 
     public class AudioClip : Object
@@ -106,19 +93,12 @@ namespace UnityEngine
         public float length { get; set; } = 1f;
         public int samples { get; set; }
         public int frequency { get; set; } = 44100;
-        public int channels { get; set; } = 1;
     }
 
     public class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
-        public Bounds bounds { get; set; }
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
         public void RecalculateNormals() { }
     }
-
-    public class Font : Object { }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour: components reach their GameObject,
 // behaviours get the Unity messages from the stand-in's frame loop, and MonoBehaviour runs
 // coroutines and Invoke.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,21 +38,12 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return owner.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
-
-        public void SendMessage(string methodName)
-        {
-            owner.SendMessage(methodName);
-        }
     }
 
     public class Behaviour : Component
@@ -123,11 +113,6 @@ namespace UnityEngine
             Engine.StopCoroutine(this, routine);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Engine.StopCoroutine(this, routine);
-        }
-
         public void StopAllCoroutines()
         {
             Engine.StopAllCoroutines(this);
@@ -135,22 +120,12 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            Engine.AddInvoke(this, methodName, time, -1f);
-        }
-
-        public void CancelInvoke()
-        {
-            Engine.CancelInvoke(this, null);
+            Engine.AddInvoke(this, methodName, time);
         }
 
         public void CancelInvoke(string methodName)
         {
             Engine.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Engine.IsInvoking(this, methodName);
         }
 
         public static void print(object message)

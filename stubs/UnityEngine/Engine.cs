@@ -1,6 +1,6 @@
 // The stand-in's own control surface (Unity has no such class): it plays the engine's part. It
 // keeps the live objects and scenes, sends the Unity messages (Awake, OnEnable, Start, Update,
-// LateUpdate, OnDisable, OnDestroy, OnApplicationQuit/Focus/Pause) found by name as Unity does,
+// LateUpdate, OnDisable, OnDestroy, OnApplicationQuit) found by name as Unity does,
 // runs coroutines and Invoke, destroys at the end of the frame, gives blank placeholders to
 // serialized references that no scene filled, and clones for Instantiate. The Player calls Step
 // with real time; a test may call it with a fixed delta.
@@ -81,7 +81,7 @@ namespace UnityEngine
             QuitRequested = false;
             Time.Reset();
             SceneManager.Reset();
-            DontDestroyScene = SceneManager.CreateSceneData("DontDestroyOnLoad", -1);
+            DontDestroyScene = SceneManager.CreateSceneData("DontDestroyOnLoad");
             ActiveSceneForNewObjects = SceneManager.GetActiveScene();
             PlayerPrefs.Reload();
             Resources.Forget();
@@ -727,7 +727,6 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-            public IEnumerator root;
             public string methodName;
             public object wait;
             public float resumeAt;
@@ -740,7 +739,7 @@ namespace UnityEngine
         {
             if (routine == null)
                 return null;
-            CoroutineState s = new CoroutineState { owner = owner, root = routine };
+            CoroutineState s = new CoroutineState { owner = owner };
             s.stack.Push(routine);
             s.handle = new Coroutine(s);
             coroutines.Add(s);
@@ -752,12 +751,6 @@ namespace UnityEngine
         {
             if (c != null)
                 Finish(c.state);
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (CoroutineState s in coroutines.Where(s => s.owner == owner && s.root == routine).ToList())
-                Finish(s);
         }
 
         internal static void StopCoroutine(MonoBehaviour owner, string methodName)
@@ -877,22 +870,16 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public string method;
             public float at;
-            public float repeat;
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            invokes.Add(new InvokeState { owner = owner, method = method, at = Time.time + time, repeat = repeat });
+            invokes.Add(new InvokeState { owner = owner, method = method, at = Time.time + time });
         }
 
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
             invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Any(i => ReferenceEquals(i.owner, owner) && i.method == method);
         }
 
         static void RunInvokes()
@@ -901,10 +888,7 @@ namespace UnityEngine
             {
                 if (!invokes.Contains(i))
                     continue;
-                if (i.repeat > 0f)
-                    i.at += i.repeat;
-                else
-                    invokes.Remove(i);
+                invokes.Remove(i);
                 if (i.owner && i.owner.isActiveAndEnabled)
                     CallMessage(i.owner, i.method);
             }

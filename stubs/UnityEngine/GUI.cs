@@ -67,24 +67,10 @@ namespace UnityEngine
     public class TextEditor
     {
         public string text { get; set; } = "";
-        int selectStart, selectEnd;
 
-        public void SelectAll()
-        {
-            selectStart = 0;
-            selectEnd = text.Length;
-        }
+        public void SelectAll() { }
 
-        /// <summary>Puts the selection on the stand-in's clipboard, GUIUtility.systemCopyBuffer.</summary>
-        public void Copy()
-        {
-            if (selectEnd > selectStart)
-                GUIUtility.systemCopyBuffer = text.Substring(selectStart, selectEnd - selectStart);
-        }
-    }
-
-    public static class GUIUtility
-    {
-        public static string systemCopyBuffer { get; set; } = "";
+        /// <summary>There is no clipboard: nothing here pastes.</summary>
+        public void Copy() { }
     }
 }

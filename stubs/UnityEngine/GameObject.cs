@@ -20,8 +20,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
 
         public GameObject(string name, params Type[] components)
@@ -100,9 +98,8 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(type))
                 return transform;
             foreach (RequireComponent req in requirements ? type.GetCustomAttributes(typeof(RequireComponent), true) : new object[0])
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (needed != null && !needed.IsAbstract && GetComponentNoAdd(needed) == null)
-                        AddComponent(needed);
+                if (!req.m_Type0.IsAbstract && GetComponentNoAdd(req.m_Type0) == null)
+                    AddComponent(req.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
@@ -129,12 +126,6 @@ namespace UnityEngine
             if (c == null && isPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
                 c = AddComponent(type);
             return c;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>()
@@ -206,13 +197,6 @@ namespace UnityEngine
             foreach (Transform child in transform.children.ToList())
                 foreach (GameObject g in child.gameObject.Descendants(includeInactive))
                     yield return g;
-        }
-
-        public void SendMessage(string methodName)
-        {
-            foreach (Component c in components.ToList())
-                if (c is MonoBehaviour mb)
-                    Engine.CallMessage(mb, methodName);
         }
 
         public static GameObject Find(string name)

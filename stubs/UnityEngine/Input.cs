@@ -1,12 +1,13 @@
-// Stand-in for Unity's Input: keys, mouse and touches hold the state that the Player or a test sets
-// through the stand-in's own surface below; "Down"/"Up" edges last one frame (Engine.Step ends it).
+// Stand-in for Unity's Input: the mouse holds the state that the Player or a test sets through the
+// stand-in's own surface below (no key or touch is ever pressed); "Down"/"Up" edges last one frame
+// (Engine.Step ends it).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum KeyCode { None = 0, Tab = 9, Return = 13, Escape = 27, L = 108, R = 114, KeypadEnter = 271, RightShift = 303, LeftShift = 304 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+    public enum TouchPhase { Began, Moved }
+    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight }
 
     public struct Touch
     {
@@ -16,7 +17,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         static readonly bool[] buttonHeld = new bool[3], buttonDown = new bool[3], buttonUp = new bool[3];
         static Touch[] touchList = new Touch[0];
 
@@ -42,15 +43,6 @@ namespace UnityEngine
 
         // ---- The stand-in's own surface (Unity has none): the Player and tests feed input here. ----
 
-        /// <summary>Presses (held = true) or releases a key; the change shows as Down/Up for one frame.</summary>
-        public static void SetKey(KeyCode key, bool isHeld)
-        {
-            if (isHeld && held.Add(key))
-                down.Add(key);
-            else if (!isHeld && held.Remove(key))
-                up.Add(key);
-        }
-
         /// <summary>Presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
         public static void SetMouseButton(int button, bool isHeld)
         {
@@ -68,7 +60,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             down.Clear();
-            up.Clear();
             System.Array.Clear(buttonDown);
             System.Array.Clear(buttonUp);
             mouseScrollDelta = Vector2.zero;

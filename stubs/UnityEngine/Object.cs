@@ -1,13 +1,11 @@
 // Stand-in for Unity's UnityEngine.Object: names, instance ids, Unity's "destroyed equals null"
 // comparison, Destroy, Instantiate and the Find helpers over the stand-in's live objects.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -123,27 +121,7 @@ namespace UnityEngine
             return FindObjectsOfType<T>().FirstOrDefault();
         }
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            return Engine.FindObjects(typeof(T), includeInactive).OfType<T>().FirstOrDefault();
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            return Engine.FindObjects(type, false).FirstOrDefault();
-        }
-
         public static T FindFirstObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>();
-        }
-
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object
-        {
-            return FindObjectOfType<T>(inactive == FindObjectsInactive.Include);
-        }
-
-        public static T FindAnyObjectByType<T>() where T : Object
         {
             return FindObjectOfType<T>();
         }
@@ -153,19 +131,9 @@ namespace UnityEngine
             return Engine.FindObjects(typeof(T), false).OfType<T>().ToArray();
         }
 
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
-        {
-            return Engine.FindObjects(typeof(T), includeInactive).OfType<T>().ToArray();
-        }
-
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
         {
             return FindObjectsOfType<T>();
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
         }
     }
 }

@@ -2,7 +2,6 @@
 // RenderSettings, QualitySettings, SystemInfo, Matrix4x4 and Gradient. Nothing is drawn; the
 // values the code sets are kept and reported back.
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace UnityEngine
@@ -98,7 +97,7 @@ namespace UnityEngine
 
     public struct Matrix4x4
     {
-        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m33;
 
         public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 }; } }
 
@@ -115,59 +114,18 @@ namespace UnityEngine
         }
     }
 
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-
-        public GradientColorKey(Color col, float time)
-        {
-            color = col;
-            this.time = time;
-        }
-    }
-
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-
-        public GradientAlphaKey(float alpha, float time)
-        {
-            this.alpha = alpha;
-            this.time = time;
-        }
-    }
-
-    /// <summary>Colour and alpha keys, blended linearly; Unity's default is opaque white.</summary>
+    /// <summary>Unity's default gradient, opaque white: no scene gives one keys.</summary>
     [Serializable]
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
         public Color Evaluate(float time)
         {
-            var colors = colorKeys.OrderBy(k => k.time).ToArray();
-            var alphas = alphaKeys.OrderBy(k => k.time).ToArray();
-            Color c = Sample(colors.Select(k => k.time).ToArray(), colors.Select(k => k.color).ToArray(), time);
-            c.a = Sample(alphas.Select(k => k.time).ToArray(), alphas.Select(k => new Color(0, 0, 0, k.alpha)).ToArray(), time).a;
-            return c;
-        }
-
-        static Color Sample(float[] times, Color[] values, float time)
-        {
-            if (times.Length == 0)
-                return Color.white;
-            for (int i = 1; i < times.Length; i++)
-                if (time <= times[i])
-                    return Color.Lerp(values[i - 1], values[i], Mathf.InverseLerp(times[i - 1], times[i], time));
-            return values[values.Length - 1];
+            return Color.white;
         }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum DepthBits { None = 0, Depth8 = 8, Depth16 = 16, Depth24 = 24, Depth32 = 32 }
+    public enum DepthBits { Depth8 = 8 }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset() : this("") { }
-
         public TextAsset(string text)
         {
             data = System.Text.Encoding.UTF8.GetBytes(text);
@@ -34,8 +32,6 @@ namespace UnityEngine
                 return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
             }
         }
-
-        public byte[] bytes { get { return data; } }
 
         public override string ToString()
         {

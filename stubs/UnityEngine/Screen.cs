@@ -2,9 +2,9 @@
 // code sets; nothing is shown.
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4 }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
+    public enum CursorMode { Auto }
 
     public static class SleepTimeout
     {
@@ -70,14 +70,6 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        // The stand-in's own: the cursor last set.
-        public static Texture2D texture { get; private set; }
-        public static Vector2 hotspot { get; private set; }
-
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
-        {
-            Cursor.texture = texture;
-            Cursor.hotspot = hotspot;
-        }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 }

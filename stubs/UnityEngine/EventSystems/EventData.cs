@@ -13,25 +13,16 @@ namespace UnityEngine.EventSystems
 
         /// <summary>May be null: events can be sent where no EventSystem exists.</summary>
         public EventSystem eventSystem { get; }
-        public bool used { get; private set; }
-
-        public void Use()
-        {
-            used = true;
-        }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
         public bool useDragThreshold { get; set; } = true;
-        public InputButton button { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -47,7 +38,6 @@ namespace UnityEngine.EventSystems
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public static class ExecuteEvents
     {

@@ -7,13 +7,10 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
     {
-        public abstract int GetListenerCount();
-
     }
 
     [Serializable]
@@ -24,7 +21,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public override int GetListenerCount() { return listeners.Count; }
 
         public void Invoke()
         {
@@ -41,7 +37,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public override int GetListenerCount() { return listeners.Count; }
 
         public void Invoke(T0 arg0)
         {
@@ -56,9 +51,7 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
 
         public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public override int GetListenerCount() { return listeners.Count; }
 
         public void Invoke(T0 arg0, T1 arg1)
         {

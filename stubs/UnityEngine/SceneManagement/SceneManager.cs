@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name;
         public int handle;
-        public int buildIndex;
         public bool isLoaded;
     }
 
@@ -28,9 +27,7 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return data?.name; } }
         public int handle { get { return data?.handle ?? 0; } }
-        public int buildIndex { get { return data?.buildIndex ?? -1; } }
         public bool isLoaded { get { return data != null && data.isLoaded; } }
-        public string path { get { return "Assets/Scenes/" + name + ".unity"; } }
 
         public static bool operator ==(Scene a, Scene b)
         {
@@ -69,23 +66,16 @@ namespace UnityEngine.SceneManagement
         static SceneData active;
         static int nextHandle;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
-
         internal static void Reset()
         {
             scenes.Clear();
             pending.Clear();
             active = null;
-            sceneLoaded = null;
-            sceneUnloaded = null;
-            activeSceneChanged = null;
         }
 
-        internal static Scene CreateSceneData(string name, int buildIndex)
+        internal static Scene CreateSceneData(string name)
         {
-            return new Scene(new SceneData { name = name, handle = ++nextHandle, buildIndex = buildIndex, isLoaded = true });
+            return new Scene(new SceneData { name = name, handle = ++nextHandle, isLoaded = true });
         }
 
         public static int sceneCount { get { return scenes.Count; } }
@@ -106,10 +96,8 @@ namespace UnityEngine.SceneManagement
         {
             if (scene.data == null || !scenes.Contains(scene.data))
                 return false;
-            Scene previous = GetActiveScene();
             active = scene.data;
             Engine.ActiveSceneForNewObjects = scene;
-            activeSceneChanged?.Invoke(previous, scene);
             return true;
         }
 
@@ -126,8 +114,7 @@ namespace UnityEngine.SceneManagement
                 foreach (SceneData s in scenes.ToList())
                     Unload(s);
             }
-            List<string> names = Engine.SceneTable.Keys.ToList();
-            SceneData data = CreateSceneData(sceneName, names.IndexOf(sceneName)).data;
+            SceneData data = CreateSceneData(sceneName).data;
             scenes.Add(data);
             Scene scene = new Scene(data);
             if (active == null || mode == LoadSceneMode.Single)
@@ -137,13 +124,7 @@ namespace UnityEngine.SceneManagement
             }
             Engine.Populate(scene);
             Time.LevelLoaded();
-            sceneLoaded?.Invoke(scene, mode);
             return scene;
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            LoadScene(Engine.SceneTable.Keys.ElementAt(sceneBuildIndex), mode);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
@@ -179,7 +160,6 @@ namespace UnityEngine.SceneManagement
                 active = scenes.FirstOrDefault();
                 Engine.ActiveSceneForNewObjects = new Scene(active);
             }
-            sceneUnloaded?.Invoke(scene);
         }
 
         /// <summary>Finishes the async loads and unloads asked for before this frame.</summary>
@@ -187,8 +167,6 @@ namespace UnityEngine.SceneManagement
         {
             foreach (var p in pending.ToList())
             {
-                if (!p.Key.allowSceneActivation)
-                    continue;
                 pending.Remove(p);
                 p.Value();
                 p.Key.Complete();

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
         public class ToggleEvent : UnityEvent<bool> { }
 
@@ -49,12 +49,6 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left)
-                Flip();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
             Flip();
         }
     }
@@ -72,11 +66,10 @@ namespace UnityEngine.UI
         float min, max = 1f, current;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public bool wholeNumbers { get; set; }
         public float minValue { get { return min; } set { min = value; Set(current); } }
         public float maxValue { get { return max; } set { max = value; Set(current); } }
 
-        /// <summary>Clamped to minValue..maxValue (rounded with wholeNumbers); fires onValueChanged on change.</summary>
+        /// <summary>Clamped to minValue..maxValue; fires onValueChanged on change.</summary>
         public virtual float value { get { return current; } set { Set(value); } }
 
         public float normalizedValue
@@ -88,8 +81,6 @@ namespace UnityEngine.UI
         void Set(float input)
         {
             float v = Mathf.Clamp(input, Mathf.Min(min, max), Mathf.Max(min, max));
-            if (wholeNumbers)
-                v = Mathf.Round(v);
             if (current == v)
                 return;
             current = v;
@@ -137,7 +128,6 @@ namespace UnityEngine.UI
         public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
         public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
         public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         /// <summary>Fires onValueChanged on change and moves the scrollbars along, as Unity does.</summary>
@@ -193,15 +183,12 @@ namespace UnityEngine.UI
     public class InputField : Selectable, IPointerClickHandler
     {
         public class OnChangeEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
 
         string current = "";
         int caret;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public int characterLimit { get; set; }
-        public bool isFocused { get; private set; }
         public int caretPosition { get { return caret; } set { caret = Mathf.Clamp(value, 0, current.Length); } }
 
         /// <summary>Cut to characterLimit; fires onValueChanged on change.</summary>
@@ -221,34 +208,15 @@ namespace UnityEngine.UI
             }
         }
 
-        public void ActivateInputField()
-        {
-            if (IsActive() && IsInteractable())
-                isFocused = true;
-        }
+        /// <summary>Nothing reads the focus, so none is kept.</summary>
+        public void ActivateInputField() { }
 
-        /// <summary>Editing ends: onEndEdit gets the text.</summary>
-        public void DeactivateInputField()
-        {
-            isFocused = false;
-            onEndEdit.Invoke(current);
-        }
+        /// <summary>Ends an edit (the Player's type command does); nothing listens for that.</summary>
+        public void DeactivateInputField() { }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             ActivateInputField();
-        }
-
-        public override void OnSelect(BaseEventData eventData)
-        {
-            base.OnSelect(eventData);
-            ActivateInputField();
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            DeactivateInputField();
-            base.OnDeselect(eventData);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity UI's layout components (LayoutElement, LayoutGroup, HorizontalLayoutGroup,
 // GridLayoutGroup, ContentSizeFitter, LayoutRebuilder, CanvasScaler) and RectOffset: they keep their
-// settings; a ContentSizeFitter sizes its rect to the preferred size of its Text or LayoutElement.
+// settings; a ContentSizeFitter sizes its rect's width to the preferred width of its Text or LayoutElement.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -32,10 +32,9 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, PreferredSize }
 
         public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
 
         protected override void OnEnable()
         {
@@ -51,7 +50,6 @@ namespace UnityEngine.UI
         internal void Fit()
         {
             Fit(RectTransform.Axis.Horizontal, horizontalFit);
-            Fit(RectTransform.Axis.Vertical, verticalFit);
         }
 
         /// <summary>A LayoutElement's value outranks the Text's; with neither the size stays.</summary>
@@ -59,15 +57,14 @@ namespace UnityEngine.UI
         {
             if (mode == FitMode.Unconstrained)
                 return;
-            bool h = axis == RectTransform.Axis.Horizontal, min = mode == FitMode.MinSize;
             float size = -1f;
             Text text = GetComponent<Text>();
             if (text != null && text.enabled)
-                size = min ? 0f : h ? text.preferredWidth : text.preferredHeight;
+                size = text.preferredWidth;
             LayoutElement element = GetComponent<LayoutElement>();
             if (element != null && element.enabled)
             {
-                float v = min ? (h ? element.minWidth : element.minHeight) : (h ? element.preferredWidth : element.preferredHeight);
+                float v = element.preferredWidth;
                 if (v >= 0f)
                     size = v;
             }

@@ -1,5 +1,5 @@
-// Stand-in for Unity UI's Selectable, ColorBlock and Button: interactable state (with the parents'
-// CanvasGroups as Unity reads them), selection through the EventSystem, and clicks that invoke onClick.
+// Stand-in for Unity UI's Selectable, ColorBlock and Button: interactable state, selection through
+// the EventSystem, and clicks that invoke onClick.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -16,20 +16,9 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
 
-        /// <summary>False when this or a parent CanvasGroup (up to one ignoring its parents) forbids interaction.</summary>
         public virtual bool IsInteractable()
         {
-            if (!interactable)
-                return false;
-            for (Transform t = transform; t != null; t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                {
-                    if (g.enabled && !g.interactable)
-                        return false;
-                    if (g.enabled && g.ignoreParentGroups)
-                        return true;
-                }
-            return true;
+            return interactable;
         }
 
         public virtual void Select()
@@ -70,7 +59,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
-            if (IsInteractable() && eventData.button == PointerEventData.InputButton.Left)
+            if (IsInteractable())
                 eventData.eventSystem?.SetSelectedGameObject(gameObject, eventData);
         }
 
@@ -81,7 +70,7 @@ namespace UnityEngine.UI
         public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         public class ButtonClickedEvent : UnityEvent { }
 
@@ -94,12 +83,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left)
-                Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
         {
             Press();
         }
