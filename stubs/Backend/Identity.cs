@@ -15,12 +15,12 @@ namespace Backend
     {
         const int AccessSeconds = 43199;
 
-        Session NewSession(User u, string machine)
+        Session NewSession(User u)
         {
             State.Sessions.RemoveAll(s => s.RefreshExpires < DateTime.Now);
             var s = new Session
             {
-                Access = NewToken(), Refresh = NewToken(), IdToken = NewToken(), UserId = u.Id, Machine = machine,
+                Access = NewToken(), Refresh = NewToken(), IdToken = NewToken(), UserId = u.Id,
                 AccessExpires = DateTime.Now.AddSeconds(AccessSeconds), RefreshExpires = DateTime.Now.AddDays(14)
             };
             State.Sessions.Add(s);
@@ -48,7 +48,7 @@ namespace Backend
                 User u = State.UserByName(c["username"]);
                 if (u == null || u.Password != c["password"])
                     return Error(400, "invalid_grant", "The user name or password is incorrect.");
-                return Json(TokenJson(NewSession(u, null)));
+                return Json(TokenJson(NewSession(u)));
             }
             if (c["grant_type"] == "refresh_token")
             {
@@ -75,7 +75,7 @@ namespace Backend
                 User u = State.UserByName(c["username"]);
                 if (u != null && u.Password == c["password"])
                 {
-                    Session s = NewSession(u, c["machineIdentifier"]);
+                    Session s = NewSession(u);
                     var message = new JObject { ["name"] = "Tokens", ["response"] = new JObject { ["accessToken"] = s.Access, ["refreshToken"] = s.Refresh } };
                     return Html("Signed in", "<p>Signed in as " + WebUtility.HtmlEncode(u.UserName) + ".</p><script type=\"application/json\" id=\"oidc-tokens\">" + message.ToString(Formatting.None) + "</script>", script);
                 }

@@ -59,7 +59,7 @@ namespace Backend
 
     public class Session
     {
-        public string Access, Refresh, IdToken, UserId, Machine;
+        public string Access, Refresh, IdToken, UserId;
         public DateTime AccessExpires, RefreshExpires;
     }
 

@@ -18,7 +18,6 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad;
         internal float delay, duration, elapsed;
         internal bool unscaled, started, completed, playing = true;
-        internal Sequence parent;
         internal TweenCallback onStart, onComplete;
 
         internal float Length { get { return delay + duration; } }
@@ -122,7 +121,6 @@ namespace DG.Tweening
         Sequence Insert(float at, Tween t)
         {
             DOTween.Remove(t);
-            t.parent = this;
             items.Add((t, at));
             lastAt = at;
             duration = Math.Max(duration, at + t.Length);

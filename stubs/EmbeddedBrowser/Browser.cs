@@ -1,7 +1,7 @@
 // Stand-in for ZenFulcrum Embedded Browser's Browser (a Chromium view): it fetches the page's text (over HTTP, from a
 // file or through BrowserNative.webResources), starting on the page it was given, keeps what the code gives it and
 // records the calls into the page.
-// Nothing is drawn and no script runs: SendFromPage and OpenFromPage act as the page, FillField and Submit as its user
+// Nothing is drawn and no script runs: SendFromPage acts as the page, FillField and Submit as its user
 // on a plain HTML form; a page function the code calls hands the page's JSON message block to the registered function
 // that its body calls, as the page's script would.
 using System;
@@ -25,7 +25,6 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
         private static readonly System.Net.Http.HttpClient Net = new System.Net.Http.HttpClient();
         private readonly Dictionary<string, JSCallback> _functions = new Dictionary<string, JSCallback>();
         private readonly List<Action> _whenReady = new List<Action>();
-        private INewWindowHandler _newWindowHandler;
         private bool _awake;
         private int _loads;
 
@@ -45,12 +44,9 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
         public bool IsReady { get; private set; }
         public bool EnableInput { get; set; } = true;
         public PointerUIMesh UIHandler { get; set; }
-        public int Width { get; private set; } = 512;
-        public int Height { get; private set; } = 512;
         public Texture2D Texture { get; private set; }
         /// <summary>Every CallFunction so far: the page function's name and its arguments, in order.</summary>
         public List<KeyValuePair<string, JSONNode[]>> FunctionCalls { get; } = new List<KeyValuePair<string, JSONNode[]>>();
-        public bool DevToolsShown { get; private set; }
 
         protected void Awake()
         {
@@ -130,22 +126,14 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
 
         public void Resize(int width, int height)
         {
-            Width = width;
-            Height = height;
             // Nothing is drawn: the page's texture is 1 to 4096 pixels a side whatever size the layout asks for.
             Texture = new Texture2D(Math.Clamp(width, 1, 4096), Math.Clamp(height, 1, 4096));
             afterResize(Texture);
         }
 
-        public void SetNewWindowHandler(NewWindowAction action, INewWindowHandler handler)
-        {
-            _newWindowHandler = handler;
-        }
+        public void SetNewWindowHandler(NewWindowAction action, INewWindowHandler handler) { }
 
-        public void ShowDevTools()
-        {
-            DevToolsShown = true;
-        }
+        public void ShowDevTools() { }
 
         /// <summary>
         /// Fetches the page in the background and then fires onLoad ({"status", "url"}) on the frame loop's thread,
@@ -210,14 +198,6 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
             foreach (var argument in arguments)
                 array.Add(argument?.Token?.DeepClone() ?? JValue.CreateUndefined());
             _functions[functionName](new JSONNode(array));
-        }
-
-        /// <summary>Acts as the page opening a link in a new window: a new-window handler gets a new browser for it, else this one goes there.</summary>
-        public Browser OpenFromPage(string url)
-        {
-            Browser target = _newWindowHandler != null ? _newWindowHandler.CreateBrowser(this) : this;
-            target.LoadURL(url, true);
-            return target;
         }
     }
 

@@ -16,11 +16,6 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
             Token = token;
         }
 
-        public static JSONNode Parse(string json)
-        {
-            return new JSONNode(JToken.Parse(json));
-        }
-
         public NodeType Type
         {
             get
@@ -40,9 +35,6 @@ namespace ZenFulcrum.v3.EmbeddedBrowser
 
         /// <summary>An array's item; Invalid when there is none.</summary>
         public JSONNode this[int index] => new JSONNode(Token is JArray array && index >= 0 && index < array.Count ? array[index] : null);
-
-        /// <summary>An object's member; Invalid when there is none.</summary>
-        public JSONNode this[string key] => new JSONNode((Token as JObject)?[key]);
 
         /// <summary>The plain value (string, number, bool) or, for an array or object, the node's JSON.</summary>
         public object Value => Token is JValue value ? value.Value : AsJSON;

@@ -17,16 +17,11 @@ namespace CI.HttpClient
 
     public class UploadStatusMessage
     {
-        public long ContentLength { get; set; }
-        public long TotalContentUploaded { get; set; }
-        public long ContentUploadedThisRound { get; set; }
-        public int PercentageComplete { get; set; }
     }
 
     /// <summary>What the server answered: its headers and the address that answered (after redirects).</summary>
     public class HttpResponseInfo
     {
-        public HttpStatusCode StatusCode { get; set; }
         public WebHeaderCollection Headers { get; set; }
         public Uri ResponseUri { get; set; }
     }
@@ -189,7 +184,7 @@ namespace CI.HttpClient
                     using var response = await Net.SendAsync(request, System.Net.Http.HttpCompletionOption.ResponseHeadersRead, cts.Token);
                     cts.CancelAfter(readWriteTimeout);
                     if (body != null && upload != null)
-                        Engine.Post(() => upload(new UploadStatusMessage { ContentLength = body.Length, TotalContentUploaded = body.Length, ContentUploadedThisRound = body.Length, PercentageComplete = 100 }));
+                        Engine.Post(() => upload(new UploadStatusMessage()));
                     message.StatusCode = response.StatusCode;
                     message.ReasonPhrase = response.ReasonPhrase;
                     var headers = new WebHeaderCollection();
@@ -197,7 +192,7 @@ namespace CI.HttpClient
                     foreach (var header in response.Headers.Concat(response.Content.Headers))
                         foreach (string value in header.Value)
                             headers.Add(header.Key, value);
-                    message.OriginalResponse = new HttpResponseInfo { StatusCode = response.StatusCode, Headers = headers, ResponseUri = response.RequestMessage?.RequestUri ?? uri };
+                    message.OriginalResponse = new HttpResponseInfo { Headers = headers, ResponseUri = response.RequestMessage?.RequestUri ?? uri };
                     using Stream stream = await response.Content.ReadAsStreamAsync(cts.Token);
                     if (!response.IsSuccessStatusCode)
                     {

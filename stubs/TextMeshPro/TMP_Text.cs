@@ -21,7 +21,7 @@ namespace TMPro
                 return new TMP_TextInfo
                 {
                     linkInfo = Regex.Matches(m_text, "<link=\"?([^\">]*)\"?>(.*?)</link>", RegexOptions.Singleline)
-                        .Select(m => new TMP_LinkInfo { linkId = m.Groups[1].Value, linkText = m.Groups[2].Value }).ToArray()
+                        .Select(m => new TMP_LinkInfo { linkId = m.Groups[1].Value }).ToArray()
                 };
             }
         }
@@ -35,7 +35,6 @@ namespace TMPro
     public struct TMP_LinkInfo
     {
         internal string linkId;
-        internal string linkText;
 
         public string GetLinkID()
         {

@@ -1,6 +1,6 @@
 // Stand-in for UMA (Unity Multipurpose Avatar): keeps the recipe, slots, overlays, colours and DNA that the code sets
-// and gives them back; its generator "builds" a dirty avatar on its next Update by running the race's DNA converters
-// on a skeleton of plain bone objects. Nothing is drawn.
+// and gives them back; its generator "builds" a dirty avatar on its next Update (no race asset lists DNA converters, so
+// that only clears its dirty flags). The skeleton is plain bone objects. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -75,8 +75,6 @@ namespace UMA
 
     public class RaceData : ScriptableObject
     {
-        /// <summary>Run, in order, on the avatar's skeleton each time its shape is built.</summary>
-        public DnaConverterBehaviour[] dnaConverterList = new DnaConverterBehaviour[0];
     }
 
     public class DnaConverterBehaviour : MonoBehaviour
@@ -134,16 +132,6 @@ namespace UMA
         public void SetPosition(int nameHash, Vector3 position) => GetBoneGameObject(nameHash).transform.localPosition = position;
 
         public void SetScale(int nameHash, Vector3 scale) => GetBoneGameObject(nameHash).transform.localScale = scale;
-
-        /// <summary>Puts every bone back in its rest pose before the DNA is applied again.</summary>
-        internal void Reset()
-        {
-            foreach (var bone in _bones.Values)
-            {
-                bone.localPosition = Vector3.zero;
-                bone.localScale = Vector3.one;
-            }
-        }
     }
 
     public class UMAData : MonoBehaviour
@@ -152,13 +140,9 @@ namespace UMA
         {
             private readonly Dictionary<Type, UMADna> _dna = new Dictionary<Type, UMADna>();
 
-            public RaceData raceData;
             public SlotData[] slotDataList = new SlotData[0];
 
-            public void SetRace(RaceData race)
-            {
-                raceData = race;
-            }
+            public void SetRace(RaceData race) { }
 
             public void AddDna(UMADna dna)
             {
@@ -216,13 +200,6 @@ namespace UMA
 
         internal void Build()
         {
-            if (isShapeDirty && skeleton != null && umaRecipe.raceData != null)
-            {
-                skeleton.Reset();
-                foreach (var converter in umaRecipe.raceData.dnaConverterList)
-                    if (converter != null && converter.ApplyDnaAction != null)
-                        converter.ApplyDnaAction(this, skeleton);
-            }
             isShapeDirty = false;
             isTextureDirty = false;
         }

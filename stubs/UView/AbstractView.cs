@@ -14,7 +14,6 @@ namespace UView
         protected ViewController _controller;
         internal AbstractView parentView;
 
-        public ViewController controller { get { return _controller; } }
         public ViewState state { get; private set; }
         public ViewDisplayMode displayMode { get; private set; }
 
