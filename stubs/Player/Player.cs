@@ -101,8 +101,6 @@ public class Player
         ["AvatarItemPanel.confirmPopupPrefab"] = typeof(TORLAVAN.Student.View.Components.ConfirmPurchasePopup),
         ["AvatarItemPanel.notEnoughPopupPrefab"] = typeof(TORLAVAN.Student.View.Components.CannotPurchasePopup),
         ["AvatarItemPanel.notOnlinePopupPrefab"] = typeof(TORLAVAN.Student.View.Components.CannotPurchasePopup),
-        ["TeacherTimer.addSecondButton"] = typeof(TeacherTimerButton), ["TeacherTimer.addMinuteButton"] = typeof(TeacherTimerButton),
-        ["TeacherTimer.removeSecondButton"] = typeof(TeacherTimerButton), ["TeacherTimer.removeMinuteButton"] = typeof(TeacherTimerButton),
         ["TeamPlayerCardContainer.graphic"] = typeof(Image),
     };
 
@@ -113,7 +111,6 @@ public class Player
         ["OverlayResults._spriteMedals"] = 6, ["OverlayLoadActivityTeacher.icons"] = 3, ["PlayerCard.FullNameText"] = 1,
         ["OverlayBookSpreadView.PageButtons"] = 4, ["TimerDigits.minuteDigits"] = 2, ["TimerDigits.secondDigits"] = 2,
         ["ComponentLessonPlanUnit.mainButtons"] = 1, ["PlayerController._footStepsGrass"] = 1, ["PlayerController._footStepsWood"] = 1,
-        ["TeacherTimer.timerTextMin10"] = 2, ["TeacherTimer.timerTextMin"] = 2, ["TeacherTimer.timerTextSec10"] = 2, ["TeacherTimer.timerTextSec"] = 2,
     };
 
     /// <summary>"Type.field" whose object the prefab keeps in a container of its own (the activity HUD shows and hides its buttons' containers, the results their make points block).</summary>
