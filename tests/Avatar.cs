@@ -36,11 +36,11 @@ public class Avatar
 
     static JObject PlayerData(Run run, string user = "anna") => (JObject)run.Backend.State.ProgressOf("u-" + user, "cu-navio-l1")["playerData"];
 
-    /// <summary>From the units view: the profile badge, its avatar tab, then the avatar editor with its item categories.</summary>
+    /// <summary>From the units view: the profile badge (it opens on its avatar tab), then the avatar editor with its item categories.</summary>
     static void OpenEditor(Run run)
     {
         run.Player.Execute("click _button");
-        run.Player.Execute("click Toggle_Avatar");
+        Assert.True(run.Until(() => run.Shows("[toggle Toggle_Avatar on]") && run.Shows("[toggle buttonJet")));
         run.Player.Execute("wait 0.2");
         run.Player.Execute("click buttonAvatarEditing");
         Assert.True(run.Until(() => run.Location == "ViewAvatarEditor" && run.Shows("[toggle Toggle_Hats")));

@@ -53,10 +53,16 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>The toggles of one group (see Toggle.isOn).</summary>
+    /// <summary>The toggles of one group (see Toggle.isOn); as it starts, its first toggle goes on if none is.</summary>
     public class ToggleGroup : UIBehaviour
     {
         internal readonly List<Toggle> toggles = new List<Toggle>();
+
+        protected override void Start()
+        {
+            if (toggles.Count > 0 && !toggles.Exists(t => t.isOn))
+                toggles[0].isOn = true;
+        }
     }
 
     public class Slider : Selectable
