@@ -15,6 +15,9 @@ public class AmbienceHandler : MonoBehaviour
 
     private bool isPlayer1 = true;
 
+    private Coroutine crossfade;
+    private bool crossfading;
+
     private void Start()
     {
         //assign and play first ambience clip to player 1
@@ -88,8 +91,12 @@ public class AmbienceHandler : MonoBehaviour
             yield return null;
         }
 
-        // The last frame can stop just short of i = 1, so a small margin is accepted before the
-        // volumes are snapped. isPlayer1 flips only here.
+        // The last frame can stop just short of i = 1, so the volumes are snapped to their end
+        // values first. isPlayer1 flips here or in FinishCrossfade.
+        fadeOut.volume = 0f;
+        fadeIn.volume = 1f;
+        crossfading = false;
+
         if (fadeOut.volume <= 0.03f && fadeIn.volume >= 0.97f) //if fade out is almost 0 and fade in is almost 1
         {
             //swap players
@@ -124,6 +131,13 @@ public class AmbienceHandler : MonoBehaviour
             return;
         }
 
+        //finish a crossfade that is still running before starting another
+        if (crossfading)
+        {
+            StopCoroutine(crossfade);
+            FinishCrossfade();
+        }
+
         //find one that isn't playing and assign the clip
         if (isPlayer1)
         {
@@ -143,7 +157,22 @@ public class AmbienceHandler : MonoBehaviour
         }
 
         //then crossfade
-        StartCoroutine(CrossfadeAmbience(time));
+        crossfading = true;
+        crossfade = StartCoroutine(CrossfadeAmbience(time));
+    }
+
+    private void FinishCrossfade()
+    {
+        AudioSource fadeOut = isPlayer1 ? ambiencePlayer1 : ambiencePlayer2;
+        AudioSource fadeIn = isPlayer1 ? ambiencePlayer2 : ambiencePlayer1;
+        isPlayer1 = !isPlayer1;
+        if (fadeOut.isPlaying)
+        {
+            fadeOut.Stop();
+        }
+        fadeOut.volume = 0;
+        fadeIn.volume = 1;
+        crossfading = false;
     }
 
     /// <summary>
