@@ -279,9 +279,9 @@ public class AnnotationCollectionManager
     }
 
     /// <summary>
-    /// Evicts the oldest annotation at index 0 and rechecks until the total plus the incoming size
-    /// fits. With a budget of 40000000, existing 30000000 plus a new 15000000 gives 45000000, so
-    /// the first annotation is dropped.
+    /// Evicts the oldest annotation other than anno and rechecks until the total plus the incoming
+    /// size fits or only anno is left. With a budget of 40000000, existing 30000000 plus a new
+    /// 15000000 gives 45000000, so the first annotation is dropped.
     /// </summary>
     private void CheckAnnotationsConsumedMemory(BaseAnnotation anno, long sizeNewAnnotation)
     {
@@ -294,7 +294,12 @@ public class AnnotationCollectionManager
 
         if (sizes > maxUsedMemory)
         {
-            RemoveAnnotation(annotationCollection[0], false);
+            var oldest = annotationCollection.FirstOrDefault(x => x != anno);
+            if (oldest == null)
+            {
+                return;
+            }
+            RemoveAnnotation(oldest, false);
             CheckAnnotationsConsumedMemory(anno, sizeNewAnnotation);
         }
     }
