@@ -57,18 +57,15 @@ namespace Api.Web
         /// </summary>
         public void Resume()
         {
-            // The argument is a plain list, so this binds to the inherited ICollection overload.
-            // All saved entries are appended without starting them, and the saved list is emptied.
-            _runningCallbacks.MoveRange( _savedCallbacks );
+            // Requests queued while paused go after the saved ones, then all of them become the
+            // wait queue in that order, and the saved list is emptied.
+            _savedCallbacks.MoveRange( _callbackQueue );
             _callbackQueue.MoveRange( _savedCallbacks );
 
-            // Entries moved in above have not been invoked, so this loop is what sends them.
-            foreach( var savedCallback in _runningCallbacks )
-            {
-                savedCallback.Callback.Invoke();
-            }
+            // Starts entries from the head of the queue until the running list is full.
+            _runningCallbacks.MoveRange( _callbackQueue );
 
-            // Cleared only after the loop, so requests added during the restart go to the queue.
+            // Cleared only after the restart, so requests added during it go to the queue.
             _paused = false;
         }
 
