@@ -279,6 +279,7 @@ namespace Api.Web
                                 Debug.Log("Removed session data......");
                                 RemoveSessionData();
                                 RemoveKMLI(true);
+                                OnRefreshTokensRequestComplete(FrontEndAction.Cancel, null, null);
                                 return;
                             }
                             // The id_token from the SOLRAREL refresh response is passed to ACE, not the
@@ -296,6 +297,10 @@ namespace Api.Web
                                     OnRefreshTokensRequestComplete(tokenRefreshFrontendAction, tokenRefreshResponse, tokenRefreshData);
                                 }
                             });
+                        }
+                        else
+                        {
+                            OnRefreshTokensRequestComplete(action, backendResponse, data);
                         }
 
                     });

@@ -549,7 +549,7 @@ namespace TORLAVAN.Student.View {
 							}
 							else
 							{
-								tracker.Finish(response.RawStatusCode);
+								tracker.Finish(response?.RawStatusCode ?? System.Net.HttpStatusCode.InternalServerError);
 								unexpectedFailure = true;
 							}
 						})
