@@ -244,6 +244,11 @@ public class BackendCacheHelper
         // Deletes the files of a matching cached answer and keeps its number, so the new answer
         // takes the same slot.
         TryRemoveCallbackFromCache(request, storedCallbacks, out overrideNumber);
+        // A number taken from another folder is kept only if it is free in this folder.
+        if (overrideNumber != null && FileSystemProxy.instance.Exists(Path.Combine(folder, ((int)overrideNumber).ToString("000000")) + " bdat.txt"))
+        {
+            overrideNumber = null;
+        }
 
         // A null byteData is stored as an empty array, so a bdat file is always written.
         CallbackData callbackData = new CallbackData(
@@ -342,7 +347,7 @@ public class BackendCacheHelper
             var reqByteFileName = System.IO.Path.GetFileNameWithoutExtension(textFile.FullName).Replace(textPostfix, BackendCacheHelper.BYTES);
 
             // Get correspondig binary
-            var byteFile = byteFiles.FirstOrDefault(x => System.IO.Path.GetFileNameWithoutExtension(x.FullName) == reqByteFileName);
+            var byteFile = byteFiles.FirstOrDefault(x => x.DirectoryName == textFile.DirectoryName && System.IO.Path.GetFileNameWithoutExtension(x.FullName) == reqByteFileName);
 
             string textData = FileSystemProxy.instance.ReadAllText(textFile.FullName, FileSystemProxy.ErrorResponse.LogErrorAndIgnore);
             // Each text file is expected to have its bytes partner in the same folder.
@@ -401,6 +406,7 @@ public class BackendCacheHelper
             FileSystemProxy.instance.Delete(call.BasePath + "tdat.txt");
             FileSystemProxy.instance.Delete(call.BasePath + "xtdat.txt");
             FileSystemProxy.instance.Delete(call.BasePath + "bdat.txt");
+            storedCallbacks.Remove(call);
             // BasePath ends in "000042 ", which has no extension. Int32.Parse accepts the trailing
             // space and gives 42, so the new answer reuses the same number.
             callbackID = Int32.Parse(System.IO.Path.GetFileNameWithoutExtension(call.BasePath));

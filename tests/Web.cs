@@ -98,6 +98,31 @@ public class Web
     }
 
     [Fact]
+    public void AFreshAnswerReplacesTheCachedOneThatOfflineUseReturns()
+    {
+        using (Run run = new Run())
+        {
+            Assert.True(run.SignIn("anna", "anna-pw"));
+            JObject results = null;
+            foreach (int score in new[] { 50, 80 })
+            {
+                FrontEndAction? stored = null;
+                AceProxy.instance.StoreActivityResult("as-1", null, score, true, "10", "cu-navio-l1", false, (a, r, j) => stored = a);
+                Assert.True(run.Until(() => stored != null));
+                results = null;
+                AceProxy.instance.GetActivityResult("cu-navio-l1", false, (a, r, j) => results = j);
+                Assert.True(run.Until(() => results != null));
+            }
+            run.Backend.Stop();
+            CheckInternet(run);
+            JObject cached = null;
+            AceProxy.instance.GetActivityResult("cu-navio-l1", false, (a, r, j) => cached = j);
+            Assert.True(run.Until(() => cached != null));
+            Assert.Equal(results.ToString(), cached.ToString());
+        }
+    }
+
+    [Fact]
     public void TheTokenIsRefreshedWhenItNearsItsExpiry()
     {
         using (Run run = new Run())
