@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Events;
@@ -314,7 +315,7 @@ public abstract class BaseAnnotation : MonoBehaviour, IPointerClickHandler, IBeg
     public string JsonifyVector2(Vector2 vector, string name)
     {
         // Gives a bare member such as "pos" : [1, 2]; the caller supplies the braces.
-        return "\"" + name + "\" : [" + vector.x.ToString() + ", " + vector.y.ToString() + "]";
+        return "\"" + name + "\" : [" + vector.x.ToString(CultureInfo.InvariantCulture) + ", " + vector.y.ToString(CultureInfo.InvariantCulture) + "]";
     }
 
     public Vector2 VectorifyJson(JToken json)
@@ -322,7 +323,7 @@ public abstract class BaseAnnotation : MonoBehaviour, IPointerClickHandler, IBeg
         var vectorValues = json.SelectTokens("$[*]").ToList();
 
         // Reads only the first two elements; fewer than two throws.
-        return new Vector2(float.Parse(vectorValues[0].ToString()), float.Parse(vectorValues[1].ToString()));
+        return new Vector2((float)vectorValues[0], (float)vectorValues[1]);
     }
 
     public string JsonifyVector2List(List<Vector2> vectorList, string name)
@@ -332,7 +333,7 @@ public abstract class BaseAnnotation : MonoBehaviour, IPointerClickHandler, IBeg
 
         for (int i = 0; i < vectorList.Count; i++)
         {
-            json += " [" + vectorList[i].x + ", " + vectorList[i].y + "]";
+            json += " [" + vectorList[i].x.ToString(CultureInfo.InvariantCulture) + ", " + vectorList[i].y.ToString(CultureInfo.InvariantCulture) + "]";
             if (i < vectorList.Count - 1)
             {
                 json += ",";

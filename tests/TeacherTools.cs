@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TORLAVAN.Model;
@@ -31,38 +32,51 @@ public class TeacherTools
     [Fact]
     public void AMaskAndAPenStrokeAreDraggedTheStrokeUndoneAndRedoneAndTheSlideSavedAndLoadedBack()
     {
-        using (Run run = Classroom.Teach())
+        // On a machine that writes numbers with a decimal comma.
+        CultureInfo before = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = comma;
+        try
         {
-            OpenBook(run);
-            run.Player.Execute("click toolToggleButton");
-            run.Player.Execute("click maskButton");
-            run.Player.Execute("wait 0.2");
-            TeacherMaskAnnotation mask = Object.FindObjectOfType<TeacherMaskAnnotation>();
-            Assert.Equal(new Rect(690, 270, 540, 540), mask.MaskRect);
-            Assert.True(Child<Transform>(mask, "invertedBackground").gameObject.activeSelf);
-            run.Player.Execute("drag Annotation 960 540 1060 500");
-            Assert.Equal(new Rect(790, 310, 540, 540), mask.MaskRect);
+            using (Run run = Classroom.Teach())
+            {
+                OpenBook(run);
+                run.Player.Execute("click toolToggleButton");
+                run.Player.Execute("click maskButton");
+                run.Player.Execute("wait 0.2");
+                TeacherMaskAnnotation mask = Object.FindObjectOfType<TeacherMaskAnnotation>();
+                Assert.Equal(new Rect(690, 270, 540, 540), mask.MaskRect);
+                Assert.True(Child<Transform>(mask, "invertedBackground").gameObject.activeSelf);
+                run.Player.Execute("drag Annotation 960 540 1060 500");
+                Assert.Equal(new Rect(790, 310, 540, 540), mask.MaskRect);
 
-            // A point every 10 pixels of the drag's four 15-pixel moves, the last again at the end.
-            run.Player.Execute("click penButton");
-            run.Player.Execute("drag surface 100 100 160 100");
-            run.Player.Execute("wait 0.2");
-            Assert.Equal(new[] { 100f, 115f, 130f, 145f, 160f, 160f }, Xs(Object.FindObjectOfType<TeacherBrushAnnotation>()));
-            run.Player.Execute("click undoButton");
-            Assert.Null(Object.FindObjectOfType<TeacherBrushAnnotation>());
-            run.Player.Execute("click redoButton");
-            Assert.Equal(6, Xs(Object.FindObjectOfType<TeacherBrushAnnotation>()).Length);
+                // A point every 10 pixels of the drag's four 15-pixel moves, the last again at the end.
+                run.Player.Execute("click penButton");
+                run.Player.Execute("drag surface 100 100 160 100");
+                run.Player.Execute("wait 0.2");
+                Assert.Equal(new[] { 100f, 115f, 130f, 145f, 160f, 160f }, Xs(Object.FindObjectOfType<TeacherBrushAnnotation>()));
+                run.Player.Execute("click undoButton");
+                Assert.Null(Object.FindObjectOfType<TeacherBrushAnnotation>());
+                run.Player.Execute("click redoButton");
+                Assert.Equal(6, Xs(Object.FindObjectOfType<TeacherBrushAnnotation>()).Length);
 
-            run.Player.Execute("click drawingToolsPrefab(Clone)/activeToolsParent/closeButton");
-            string saved = File.ReadAllText(Path.Combine(ApplicationProxy.instance.CacheDataPath, "TempData", "SlideAnnotations", "set-10AB"));
-            Assert.Contains("TeacherBrushAnnotation", saved);
-            Assert.Contains("\"MaskRectX\":\"790\"", saved);
-            run.Player.Execute("click CloseButton");
-            run.Player.Execute("wait 0.2");
-            Assert.Null(Object.FindObjectOfType<BaseAnnotation>());
-            OpenBook(run);
-            Assert.Equal(new[] { 100f, 115f, 130f, 145f, 160f, 160f }, Xs(Object.FindObjectOfType<TeacherBrushAnnotation>()));
-            Assert.Equal(new Rect(790, 310, 540, 540), Object.FindObjectOfType<TeacherMaskAnnotation>().MaskRect);
+                run.Player.Execute("click drawingToolsPrefab(Clone)/activeToolsParent/closeButton");
+                string saved = File.ReadAllText(Path.Combine(ApplicationProxy.instance.CacheDataPath, "TempData", "SlideAnnotations", "set-10AB"));
+                Assert.Contains("TeacherBrushAnnotation", saved);
+                Assert.Contains("\"MaskRectX\":\"790\"", saved);
+                run.Player.Execute("click CloseButton");
+                run.Player.Execute("wait 0.2");
+                Assert.Null(Object.FindObjectOfType<BaseAnnotation>());
+                OpenBook(run);
+                Assert.Equal(new[] { 100f, 115f, 130f, 145f, 160f, 160f }, Xs(Object.FindObjectOfType<TeacherBrushAnnotation>()));
+                Assert.Equal(new Rect(790, 310, 540, 540), Object.FindObjectOfType<TeacherMaskAnnotation>().MaskRect);
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+            CultureInfo.DefaultThreadCurrentCulture = null;
         }
     }
 
