@@ -106,6 +106,7 @@ public abstract class BaseDrawingTool : ITeacherTool
         DrawingRect = new Rect(Screen.width / 2 + DrawingRect.x, Screen.height / 2 + DrawingRect.y, surfaceRectTrans.rect.width, surfaceRectTrans.rect.height);
 
         // A new render texture is created each time the toolbar changes and the screen resizes.
+        RenderTexture previousTarget = renderTarget;
         renderTarget = new RenderTexture((int)DrawingRect.width, (int)DrawingRect.height, 16, RenderTextureFormat.ARGB32);
         renderTarget.isPowerOfTwo = false;
         renderTarget.useMipMap = false;
@@ -118,6 +119,12 @@ public abstract class BaseDrawingTool : ITeacherTool
             Close();
             Open();
             Reactivate();
+        }
+
+        if (previousTarget != null)
+        {
+            previousTarget.Release();
+            Object.Destroy(previousTarget);
         }
     }
 
