@@ -182,11 +182,12 @@ public abstract class BaseLoginComponent : MonoBehaviour
     /// </summary>
     protected void ShowError(string key, bool alsoDoOutlines = true, Action<float> endOfFrameAction = null)
     {
-        ErrorText.text = ""; //Set the error text to blank initially to prevent it reading out a incorrect string for a couple of frames while the localisation loads
         if (!ErrorHandlingEnabled)
         {
             Debug.LogWarning("Current screen: " + this.GetType() + " cant show inline errors.");
+            return;
         }
+        ErrorText.text = ""; //Set the error text to blank initially to prevent it reading out a incorrect string for a couple of frames while the localisation loads
 
         Debug.LogWarning(key);
         // Keys are looked up with the "[ERROR]" prefix. A key with no localisation shows
