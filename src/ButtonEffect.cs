@@ -49,10 +49,10 @@ using UnityEngine.UI;
             // example, (1,1,1) becomes (0.9,0.9,1) when pressed and (1.05,1.05,1) on hover.
             pressedScale = new Vector3(actualScale.x*0.9f,actualScale.y*0.9f,actualScale.z);
             howerscale = new Vector3(actualScale.x*1.05f,actualScale.y*1.05f,actualScale.z);
-            // bgImage must be assigned because it is read without a check. iconImage is only
-            // required when iconChanged is true.
+            // bgImage must be assigned because it is read without a check. iconImage may be left
+            // unset.
             actualBg = bgImage.sprite;
-            if (iconChanged)
+            if (iconImage)
             {
                 actualIcon = iconImage.sprite;
             }
@@ -71,7 +71,7 @@ using UnityEngine.UI;
                     iTween.Hash("scale", howerscale, "time", 0.2f, "easeType", iTween.EaseType.easeOutBack, "isLocal", true));
                 // iconScalEffect is checked only here. The normal and pressed effects scale the
                 // icon whenever iconImage is set.
-                if (iconScalEffect)
+                if (iconScalEffect && iconImage)
                     iTween.ScaleTo(iconImage.rectTransform.gameObject,
                         iTween.Hash("scale", howerscale, "time", 0.2f, "easeType", iTween.EaseType.easeOutBack, "isLocal", true));
             }
