@@ -80,6 +80,14 @@ public class CalculatePointsOfInterest : MonoBehaviour
             accumulatedWeights += p.Weight;
         }
 
+        // With nothing in range, hold the current look-at and camera positions.
+        if (accumulatedWeights == 0f)
+        {
+            lookAtPos = LookAtPosition;
+            camPos = CameraPosition;
+            return;
+        }
+
         // Weighted average. For example, weights 1 and 3 with centres at x=0 and x=4 give x=3.
         Vector3 average = pointCenter / accumulatedWeights;
         Vector3 offsetAverage = pointOffset / accumulatedWeights;
