@@ -127,6 +127,10 @@ public static class EndpointProxy
     {
         Load();
         var names = new List<string>();
+        if (parsed == null)
+        {
+            return names;
+        }
         var values = parsed.SelectTokens("BaseURL").SelectMany(t => t.Children().OfType<JProperty>()).Select(p => p.Name).ToArray();
         for (int i = 0; i < values.Count(); i++)
         {
