@@ -40,7 +40,7 @@ public class InputBuffer {
     }
 
     /// <summary>
-    /// Returns the sum of the logged deltas; an empty log gives zero.
+    /// Returns the sum of the most recent logged deltas, up to frames of them; an empty log gives zero.
     /// </summary>
     public Vector3 Sample(int frames)
     {
@@ -53,7 +53,7 @@ public class InputBuffer {
 
         frames = Mathf.Min(new int[]{frames, _logMax, _log.Count});
 
-        for(int i = _log.Count - 1; i >= 0; i--)
+        for(int i = _log.Count - 1; i >= _log.Count - frames; i--)
         {
             v += _log[i];
         }
@@ -72,7 +72,7 @@ public class InputBuffer {
 
         float xTotal = 0f;
 
-        for(int i = _log.Count - 1; i >= 0; i--)
+        for(int i = _log.Count - 1; i >= _log.Count - frames; i--)
         {
             xTotal += _log[i].x;
         }
@@ -91,7 +91,7 @@ public class InputBuffer {
 
         float yTotal = 0f;
 
-        for(int i = _log.Count - 1; i >= 0; i--)
+        for(int i = _log.Count - 1; i >= _log.Count - frames; i--)
         {
             yTotal += _log[i].y;
         }
