@@ -140,11 +140,9 @@ public static class ManifestParser
             }
             else
             {
-                // SelectToken with recursive descent needs exactly one match, so a library listing
-                // more than one bundle makes this throw; this method has no try, so the exception
-                // leaves ParseCourse.
-                var assetBundlePath = rcfLibrary.SelectToken("$.assetBundles..path").ToString();
-                var versionHash = rcfLibrary.SelectToken("$.assetBundles..versionHash").ToString();
+                // When a library lists more than one bundle, the first match of each value is used.
+                var assetBundlePath = rcfLibrary.SelectTokens("$.assetBundles..path").First().ToString();
+                var versionHash = rcfLibrary.SelectTokens("$.assetBundles..versionHash").First().ToString();
                 var folderPath = Path.Combine(rootPath, assetBundlePath);
                 // The replacement runs after folderPath was built from the raw value, so the
                 // compressed file name still comes from the unreplaced path: "../lib.bundle" gives
@@ -762,6 +760,7 @@ public static class ManifestParser
         // ignored.
         var course = courseLookup.Values.FirstOrDefault();
 
+        if (course != null)
         foreach (var unit in unitLookup)
         {
             // Every parsed unit gets the manifest of the returned course, so this must run after

@@ -39,7 +39,7 @@ namespace TORLAVAN.Core
                 if (FileSystemProxy.instance.Exists(path))
                 {
                     CourseVO course = ManifestParser.ParseCourse(JObject.Parse(FileSystemProxy.instance.ReadAllText(path, FileSystemProxy.ErrorResponse.LogErrorAndIgnore)),null,platforms);
-                    course.SetSubscription(subscription);
+                    course?.SetSubscription(subscription);
                     return course;
                 }
             }
