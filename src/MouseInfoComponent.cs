@@ -21,7 +21,7 @@ public class MouseInfoComponent : MonoBehaviour, IPointerDownHandler, IPointerUp
             // Calling again kills the running fade and replaces the Image, so components never
             // stack.
             DOTween.Kill(img);
-            Destroy(img);
+            DestroyImmediate(img);
         }
 
         img = this.gameObject.AddComponent<Image>();
