@@ -31,6 +31,7 @@ namespace Product_Student
             completedIcon.SetActive(false);
             teacherLockIcon.SetActive(false);
             progressLockIcon.SetActive(false);
+            if (button != null) button.onClick.RemoveAllListeners();
 
             bool isLocked = StudentProgressProxy.instance.IsLessonLocked(lesson);
             bool isCompleted = StudentProgressProxy.instance.IsLessonPassed(lesson);
