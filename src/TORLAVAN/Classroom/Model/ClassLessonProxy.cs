@@ -166,11 +166,12 @@ namespace TORLAVAN.Classroom.Model
         public void EndLesson(Action OnEnd = null)
         {
             ViewClassActivity activityView = FindFirstObjectByType<ViewClassActivity>();
+            bool skipEndEvent = false;
             if (activityView != null)
             {
                 activityView.ForceOnHideStart(OnEnd);
                 if (OnEnd != null)
-                    EventEndLesson = () => { };
+                    skipEndEvent = true;
             }
 
             OnLessonChanged(null, null);
@@ -181,7 +182,7 @@ namespace TORLAVAN.Classroom.Model
             // Save last used filters
             filterStorageHandler.Store();
 
-            if (EventEndLesson != null)
+            if (EventEndLesson != null && !skipEndEvent)
                 EventEndLesson();
 
             GotoLessonOverview();
