@@ -261,6 +261,8 @@ namespace TORLAVAN.Classroom.View.Components
             rewardContainer.SetActive(currentScreen == CurrentScreen.Rewards && score != 0);
             rewardValue.text = score.ToString();
             UpdateColor(score, IsSelected);
+            if (score != 0)
+                floater.gameObject.SetActive(true);
 
             // E.g. going from 3 to 5 gives delta 2 and plays Reward; an unchanged score plays
             // nothing unless instant.
@@ -294,7 +296,7 @@ namespace TORLAVAN.Classroom.View.Components
             {
                 // Tick and cross images are destroyed on any screen but Register, so they do not
                 // come back if the card is set up for Register again.
-                if (value != CurrentScreen.Register)
+                if (value != CurrentScreen.Register && i != null)
                 {
                     Destroy(i.gameObject);
                 }
