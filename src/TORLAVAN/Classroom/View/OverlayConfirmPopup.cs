@@ -74,6 +74,8 @@ namespace TORLAVAN.Classroom.View
             noButton.gameObject.SetActive(noAction != null);
             noButtonText.text = _data.NoText;
 
+            yesButton.onClick.RemoveListener(OnYesButtonClicked);
+            noButton.onClick.RemoveListener(OnNoButtonClicked);
             yesButton.onClick.AddListener(OnYesButtonClicked);
             noButton.onClick.AddListener(OnNoButtonClicked);
         }
