@@ -80,6 +80,7 @@ namespace TORLAVAN.Classroom.View
 			// Data must be a boxed int indexing buttons; any other type makes this cast throw.
 			if(data != null) {
 				activeView = (int) data;
+				HighlightActiveButton();
 			}
 
 			buttons[activeView].Element.gameObject.SetActive(true);
