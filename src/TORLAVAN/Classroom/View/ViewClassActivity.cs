@@ -96,7 +96,7 @@ namespace TORLAVAN.Classroom.View
             // Stops a load still in progress so it cannot call OnShowComplete after hiding has
             // begun.
             StopAllCoroutines();
-            activityController.EventComplete -= HandleActivityComplete;
+            if (activityController != null) activityController.EventComplete -= HandleActivityComplete;
             StartCoroutine(RoutineUnload());
         }
 
