@@ -98,7 +98,7 @@ namespace TORLAVAN.Classroom.View
 
         protected override void OnHideStart()
         {
-            Camera.main.clearFlags = _oldClearFlags;
+            DisplayProxy.instance.ScreenCamera.clearFlags = _oldClearFlags;
 
             viewController.EventShowComplete -= HandleViewShowComplete;
             ClassLessonProxy.instance.EventEndLesson -= HandleEventEndLesson;
