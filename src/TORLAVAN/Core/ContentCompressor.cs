@@ -13,7 +13,8 @@ namespace TORLAVAN.Core
     {
         /// <summary>
         /// Any existing archive is deleted first. Zipping runs on a new thread, so OnSuccess runs
-        /// on that thread and must not call Unity APIs that need the main thread.
+        /// on that thread and must not call Unity APIs that need the main thread. A failed zip
+        /// cancels the USB write with its error popup instead.
         /// </summary>
         public static void Compress(IEnumerable<IRCFContentPath> filePaths, string compressToPath, Action OnSuccess, string prefixRelativePath = "")
         {
@@ -31,6 +32,10 @@ namespace TORLAVAN.Core
                         // Zip it
                         ZipHelper.Zip(compressToPath, filePaths, (error) =>
                             {
+                                // Handed to the main thread, where USBProxy cancels the write and
+                                // opens its error popup.
+                                MainThreadCallbackService.instance.SubscribeCallback(() =>
+                                    USBProxy.instance.CanThrowExceptionFunction(() => throw new System.IO.IOException("Zipping failed: " + error)));
                             },
                             () =>
                             {

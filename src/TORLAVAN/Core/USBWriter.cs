@@ -16,9 +16,12 @@ namespace TORLAVAN.Core {
                 FileSystemProxy.instance.Delete(compFilePath);
             }
             // With ErrorResponse.Exception a failed copy throws, and OnComplete is then not
-            // invoked.
-            FileSystemProxy.instance.Copy(compressedFileLocalPath, compFilePath, FileSystemProxy.ErrorResponse.Exception);
-            OnComplete.Invoke();
+            // invoked: the USB write is cancelled with its error popup instead.
+            USBProxy.instance.CanThrowExceptionFunction(() =>
+            {
+                FileSystemProxy.instance.Copy(compressedFileLocalPath, compFilePath, FileSystemProxy.ErrorResponse.Exception);
+                OnComplete.Invoke();
+            });
         }
 
         public static void CopyRCFVersions(string usbDriveFolderPath, IEnumerable<IRCFContentPath> filePaths, System.Action onComplete)
