@@ -92,6 +92,8 @@ public class USBProxy : AbstractLoadableProxy
         foreach (var subscription in subscriptions)
         {
             var folders = USBManager.GetOrCacheSubscriptionToCourse(subscription);
+            if (folders == null)
+                continue;
 
             // Contains keeps libraries shared by several subscriptions from being listed twice.
             foreach (var library in folders.Libraries)

@@ -93,6 +93,10 @@ public class USBWriteProxy : AbstractLoadableProxy
         foreach (SubscriptionVO subscription in USBSettingsProxy.instance.SelectedSubscriptions)
         {
             CourseVO subscriptionCourse = ManifestManager.GetCourseForSubscription(subscription, selectedPlatFormTypes);
+            if (subscriptionCourse == null)
+            {
+                continue;
+            }
             // Dependencies are collected across all subscriptions, and their files are added in
             // one pass after the loop.
             filesToCopy.AddRange(RCFProxy.instance.GetUniqueDependencies(subscriptionCourse));

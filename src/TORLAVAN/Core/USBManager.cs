@@ -83,6 +83,10 @@ namespace TORLAVAN.Core {
             foreach (var subscription in subscriptions)
             {
                 var course = GetOrCacheSubscriptionToCourse(subscription);
+                if (course == null)
+                {
+                    continue;
+                }
                 allRCF.AddRange(RCFProxy.instance.GetUniqueDependencies(course));
                 
                 for( var j = 0; j < course.Libraries.Count; j++)
