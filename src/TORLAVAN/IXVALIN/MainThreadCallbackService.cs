@@ -31,15 +31,15 @@ namespace TORLAVAN.IXVALIN {
             lock(CallBacks) {
                 // Each queued action runs once, in the order added. An exception is logged and the
                 // remaining actions still run.
-                foreach(var c in CallBacks) {
+                var pending = CallBacks.ToArray();
+                CallBacks.Clear();
+                foreach(var c in pending) {
                     try {
                         c.Invoke();
                     } catch(Exception e) {
                         Debug.LogError("Error in callback " + e);
                     }
                 }
-
-                CallBacks.Clear();
             }
         }
     }
