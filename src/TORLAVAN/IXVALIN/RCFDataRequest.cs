@@ -35,8 +35,9 @@ namespace TORLAVAN.IXVALIN
             }
 
              // Pending set keyed by AssetPath. Each package removes its own entry on success or
-             // error, and completion fires when the set is empty.
+             // error, and completion fires when the set is empty and no package has failed.
              List<string> rcfIDS = new List<string>();
+             bool anyFailed = false;
               foreach (var rcf in new List<RCFContent>(rcfContent))
               {
                       var assetPath = rcf.AssetPath;
@@ -51,7 +52,7 @@ namespace TORLAVAN.IXVALIN
                 Action success= () => {
 
                     rcfIDS.Remove(id);
-                    if (rcfIDS.Count == 0)
+                    if (rcfIDS.Count == 0 && !anyFailed)
                     {
                         Completed = true;
                         if (onSuccess != null)
@@ -63,6 +64,7 @@ namespace TORLAVAN.IXVALIN
                 // Drops the package from the pending set and releases its active-download slot, so
                 // a later request can start it again.
                 Action<DownloadManagerError.DownloadErrorType> errorCB=(err)=>{
+                    anyFailed = true;
                     rcfIDS.Remove(id);
                     onError.Invoke(err);
                     RCFMetaDataCache.instance.CancelRCFDownload(rcf);
