@@ -62,23 +62,25 @@ namespace TORLAVAN.IXVALIN
                     if (onSuccess != null)
                         onSuccess();
                 };
-                // Cached libraries, or USB mode, skip the download, and their entry is not marked
-                // Done.
+                // Cached libraries, or USB mode, skip the download, and their entry is marked
+                // Done at once.
                 if (RCFMetaDataCache.instance.DoesLibraryExist(rcf))
                 {
                     UnityEngine.Debug.Log("<color=magenta>Cached library found: " + rcf.filePath + "</color>");
-                    success();
+                    progress[rcf].Done = true;
+                    if (DownloadingDone(progress))
+                        success();
 
                 }
                 else
                 {
                     UnityEngine.Debug.Log("<color=red>Cached library not found, downloading: " + rcf.filePath + "</color>");
-                    DownLoadLibrary(progress, rcf, subPath, success);
+                    DownLoadLibrary(progress, rcf, subPath, success, onError);
                 }
             }
         }
 
-        private void DownLoadLibrary(Dictionary<RCFLibrary, DownloadProgress> progress, RCFLibrary library, string subpath, System.Action onSuccess)
+        private void DownLoadLibrary(Dictionary<RCFLibrary, DownloadProgress> progress, RCFLibrary library, string subpath, System.Action onSuccess, System.Action<DownloadManagerError.DownloadErrorType> onError)
         {
             CdnProxy.instance.GetManagedDependencyStreaming(
             library.rcfPath,
@@ -104,10 +106,14 @@ namespace TORLAVAN.IXVALIN
                 ZipHelper.Unzip(filePath, extractPath, (error)=>
                 {
                     UnityEngine.Debug.LogError(error);
+                    // Reported once per batch; the failed entry is never Done, so onSuccess does
+                    // not run.
+                    if (downloads.Remove(progress) && onError!=null)
+                        onError(error);
                 },(files)=>
                 {
                     // Done and the metadata write happen only when Unzip delivers the file list;
-                    // extraction errors are only logged.
+                    // extraction errors are logged and passed to onError.
                     progress[library].Done = true;
                     RCFMetaDataCache.instance.CacheLibrary(library,files);
                 }, true);
