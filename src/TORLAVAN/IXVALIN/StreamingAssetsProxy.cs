@@ -147,7 +147,7 @@ namespace TORLAVAN.IXVALIN
         }
         else
         {
-          outputStream = File.OpenWrite(outputZipPath);                    
+          outputStream = new FileStream(outputZipPath, FileMode.Truncate, FileAccess.Write);
         }
         byte[] buffer = new byte[4096];
         using (ZipOutputStream zipStream = new ZipOutputStream(outputStream))
