@@ -296,7 +296,7 @@ namespace TORLAVAN.IXVALIN
             }
 
             var subscription = SubscriptionProxy.instance.CurrentSubscription;
-            var delta = UpdateLocalCache(activitySet, score, passed, marked, StudentProxy.instance.CurrentStudent.id, subscription.ExternalId);
+            var delta = UpdateLocalCache(activitySet, score, passed, marked, StudentProxy.instance.CurrentStudent.id, subscription?.ExternalId);
 
             // FinishedLesson is set only when the delta reports Passed.
             if (delta.PassedDelta == PassedState.Passed)
