@@ -489,6 +489,7 @@ public class IslandSceneController : MonoBehaviour
 		if (player.agent.CalculatePath(worldPosition, NavMeshPath)) {
 			if (NavMeshPath.status == NavMeshPathStatus.PathComplete) {
 				player.agent.path = NavMeshPath;
+				player.agent.isStopped = false;
 				if (showRing) {
 					AudioProxy.instance.Play("buttonTap", "Interface");
 				}
