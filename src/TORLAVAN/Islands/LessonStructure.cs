@@ -66,7 +66,7 @@ namespace TORLAVAN.Islands
 				}
 			}
 			MatchLessonsToNodes(unit);
-			Traverse(true);
+			Traverse(false);
 		}
 
 		/// <summary>
