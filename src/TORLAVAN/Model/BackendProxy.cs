@@ -548,7 +548,7 @@ namespace TORLAVAN.Model
 				if (ClassProxy.instance.CurrentClass != null)
 				{
 					// The class is recorded before login so the code can tell whether the user was
-					// removed from it. In that case the sequence stops with the mode still Mixed,
+					// removed from it. In that case the sequence stops, the mode goes Offline,
 					// and nothing is replayed.
 					string markedClass = ClassProxy.instance.CurrentClass.ClassId;
 					yield return UserProxy.instance.StealthLogin();
@@ -574,6 +574,7 @@ namespace TORLAVAN.Model
 							Debug.LogError("Force logout");
 							UserProxy.instance.Logout(false, false, false);
 						}
+						yield return StartCoroutine(SwitchMode(BackendMode.Offline, true));
 						yield break;
 					}
 				}
@@ -585,10 +586,14 @@ namespace TORLAVAN.Model
 
 			Debug.LogWarning("<color=magenta> -------------------- Stealth-login sequence finished -------------------- </color>");
 
-			// Without a session there is no replay, and the mode stays Mixed.
+			// Without a session there is no replay, and the mode goes Offline.
 			if (WebServicesProxy.instance.Webservices.HasSession())
 			{
 				yield return StartCoroutine(SendCachedCallbacks());
+			}
+			else
+			{
+				yield return StartCoroutine(SwitchMode(BackendMode.Offline, true));
 			}
 		}
 
