@@ -20,8 +20,8 @@ namespace TORLAVAN.Model
 
 		/// <summary>
 		/// The current loader is reused only for the same content with no error, so a failed load
-		/// is retried. The loading routine handle is shared with Load, so this also stops an
-		/// active-content load still in progress.
+		/// is retried. App content keeps its own loading routine handle, so an active-content
+		/// load still in progress is left running.
 		/// </summary>
 		public ContentGroupLoader LoadAppContent(IContentGroup content, Action onError)
 		{
@@ -30,10 +30,10 @@ namespace TORLAVAN.Model
 				return appContentLoader;
 			}
 
-			if (_currentLoadingRoutine != null)
+			if (_appContentLoadingRoutine != null)
 			{
-				StopCoroutine(_currentLoadingRoutine);
-				_currentLoadingRoutine = null;
+				StopCoroutine(_appContentLoadingRoutine);
+				_appContentLoadingRoutine = null;
 			}
 
 			if (appContentLoader != null)
@@ -46,11 +46,12 @@ namespace TORLAVAN.Model
 			Debug.LogFormat("[ContentLoadProxy] Loading App Content: {0}", content);
 			appContent = content;
 			appContentLoader = new ContentGroupLoader(content);
-			_currentLoadingRoutine = StartCoroutine(appContentLoader.Load(onError));
+			_appContentLoadingRoutine = StartCoroutine(appContentLoader.Load(onError));
 			return appContentLoader;
 		}
 
 		private Coroutine _currentLoadingRoutine;
+		private Coroutine _appContentLoadingRoutine;
 
 		/// <summary>
 		/// Same content without an error is returned unless forceReload is set. The null check
@@ -100,6 +101,11 @@ namespace TORLAVAN.Model
 			if (unloadAppContent && appContentLoader != null)
 			{
 				Debug.LogFormat("[ContentLoadProxy] Unloading: {0}", appContent);
+				if (_appContentLoadingRoutine != null)
+				{
+					StopCoroutine(_appContentLoadingRoutine);
+					_appContentLoadingRoutine = null;
+				}
 				appContentLoader.Unload();
 				Resources.UnloadUnusedAssets();
 				appContentLoader = null;
