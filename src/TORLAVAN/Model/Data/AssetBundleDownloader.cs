@@ -129,6 +129,7 @@ namespace TORLAVAN.Model.Data
 		}
 
 		public IEnumerator Download(string rootFolder){
+			stopped = false;
 			error = null;
 			IsDone = false;
 			_progress = 0f;
@@ -152,18 +153,19 @@ namespace TORLAVAN.Model.Data
 					// After Stop, the temp file is not moved, but the tracker is still finished
 					// below so the wait ends.
 					if (!stopped) {
-						if(FileSystemProxy.instance.IsFileLocked(localPath))
+						if(FileSystemProxy.instance.IsFileLocked(localPath)){
 							Debug.LogError("File is locked: "+localPath);
-							else{
+							error = "File is locked";
+						}else{
 							// Any existing bundle is deleted before the move, unless the file is
 							// locked, in which case the old file is kept.
 							FileSystemProxy.instance.Delete(localPath);
 							FileSystemProxy.instance.Move(tempFile,localPath,FileSystemProxy.ErrorResponse.ShowPopup); //ErrorResponse.CheckToolsLogError doesn't work here since GameObjects can't be instantiated on a background thread
+							error = null;
 						}
 
 						_progress = 1f;
 						IsDone = true;
-						error = null;
 					}
 
 					tracker.Finish(HttpStatusCode.OK);
