@@ -350,7 +350,7 @@ namespace TORLAVAN.Model
 
 					AceProxy.instance.GetPurchasedItems(subscription.ExternalId, subscription.IsHybrid, (desiredAction2, response2, data2) =>
 					{
-						if (desiredAction2 == BackendProxy.FrontEndAction.Continue)
+						if (desiredAction2 == BackendProxy.FrontEndAction.Continue && data2 != null)
 						{
 							// ParseItemsData clears the owned list first, so the server purchases
 							// plus the NONE-tier items make up ownership.
