@@ -120,14 +120,15 @@ namespace TORLAVAN.Model
 				_activeMusicSource.time = timeOffset;
 				_activeMusicSource.Play();
 
-				// A targetVolume of -1 means MusicVolume. At music volume 0.1 or below, the volume
-				// is set straight to 1 with no fade.
+				// A targetVolume of -1 fades to MusicVolume. At music volume 0.1 or below there is no
+				// fade: the volume is set to the target, or to 1 for -1, as the music group's mixer
+				// already applies MusicVolume.
 				if (fadeUp && AudioProxy.instance.MusicVolume > 0.1)
 				{
 					_activeMusicSource.DOFade((targetVolume == -1f ? AudioProxy.instance.MusicVolume : targetVolume), fadeTime).SetEase(Ease.Linear).SetUpdate(true);
 				} else
 				{
-					_activeMusicSource.volume = 1f;
+					_activeMusicSource.volume = (targetVolume == -1f ? 1f : targetVolume);
 				}
 			}catch (Exception e)
 			{
