@@ -167,6 +167,11 @@ namespace TORLAVAN.Model.Services
                     // error, which makes Success false.
                     assetBundle = _request.assetBundle;
 
+                    if (assetBundle == null)
+                    {
+                        error = "Failed to load asset bundle: " + assetBundleURL;
+                    }
+
                     for (int i = 0; i < _dependencies.Count; i++) 
                     {
                         if (!_dependencies[i].Success) 
