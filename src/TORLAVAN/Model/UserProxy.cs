@@ -332,6 +332,7 @@ namespace TORLAVAN.Model
         public IEnumerator StealthLogin()
         {
             string classID = "";
+            AbstractUserVO previousActiveUser = IsTeacherAsStudent ? activeUser : null;
             if (ClassProxy.instance.CurrentClass != null)
             {
                 classID = ClassProxy.instance.CurrentClass.ClassId;
@@ -347,7 +348,7 @@ namespace TORLAVAN.Model
             }
             
             // set user back to what it should be
-            ActiveUser = activeUser;
+            SwitchActiveUser(previousActiveUser ?? activeUser);
 
             //restore current class
             if (IsTeacher && !string.IsNullOrEmpty(classID))
@@ -550,6 +551,16 @@ namespace TORLAVAN.Model
                             OnLogout?.Invoke();
                         }
                     });
+                }
+                else
+                {
+                    if (isFirstTimeLogin)
+                    {
+                        ViewControllerProxy.instance.GetViewController().CloseAllOverlays();
+                    }
+
+                    EventLogin(false, response?.error, response?.error);
+                    gotUserDetails = true;
                 }
             });
         }
