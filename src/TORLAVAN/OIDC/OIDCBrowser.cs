@@ -78,7 +78,7 @@ namespace TORLAVAN.OIDC
 			{
 				return;
 			}
-			Debug.Log("[OpenID]JS Call Received" + json);
+			Debug.Log("[OpenID]JS Call Received");
 			OIDCBrowserMessage message = new OIDCBrowserMessage(json);
 
 			if (message.Valid)
