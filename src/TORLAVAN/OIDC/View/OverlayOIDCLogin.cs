@@ -119,6 +119,7 @@ namespace TORLAVAN.OIDC.View
         {
             browser.EventInitialised -= HandleInitialised;
             browser.EventUrlLoaded -= HandleUrlLoaded;
+            SetOtherBrowserVisibility(this.previousHiddenBrowserGameObjects, true);
             base.DestroyView();
 
             Cursor.SetCursor(null, new Vector2(0, 0), CursorMode.Auto);
