@@ -425,7 +425,7 @@ namespace TORLAVAN.Student.View.Components
             // Show default timer
             containerTimer.ShowTime(data.ActivitySet.Timer - 1, data.ActivitySet.Timer - 1);
 
-            isFirstTimeSetup = true;
+            StartCoroutine(DelaySetup());
         }
 
         //Temporary workaround for Canvas Scaler prioritized height on first rotattion. Also addresses issue on status bar UI position on device rotations
@@ -435,7 +435,10 @@ namespace TORLAVAN.Student.View.Components
             HandleTopViewToggle();
             yield return StartCoroutine(DelayLayoutRebuild(framesToWait: 2, false));
             isFirstTimeSetup = true;
-            screenOrientationChangeDetector.OnOrientationChange += HandleScreenOrientationChange;
+            if (screenOrientationChangeDetector)
+            {
+                screenOrientationChangeDetector.OnOrientationChange += HandleScreenOrientationChange;
+            }
         }
 
         //Temporary workaround for Canvas Scaler prioritized height on first rotattion. Affects display layout.
