@@ -116,7 +116,7 @@ namespace TORLAVAN.Student.View.Components
             {
                 AudioProxy.instance.Play("ClockFreeze", "Activities");
 
-                if (hasTimerStarted)
+                if (hasTimerStarted && !stopped)
                 {
                     PlayTick(timeRemaining, timeLimit);
                 }
@@ -129,7 +129,7 @@ namespace TORLAVAN.Student.View.Components
         /// </summary>
         private void PlayTick(float timeLeft, float timeTotal, bool force = false)
         {
-            if (tickSource == null && timeLeft > 0)
+            if (tickSource == null && timeLeft > 0 && (force || IsTimeCritical(timeLeft, timeTotal)))
             {
                 tickSource = AudioProxy.instance.GetAudioSource(AudioProxy.instance.sfxGroup);
                 tickSource.clip = timerTickClip;
