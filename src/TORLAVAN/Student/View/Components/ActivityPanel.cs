@@ -28,6 +28,7 @@ namespace TORLAVAN.Student.View.Components
 		readonly int UNLOCKED_HASH = Animator.StringToHash("unlocked");
 
 		CanvasGroup canvasGroup;
+		Texture2D loadedTexture;
 
 		public TORLAVAN.Model.Data.Content.ActivitySetVO activity { get; private set; }
 		public RectTransform rectTransform { get; private set; }
@@ -40,7 +41,8 @@ namespace TORLAVAN.Student.View.Components
 
 		void OnDestroy()
 		{
-			Destroy(_imageTexture);
+			if (loadedTexture != null)
+				Destroy(loadedTexture);
 		}
 
 
@@ -64,6 +66,7 @@ namespace TORLAVAN.Student.View.Components
 					// The 0x0 size is a placeholder, because LoadImage resizes the texture to the
 					// decoded image.
 					Texture2D texture2D = new Texture2D(0, 0);
+					loadedTexture = texture2D;
 					
 					byte[] imageBytes = TORLAVAN.Model.FileSystemProxy.instance.ReadAllBytes(texturePath, TORLAVAN.Model.FileSystemProxy.ErrorResponse.Ignore);
 					// Read errors are ignored, so only a non-empty read replaces the thumbnail.
