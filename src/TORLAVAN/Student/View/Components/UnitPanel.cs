@@ -163,8 +163,8 @@ namespace TORLAVAN.Student.View.Components
 		    List<Vector2> allPoints = new List<Vector2>();
 		    List<Vector2> unlockedPoints = new List<Vector2>();
 			    
-		    // Icons are indexed by lesson, so there must be at least as many icons as lessons.
-		    for (int i = 0; i < lessons.Count; i++) {
+		    // Icons are indexed by lesson; lessons beyond the icon count get no point.
+		    for (int i = 0; i < Mathf.Min(lessons.Count, lessonIcons.Count); i++) {
 			    ProgressNodeIcon icon = lessonIcons [i];
 			    LessonVO lesson = lessons [i];
 
