@@ -112,10 +112,10 @@ namespace TORLAVAN.Student.View.Dashboard
 			}
 
 			ComponentCourseDetails courseDetails = Instantiate(prefabCourseDetails, parent: courseDetailsParentTransform);
-			// Index 1 puts the header just below the topmost separator. This line reads
-			// subscriptions[0] unconditionally, so at least one subscription is required.
+			// Index 1 puts the header just below the topmost separator. The name comes from
+			// the first subscription, if there is one.
 			courseDetails.transform.SetSiblingIndex(1);
-			courseDetails.Setup(subscriptions[0].Bundle?.FirstOrDefault()?.DisplayName, LocalisationController.instance.GetString("Click on the activity to see your results"));
+			courseDetails.Setup(subscriptions.FirstOrDefault()?.Bundle?.FirstOrDefault()?.DisplayName, LocalisationController.instance.GetString("Click on the activity to see your results"));
 		}
 
 		private void OnButtonClicked(NotificationVO notification)
