@@ -64,6 +64,7 @@ namespace TORLAVAN.Student.View
 
 			updatedContentText.text = message;
 			headingText.text = UserProxy.instance.IsStudent ? studentHeading : teacherHeading;
+			closePopupButton.onClick.RemoveListener(Close);
 			closePopupButton.onClick.AddListener(Close);
 			// The background is only shown when closing keeps the user logged in.
 			Bg.gameObject.SetActive(!IsUserToLogout);
