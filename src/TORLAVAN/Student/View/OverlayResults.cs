@@ -627,7 +627,7 @@ namespace TORLAVAN.Student.View
             {
                 gameObject.SetActive(status);
 
-                _cameraCharacter.gameObject.SetActive(status);
+                if(_cameraCharacter != null) _cameraCharacter.gameObject.SetActive(status);
             }
         }
 
@@ -926,7 +926,7 @@ namespace TORLAVAN.Student.View
             }
             
             testProgress.UpdateProgress(0f, count, _result.ActivitySet.PassPercentage);
-            yield return StartCoroutine(AnimateTestProgress(target, count, _result.ActivitySet.PassPercentage));
+            yield return StartCoroutine(AnimateTestProgress(count, target, _result.ActivitySet.PassPercentage));
 
             if(passedDelta == PassedState.Passed)
             {
