@@ -112,6 +112,9 @@ namespace TORLAVAN.Student.View
         /// </summary>
         protected override void OnHideStart()
         {
+            // A show completion still pending from an iris in is dropped once hide begins.
+            CancelInvoke(nameof(OnShowComplete));
+
             // _vo is null if hide arrives before any show or after an earlier hide cleared it.
             // Hide then completes at once.
             if (_vo == null)
