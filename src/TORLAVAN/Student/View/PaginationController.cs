@@ -25,7 +25,7 @@ namespace TORLAVAN.Student.View
 			}
 			set
 			{
-				targetX = value;
+				targetX = float.IsNaN(value) ? 0f : value;
 			}
 		}
 
