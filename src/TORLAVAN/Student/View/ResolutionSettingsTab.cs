@@ -56,7 +56,7 @@ namespace TORLAVAN.Student.View
 				IsOn(nativeResolutionToggle, true);
 			}
 			else
-				IsOn(lastSelectedResolutionToggle, true);
+				IsOn(lastSelectedResolutionToggle ?? nativeResolutionToggle, true);
 
 			hasFullscreenChanged = true;
 		}
