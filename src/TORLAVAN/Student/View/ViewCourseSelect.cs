@@ -135,6 +135,14 @@ namespace TORLAVAN.Student.View {
             }
             planets.Clear();
             CloseButton.onClick.RemoveListener(OnCloseButtonClicked);
+            SettingsButton.onClick.RemoveListener(OnSettingsButtonClicked);
+            PlayButton.onClick.RemoveListener(OnPlayButtonClicked);
+            foreach (var nextButton in nextButtons) {
+                nextButton.onClick.RemoveListener(OnNextButtonClicked);
+            }
+            foreach (var prevButton in prevButtons) {
+                prevButton.onClick.RemoveListener(OnPreviousButtonClicked);
+            }
         }
 
         private Planet SpawnPlanet(int index, SubscriptionVO subscription) {
@@ -182,7 +190,7 @@ namespace TORLAVAN.Student.View {
         private Planet GetNearestPlanet(Vector3 position) {
             Planet closestPlanet = null;
             foreach (Planet p in planets) {
-                if (closestPlanet == null || (p.FocusPosition - position).sqrMagnitude < (closestPlanet.FocusPosition - position).sqrMagnitude) {
+                if (closestPlanet == null || (p.FocusPosition - PlanetOrigin - position).sqrMagnitude < (closestPlanet.FocusPosition - PlanetOrigin - position).sqrMagnitude) {
                     closestPlanet = p;
                     currentPlanetIndex = planets.IndexOf(p);
                 }
