@@ -35,6 +35,7 @@ namespace TORLAVAN.Student.View
 			// Clears any earlier pick each time the view is shown.
 			SubscriptionProxy.instance.CurrentHybridCourseSubscription = new KeyValuePair<string, SubscriptionVO>();
 
+            backButton.onClick.RemoveListener(BackButtonAction);
             backButton.onClick.AddListener(BackButtonAction);
             Analytics.AnalyticsTrackerProxy.instance.RegisterScreenView("Teacher Course Selection");
             PopulateCourseSelectionView();
@@ -58,6 +59,12 @@ namespace TORLAVAN.Student.View
                     if (!courseSubscriptionDictionary.ContainsKey(bundle.ExternalID))
                         courseSubscriptionDictionary.Add(bundle.ExternalID, subscription);
                 }
+            }
+
+            foreach (Transform child in courseElementParent)
+            {
+                if (child.GetComponent<ComponentCourseSelection>() != null)
+                    Destroy(child.gameObject);
             }
 
             foreach (var courseAndSubscription in courseSubscriptionDictionary)
