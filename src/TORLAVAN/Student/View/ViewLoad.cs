@@ -254,9 +254,9 @@ namespace TORLAVAN.Student.View
                 if (viewMode != ViewMode.Standard && data is ActivitySetVO)
                 {
                     float time = 0f;
-                    // && binds tighter than ||, so the loop always runs at least 5 s. After that
-                    // it stops once the loader is done or the answers have returned.
-                    while (!_loader.IsDone && !answerLoadComplete || time < 5)
+                    // The loop always runs at least 5 s. After that
+                    // it stops once the loader is done and the answers have returned.
+                    while (!_loader.IsDone || !answerLoadComplete || time < 5)
                     {
                         ShowProgress();
                         time += Time.deltaTime;
