@@ -643,6 +643,7 @@ namespace TORLAVAN.Student.View
                     if (Mathf.Abs(_mouseStart.x - mousePosition.x) > 100f)
                     {
                         currentArea = null;
+                        _lastFocusArea = null;
                         return;
                     }
                 }
