@@ -71,7 +71,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
             DOTween.Kill(this, false);
 
-            var sequence = DOTween.Sequence();
+            var sequence = DOTween.Sequence().SetTarget(this);
             
             // Expanding animates over 0.4 s and collapsing over 0.3 s.
             var duration = expanded ? 0.4f : 0.3f;
