@@ -329,7 +329,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
         private void HandleProfilePressed()
         {
             bool active = PlatformDependentProfileMenu.Popup.activeSelf == false;
-            PopupMenuOpenChangedEvent?.Invoke(true);
+            PopupMenuOpenChangedEvent?.Invoke(active);
             PlatformDependentProfileMenu.Popup.SetActive(active);
         }
 
