@@ -87,7 +87,7 @@ namespace TORLAVAN.Teacher.View.Dashboard {
             _currentScreen = StartingScreen;
             // With 5 pages and StartingScreen 2, this gives 2 / 4 = 0.5. A single page maps to 0
             // instead of dividing by zero.
-            _scroll_rect.horizontalNormalizedPosition = _screens - 1 <= 0 ? 0 : (float)(_currentScreen - 1) / (_screens - 1);
+            _scroll_rect.horizontalNormalizedPosition = _screens - 1 <= 0 ? 0 : (float)_currentScreen / (_screens - 1);
 
             ChangeBulletsInfo(_currentScreen);
 
@@ -170,6 +170,7 @@ namespace TORLAVAN.Teacher.View.Dashboard {
             if (screenIndex < _screens && screenIndex >= 0)
             {
                 _lerp = false;
+                _currentScreen = screenIndex;
                 _lerp_target = _positions[screenIndex];
                 _screensContainer.localPosition = _lerp_target;
                 ChangeBulletsInfo(screenIndex);
