@@ -165,7 +165,10 @@ public class Classroom
         {
             run.Player.Execute("click buttonDigitalBookOpenDropdown");
             run.Player.Execute("click dropdownDigitalBookButtonPrefab(Clone)");
-            Assert.True(run.Until(() => run.Location == "ViewLessonPlansStudent" && run.Shows("title: Activity Book") && run.Shows("[button downloadedIcon]")));
+            Assert.True(run.Until(() => run.Location == "ViewLessonPlansStudent" && run.Shows("title: Activity Book") && run.Shows("[button notDownloadedIcon]")));
+            // The lesson's book pages and thumbnails are not fetched yet: the first press downloads them.
+            run.Player.Execute("click startLessonButton");
+            Assert.True(run.Until(() => run.Shows("[button downloadedIcon]")));
             Play(run, "set-1");
             Assert.Contains("== OverlayControlbarStudent\n  textCurrentSlide: 1\n  textNumSlides: 1\n  textActivityName: Meet the class: Hello!", run.Player.Execute("show"));
         }

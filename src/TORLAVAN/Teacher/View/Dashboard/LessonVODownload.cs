@@ -75,7 +75,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
 		/// <summary>
 		/// Averages RCF and image progress over the parts still requested. With no RCF
-		/// dependencies, isDone is already true, so progress is 1 whatever the images report.
+		/// dependencies, isDone then depends on the images alone.
 		/// </summary>
 		public float UpdateStatus()
 		{
@@ -102,10 +102,10 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
 			float imageProgress = RCFProxy.instance.GetImageStatus(this.Lesson);
             
-            //If the image did exist and has been downloaded then we are done.
-            if(imageProgress == 1)
+            //Until every image has been downloaded we are not done.
+            if(imageProgress != 1)
             {
-                isDone = isDone && imageProgress == 1;
+                isDone = false;
             }
 
 			// isDone forces exactly 1. Otherwise, for example, RCF 0.5 and images 1 give (0.5 + 1)
