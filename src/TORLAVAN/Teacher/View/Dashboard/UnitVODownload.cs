@@ -91,6 +91,18 @@ namespace TORLAVAN.Teacher.View.Dashboard {
 
 				// Update status.
 				this.UpdateStatus();
+
+				// Lessons may already be finished, or there may be none.
+				bool lessonsDone = true;
+				for (int i = 0; i < this.Lessons.Count; i++)
+				{
+					if (this.Lessons[i].Progress < 1) { lessonsDone = false; }
+				}
+
+				if (lessonsDone && this.Downloading)
+				{
+					this.Done();
+				}
 			}
 		}
 
@@ -119,12 +131,12 @@ namespace TORLAVAN.Teacher.View.Dashboard {
 
 				// Listen to each individual rcf download.
 				Action<bool> lessonDone = (a) => {
-					// Done fires only on the lesson completion that brings the count to
+					// Done fires here on the lesson completion that brings the count to
 					// Lessons.Count while the bundle is already complete.
 					count++;
 
 					// Download done!
-					if (count == this.Lessons.Count && AssetBundleDownload.Complete)
+					if (count == this.Lessons.Count && AssetBundleDownload.Complete && this.Downloading)
 					{
 						this.Done();
 					}
@@ -258,7 +270,10 @@ namespace TORLAVAN.Teacher.View.Dashboard {
 			if (this.Downloading)
 			{
 				// Remove all listeners.
-				this.RemoveListeners();
+				if (this.AssetBundleDownload != null)
+				{
+					this.RemoveListeners();
+				}
 
 				// Mark downloading complete.
 				this.Downloading = false;
