@@ -103,12 +103,18 @@ namespace TORLAVAN.Teacher.View.Dashboard
             }
         }
 
+        protected void OnDestroy()
+        {
+            Destroy();
+        }
+
         protected void Destroy()
         {
             StopAllCoroutines();
             teacherBar.EventBack -= HandleTeacherBarBack;
             _classManagement.onClick.RemoveAllListeners();
-            LocalisationController.instance.EventLanguageChanged -= HandleEventLanguageChanged;
+            // At quit the proxy is already gone (instance is null).
+            if (LocalisationController.instance != null) LocalisationController.instance.EventLanguageChanged -= HandleEventLanguageChanged;
         }
         #endregion
 
