@@ -81,10 +81,17 @@ public class Teacher
             run.Player.Execute("click startLessonButton");
             Assert.True(run.Until(() => run.Shows("[button downloadedIcon]")));
             Assert.Equal("ViewLessonPlans", run.Location);
+            // Collapsed and expanded again, the unit lists its lesson in the pooled row.
+            run.Player.Execute("click mainButtons0");
+            run.Player.Execute("wait 1");
+            run.Player.Execute("click mainButtons0");
             var shown = new List<string>();
             Object.FindObjectOfType<UView.ViewController>().EventShowStart += (c, view, mode) => shown.Add(view.Name);
             run.Player.Execute("click startLessonButton");
             Assert.True(run.Until(() => shown.Contains("ViewClassroomModule") && ClassLessonProxy.instance.currentLesson != null));
+            run.Player.Execute("wait 1");
+            Assert.Single(shown, "ViewClassroomModule");
+            Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
             Assert.Equal("Meet the class", ClassLessonProxy.instance.currentLesson.title);
             Assert.Equal("unit-1", PlayerPrefs.GetString("cu-tom"));
         }

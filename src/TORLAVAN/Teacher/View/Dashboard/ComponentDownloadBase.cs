@@ -42,11 +42,15 @@ namespace TORLAVAN.Teacher.View.Dashboard
         public event System.Action<DownloadManagerError.DownloadErrorType> DownloadFailed = (DownloadManagerError.DownloadErrorType a) => { };
 
         /// <summary>
-        /// Listeners and the DownloadFailed handler are added without removing old ones, so call
-        /// this once per instance.
+        /// Listeners and the DownloadFailed handler replace earlier ones, so pooled items can call
+        /// this again.
         /// </summary>
         public void Setup(RectTransform spawnRoot, IDownloadManager download, int index)
         {
+            if (this.download != null)
+            {
+                this.download.DownloadFailed -= OnDownloadFailed;
+            }
             this.download = download;
             this.spawnRoot = spawnRoot;
 
@@ -58,9 +62,13 @@ namespace TORLAVAN.Teacher.View.Dashboard
             deleteButton = downloadedIcon.GetComponent<Button>();
             noInternetButton = noInternetIcon.GetComponent<Button>();
 
+            downloadButton.onClick.RemoveListener(OnDownloadPressed);
             downloadButton.onClick.AddListener(OnDownloadPressed);
+            noInternetButton.onClick.RemoveListener(OnDownloadPressed);
             noInternetButton.onClick.AddListener(OnDownloadPressed);
+            pauseButton.onClick.RemoveListener(OnPausePressed);
             pauseButton.onClick.AddListener(OnPausePressed);
+            deleteButton.onClick.RemoveListener(OnDeletePressed);
             deleteButton.onClick.AddListener(OnDeletePressed);
             download.DownloadFailed += OnDownloadFailed;
             // A forced refresh shows the right icon at once instead of waiting for this item's

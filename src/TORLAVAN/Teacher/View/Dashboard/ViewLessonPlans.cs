@@ -79,6 +79,8 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
         private ComponentLessonPlan highlightLessonPlan;
 
+        private Coroutine bringIntoViewRoutine;
+
         #endregion
 
         #region Unity Events
@@ -281,8 +283,11 @@ namespace TORLAVAN.Teacher.View.Dashboard
                 // Pooled items come back under the view's own transform, so they must be
                 // reparented into the expanded unit before anything looks up their parent.
                 comp.transform.SetParent(expandedUnit.containerLessons, false);
+                comp.OnStartLesson -= HandlePlayLesson;
                 comp.OnStartLesson += HandlePlayLesson;
-                comp.OnDownloadLesson += (LessonVO a) => errorArea.SetActive(false);
+                comp.OnDownloadLesson -= HandleDownloadLesson;
+                comp.OnDownloadLesson += HandleDownloadLesson;
+                comp.DownloadFailed -= OnDownloadFailed;
                 comp.DownloadFailed += OnDownloadFailed;
                 LessonVO currentLesson = ClassLessonProxy.instance.currentLesson;
                 // Only the lesson matching the current lesson is highlighted. Every other lesson
@@ -310,6 +315,11 @@ namespace TORLAVAN.Teacher.View.Dashboard
             
             // Forces layout so the scroll coroutine measures the unit with its lessons in place.
             Canvas.ForceUpdateCanvases();
+        }
+
+        private void HandleDownloadLesson(LessonVO a)
+        {
+            errorArea.SetActive(false);
         }
 
         protected virtual void OpenLessonView(LessonVO lesson)
@@ -360,7 +370,11 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
         private void BringExpandedIntoView()
         {
-            StartCoroutine(DoBringExpandedIntoView(expandedUnit));
+            if (bringIntoViewRoutine != null)
+            {
+                StopCoroutine(bringIntoViewRoutine);
+            }
+            bringIntoViewRoutine = StartCoroutine(DoBringExpandedIntoView(expandedUnit));
         }
 
 
@@ -398,7 +412,12 @@ namespace TORLAVAN.Teacher.View.Dashboard
             Canvas.ForceUpdateCanvases();
             yield return new WaitForEndOfFrame();
 
-            expandedUnit.ToggleExpanded(true);
+            if (unit != expandedUnit)
+            {
+                yield break;
+            }
+
+            unit.ToggleExpanded(true);
 
             Canvas.ForceUpdateCanvases();
             yield return new WaitForEndOfFrame();
