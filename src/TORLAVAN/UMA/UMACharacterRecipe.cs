@@ -75,7 +75,7 @@ namespace TORLAVAN.UMA
 			var len = item.slots.Length;
 			for (i = 0; i < len; i++)
 			{
-				var newSlot = item.slots[i];
+				var newSlot = item.slots[i].Clone();
 				newSlot.enabled = true;
 				newSlot.itemCategory = item.category;
 				_slots.Add(newSlot);
