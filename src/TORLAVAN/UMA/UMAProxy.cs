@@ -443,9 +443,12 @@ namespace TORLAVAN.UMA
 			int openBraceIndex = value.IndexOf('{');
 			int closeBraceIndex = value.IndexOf('}');
 
-			string toReplace = value.Substring(openBraceIndex, closeBraceIndex - openBraceIndex);
-			string replaceWith = toReplace.Replace("\",\"", ".");
-			data = data.Replace(toReplace, replaceWith);
+			if (openBraceIndex != -1 && closeBraceIndex > openBraceIndex)
+			{
+				string toReplace = value.Substring(openBraceIndex, closeBraceIndex - openBraceIndex);
+				string replaceWith = toReplace.Replace("\",\"", ".");
+				data = data.Replace(toReplace, replaceWith);
+			}
 		}
 
 		return data;
