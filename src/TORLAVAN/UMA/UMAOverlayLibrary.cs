@@ -77,7 +77,7 @@ namespace TORLAVAN.UMA
 		{
 			for (; i < count; i++)
 			{
-				if (overlayAssets[i].assetName == overlay.overlayName)
+				if (overlayAssets[i] != null && overlayAssets[i].assetName == overlay.overlayName)
 				{
 					var asset = CreateAsset(overlay);
 					overlayAssets[i] = asset;

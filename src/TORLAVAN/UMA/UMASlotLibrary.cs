@@ -70,7 +70,7 @@ namespace TORLAVAN.UMA
             {
                 for (; i < slotAssetsCount; i++)
                 {
-                    if (slotAssets[i].assetName == slot.slotName)
+                    if (slotAssets[i] != null && slotAssets[i].assetName == slot.slotName)
                     {
                         var dependency = CreateAsset(slot);
                         slotAssets[i] = dependency;
