@@ -10,15 +10,18 @@ namespace TORLAVAN.USB
 		public static long GetAvailableSize(string driveName)
 		{
             string validatedDriveName = FileSystemProxy.instance.ValidateEndOfDirectorySeperator(driveName).Replace('\\', '/');
+            long bestFreeSpace = -1;
+            int bestLength = -1;
             foreach (var drive in DriveInfo.GetDrives())
             {
                 string driveString = FileSystemProxy.instance.ValidateEndOfDirectorySeperator(drive.Name).Replace('\\', '/');
-                if (drive.IsReady && validatedDriveName.StartsWith(driveString))
+                if (drive.IsReady && validatedDriveName.StartsWith(driveString) && driveString.Length > bestLength)
                 {
-                    return drive.TotalFreeSpace;
+                    bestFreeSpace = drive.TotalFreeSpace;
+                    bestLength = driveString.Length;
                 }
             }
-			return -1;
+			return bestFreeSpace;
 		}
     }
 }
