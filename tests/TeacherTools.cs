@@ -111,11 +111,15 @@ public class TeacherTools
             Assert.Contains("[button toolToggleButtonDisabled]", run.Player.Execute("show"));
             run.Player.Execute("click zoomOut");
             Assert.Equal(2.75f, image.localScale.x);
+            // The wheel zooms about the pointer, off the centre; a reset centres the page again.
+            Input.SetMousePosition(new Vector3(300, 200, 0));
             Input.SetMouseScrollDelta(new Vector2(0, -1));
             run.Player.Step(0.1f);
             Assert.Equal(2.25f, image.localScale.x);
+            Assert.NotEqual(Vector3.zero, image.localPosition);
             run.Player.Execute("click zoomReset");
             Assert.Equal(1f, image.localScale.x);
+            Assert.Equal(Vector3.zero, image.localPosition);
             Assert.DoesNotContain("toolToggleButtonDisabled", run.Player.Execute("show"));
         }
     }

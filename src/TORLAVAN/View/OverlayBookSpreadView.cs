@@ -91,6 +91,7 @@ namespace TORLAVAN.View
 		private const float ZOOM_STEP = 0.25f;
 		private const float DOUBLE_TAP_SECONDS = 0.25f;
 		private System.DateTime lastMouseDown;
+		private Vector3 imageStartPosition;
 		private bool initializeDrawingTools;
 		private bool teacherToolsEnabled;
 		/// <summary>
@@ -125,6 +126,7 @@ namespace TORLAVAN.View
 			CloseButton.onClick.AddListener(delegate () { CloseOverlay(this); });
 
 			teacherToolsEnabled = false;
+			imageStartPosition = imageRectTrans.localPosition;
 			toolToggleButton.onClick.AddListener(() => ToggleDrawingTools(true));
 			toolToggleButtonDisabled.onClick.AddListener(() => ToolTipPopup.SetActive(true));
 
@@ -303,6 +305,7 @@ namespace TORLAVAN.View
 				{
 					Texture2D texture = new Texture2D(0, 0);
                     texture.LoadImage(imageData);
+					Destroy(image.texture);
 					image.texture = texture;
 					image.SetNativeSize();
 					imageRectTrans.sizeDelta = new Vector2(texture.width, texture.height);
@@ -316,6 +319,7 @@ namespace TORLAVAN.View
 			{
 				// This path does not set the scale, so the zoom limits below come from whatever
 				// scale is current.
+				Destroy(image.texture);
 				image.texture = Instantiate(Resources.Load<UnityEngine.Texture2D>("BookSpreadNotFound"));
 				image.SetNativeSize();
 			}
@@ -596,7 +600,7 @@ namespace TORLAVAN.View
 
 			if (setSlider)
 			{
-				slider.value = Mathf.InverseLerp(MaxZoomOut, MaxZoomIn, clampedHeight);
+				slider.SetValueWithoutNotify(Mathf.InverseLerp(MaxZoomOut, MaxZoomIn, clampedHeight));
 			}
 			imageRectTrans.localScale = new Vector3(clampedHeight, clampedHeight, clampedHeight);
 
@@ -631,6 +635,7 @@ namespace TORLAVAN.View
 				toolToggleImageEnabled.enabled = true;
 				toolToggleImageDisabled.enabled = false;
 				zoomInOut = ZoomInOut.ZoomedOut;
+				imageRectTrans.localPosition = imageStartPosition;
 			}
 		}
 

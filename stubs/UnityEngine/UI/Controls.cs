@@ -78,6 +78,11 @@ namespace UnityEngine.UI
         /// <summary>Clamped to minValue..maxValue; fires onValueChanged on change.</summary>
         public virtual float value { get { return current; } set { Set(value); } }
 
+        public void SetValueWithoutNotify(float input)
+        {
+            current = Mathf.Clamp(input, Mathf.Min(min, max), Mathf.Max(min, max));
+        }
+
         public float normalizedValue
         {
             get { return Mathf.InverseLerp(min, max, value); }
