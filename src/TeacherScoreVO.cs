@@ -34,7 +34,7 @@ public class TeacherScoreVO
                 JArray activityPlaysAnswers = new JArray();
 
                 IEnumerable<JToken> answers = activityPlaysInfo.SelectTokens("answers[*]");
-                if (answers != null && !answers.Any())
+                if (answers != null && !answers.Any() && activityPlaysInfo.SelectToken("hybridAnswers") != null)
                 {
                     // The fallback reads hybridAnswers, collecting answers arrays at any depth.
                     answers = JObject.Parse(activityPlaysInfo.SelectToken("hybridAnswers").ToString()).SelectTokens("$..answers[*]");
