@@ -27,6 +27,10 @@ public class TeacherTimerButton : Button
 	{
 		// The repeat interval goes from 6 frames down to 2 over the first second of holding. It is
 		// never below 2.
+		if (!IsInteractable())
+		{
+			downTimeStamp = -1f;
+		}
 		int num = Mathf.CeilToInt(Mathf.Lerp(12f, 3f, Time.time - margin - downTimeStamp) / 2f);
 		if (IsHeldDown && Time.frameCount % num == 0)
 		{
@@ -43,6 +47,12 @@ public class TeacherTimerButton : Button
 	public override void OnPointerUp(PointerEventData eventData)
 	{
 		base.OnPointerUp(eventData);
+		downTimeStamp = -1f;
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
 		downTimeStamp = -1f;
 	}
 }
