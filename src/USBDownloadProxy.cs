@@ -248,7 +248,7 @@ public class USBDownloadProxy : AbstractLoadableProxy
             // If the action is not Continue or headers is null, result stays null, and the
             // callback still runs.
             if (desiredAction == BackendProxy.FrontEndAction.Continue && headers != null) {
-                result = headers.FirstOrDefault(x => x.Key == "ETag").Value[0];
+                result = headers.FirstOrDefault(x => string.Equals(x.Key, "ETag", System.StringComparison.OrdinalIgnoreCase)).Value?.FirstOrDefault();
             }
             callback.Invoke(result);
         }, this, BackendRequest.FailureResponse.Ignore);
@@ -283,6 +283,7 @@ public class USBDownloadProxy : AbstractLoadableProxy
         // the error popup.
         FileStream fileStream = default;
         BinaryWriter binaryStream = default;
+        bool writeFailed = false;
 
         USBProxy.instance.CanThrowExceptionFunction(() =>
         {
@@ -303,6 +304,8 @@ public class USBDownloadProxy : AbstractLoadableProxy
             CdnProxy.GetDependencyStreaming(serverPath,
                 (frontEndAction, response) =>
                 {
+                    if (writeFailed)
+                        return;
                     if (frontEndAction == BackendProxy.FrontEndAction.Continue)
                     {
                         // PercentageComplete runs from 0 to 100 and is scaled to 0..1 for the
@@ -317,6 +320,8 @@ public class USBDownloadProxy : AbstractLoadableProxy
                             }
                             catch
                             {
+                                writeFailed = true;
+                                tracker.Finish(System.Net.HttpStatusCode.NotFound);
                                 binaryStream.Close();
                                 fileStream.Dispose();
                                 return;
@@ -336,6 +341,8 @@ public class USBDownloadProxy : AbstractLoadableProxy
                     }
                     else
                     {
+                        binaryStream?.Close();
+                        fileStream?.Dispose();
                         tracker.Finish(System.Net.HttpStatusCode.NotFound);
                     }
                 },
