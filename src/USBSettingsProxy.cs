@@ -43,8 +43,11 @@ public class USBSettingsProxy : AbstractLoadableProxy
         {
             if (instance.SelectedPlatforms.HasFlag(value))
             {
-                if (!list.Contains(PlatformType.Desktop) && (value.ToString().Contains("Linux") || value.ToString().Contains("Windows")))
-                    list.Add(PlatformType.Desktop);
+                if (value.ToString().Contains("Linux") || value.ToString().Contains("Windows"))
+                {
+                    if (!list.Contains(PlatformType.Desktop))
+                        list.Add(PlatformType.Desktop);
+                }
                 else if (!list.Contains(PlatformType.Mobile))
                     list.Add(PlatformType.Mobile);
             }
