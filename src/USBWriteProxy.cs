@@ -204,11 +204,12 @@ public class USBWriteProxy : AbstractLoadableProxy
             USBProxy.instance.ContentDescription = "Compressing and Copying content to the disk ";
 
             // Each project group counts twice (compress, then copy the zip) and the rcf group
-            // counts once. For example, rcf plus 3 projects gives 3 + 3 + 1 = 7. This assumes
-            // exactly one rcf group.
+            // counts once. For example, rcf plus 3 projects gives 3 + 3 + 1 = 7. Without an rcf
+            // group the helpers' rcf assumption is corrected below.
+            int missingRcfDirectories = contentGroups.ContainsKey("rcf") ? 0 : NUMBER_OF_RCF_DIRECTORIES;
             TotalTaskCount = GetNumberOfDirectoriesToBeCompressed(contentGroups) +
                              GetNumberOfCompressedFilesToBeCopied(contentGroups) +
-                             GetNumberOfDirectoriesToBeCopied();
+                             GetNumberOfDirectoriesToBeCopied() + missingRcfDirectories;
             CompletedTaskCount = 0;
             yield return StartCoroutine(CompressAndCopyContent(usbDriveFolderPath, contentGroups));
             // Compression and copying finish on other threads, so frames pass until every task has
@@ -272,7 +273,8 @@ public class USBWriteProxy : AbstractLoadableProxy
         {
             USBWriter.CopyRCFVersions(usbDriveFolderPath, contentGroup.Value, () =>
             {
-                CompletedTaskCount++;
+                Interlocked.Increment(ref completedTaskCount);
+                UpdateContentWritingProgress();
             });
         });
         thread.Start();
@@ -360,11 +362,13 @@ public class USBWriteProxy : AbstractLoadableProxy
                 // After compression one task is counted, then a 10-second pause, then the zip copy
                 // starts. The copy's completion counts as the second task.
                 ContentCompressor.Compress(contentGroup.Value, compressedFileLocalPath, () => {
-                    CompletedTaskCount++;
+                    Interlocked.Increment(ref completedTaskCount);
+                    UpdateContentWritingProgress();
                     Thread.Sleep(10000);
                     CopyContent(usbDriveFolderPath, compressedFileName, compressedFileLocalPath, () =>
                     {
-                        CompletedTaskCount++;
+                        Interlocked.Increment(ref completedTaskCount);
+                        UpdateContentWritingProgress();
                     });
                 }, "rcf");
             }
