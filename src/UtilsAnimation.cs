@@ -4,7 +4,16 @@ public static class UtilsAnimation
 {
     public static float GetAnimatorClipLength(Animator animator, string stateName)
     {
-        return animator.GetCurrentAnimatorStateInfo(0).length;
+        AnimatorStateInfo current = animator.GetCurrentAnimatorStateInfo(0);
+        if (!current.IsName(stateName) && animator.runtimeAnimatorController != null)
+        {
+            foreach (AnimationClip clip in animator.runtimeAnimatorController.animationClips)
+            {
+                if (clip.name == stateName)
+                    return clip.length;
+            }
+        }
+        return current.length;
     }
 
     /// <summary>

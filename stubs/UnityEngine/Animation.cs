@@ -11,7 +11,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object { }
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips { get; } = new AnimationClip[0];
+    }
 
     public class AnimationClip : Object
     {
