@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public static class UtilsPlayerPrefs
@@ -20,7 +21,7 @@ public static class UtilsPlayerPrefs
 
 		foreach(T item in list)
 		{
-			_builder.AppendFormat("{0},", item.ToString());
+			_builder.AppendFormat(CultureInfo.InvariantCulture, "{0},", item);
 		}
 
 		if(_builder.Length == 0)
@@ -47,7 +48,7 @@ public static class UtilsPlayerPrefs
 		{
 			try
 			{
-				list.Add((T)Convert.ChangeType(items[i], typeof(T)));
+				list.Add((T)Convert.ChangeType(items[i], typeof(T), CultureInfo.InvariantCulture));
 			}
 			catch
 			{
@@ -63,7 +64,7 @@ public static class UtilsPlayerPrefs
 
 		foreach(KeyValuePair<K, V> pair in dict)
 		{
-			_builder.AppendFormat("{0}:{1},", pair.Key.ToString(), pair.Value.ToString());
+			_builder.AppendFormat(CultureInfo.InvariantCulture, "{0}:{1},", pair.Key, pair.Value);
 		}
 
 		if(_builder.Length == 0)
@@ -92,8 +93,8 @@ public static class UtilsPlayerPrefs
 
 			try
 			{
-				K key = (K)Convert.ChangeType(pair[0], typeof(K));
-				V value = (V)Convert.ChangeType(pair[1], typeof(V));
+				K key = (K)Convert.ChangeType(pair[0], typeof(K), CultureInfo.InvariantCulture);
+				V value = (V)Convert.ChangeType(pair[1], typeof(V), CultureInfo.InvariantCulture);
 
 				dict.Add(key, value);
 			}
