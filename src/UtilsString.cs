@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 public static class UtilsString
 {
@@ -42,9 +43,9 @@ public static class UtilsString
     {
         TimeSpan time = TimeSpan.FromMilliseconds(milliseconds);
 
-        if(time.Hours > 0)
+        if(time.TotalHours >= 1)
         {
-            return String.Format("{0}.{1} hrs", time.Hours, Mathf.RoundToInt(time.Minutes / 60f));
+            return String.Format(CultureInfo.InvariantCulture, "{0:0.0} hrs", time.TotalHours);
         }
 
         if(time.Minutes > 0)
