@@ -66,7 +66,7 @@ public class WindowsStorage
 		{
 
 			// GetLastWin32Error is meaningful here because the import sets SetLastError.
-			Debug.LogWarning(String.Format("Error occurred: {0}", Marshal.GetExceptionForHR(Marshal.GetLastWin32Error()).Message));
+			Debug.LogWarning(String.Format("Error occurred: {0}", Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error()).Message));
 		}
 	}
 }
