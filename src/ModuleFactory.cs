@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.View;
 using TORLAVAN.Model.Data.Content;
 

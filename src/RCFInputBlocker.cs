@@ -7,10 +7,10 @@ using UnityEngine;
 /// </summary>
 public class RCFInputBlocker : IDisposable
 {
-    private TORLAVAN.IXVALIN.RCFLoader rcfLoader;
+    private TORLAVAN.RCF.RCFLoader rcfLoader;
     private object requester;
 
-    public RCFInputBlocker(TORLAVAN.IXVALIN.RCFLoader rcfLoader, object requester)
+    public RCFInputBlocker(TORLAVAN.RCF.RCFLoader rcfLoader, object requester)
     {
         this.rcfLoader = rcfLoader;
         this.requester = requester;

@@ -5,7 +5,7 @@ using Opencoding.Console;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

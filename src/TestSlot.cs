@@ -1,5 +1,5 @@
 using UnityEngine;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 
 /// <summary>
 /// One marker in a test progress row. "selected" marks the last slot, while "correct" and "wrong"

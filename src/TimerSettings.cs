@@ -1,7 +1,7 @@
 using System;
 using Analytics;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 using TORLAVAN.Core;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.View;
 using System.Collections;

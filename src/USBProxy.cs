@@ -4,7 +4,7 @@ using TORLAVAN.Core;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.View;
 using System;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TORLAVAN;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 
 public class USBSettingsProxy : AbstractLoadableProxy
 {

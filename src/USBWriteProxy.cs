@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Threading;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;

@@ -90,7 +90,7 @@ public class Students
             Assert.Equal("green", (string)Assert.Single(stored["medals"])["tag"]);
             // Continue: the lesson's next set plays.
             run.Player.Execute("click _buttonContinue");
-            Assert.True(run.Until(() => UnityEngine.Object.FindObjectsOfType<TORLAVAN.IXVALIN.RCFActivitySetController>().SingleOrDefault()?.Data?.ActivitySet.ActivitySetID == "set-2"));
+            Assert.True(run.Until(() => UnityEngine.Object.FindObjectsOfType<TORLAVAN.RCF.RCFActivitySetController>().SingleOrDefault()?.Data?.ActivitySet.ActivitySetID == "set-2"));
         }
     }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TORLAVAN.Classroom.Model;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Model;
 using TORLAVAN.Teacher.View.Dashboard;
 using UnityEngine;

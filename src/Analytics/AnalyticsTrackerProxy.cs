@@ -6,7 +6,7 @@ using TORLAVAN;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.UMA;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using System;
 using UnityEngine;

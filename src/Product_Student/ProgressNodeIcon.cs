@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using System;
 using UnityEngine;

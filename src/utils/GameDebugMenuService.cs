@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using TORLAVAN.Islands;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.UMA;
 using UView;

@@ -67,7 +67,7 @@ public class Player
             Root("CameraController", typeof(TORLAVAN.Islands.IslandCameraController)), Root("IslandAudio", typeof(TORLAVAN.Islands.IslandAudioController)),
             Root("IslandScene", typeof(TORLAVAN.Islands.IslandSceneController)),
         },
-        ["SceneActivityRCFSet"] = new[] { Root("RCFActivitySet", typeof(TORLAVAN.IXVALIN.RCFActivitySetController)) },
+        ["SceneActivityRCFSet"] = new[] { Root("RCFActivitySet", typeof(TORLAVAN.RCF.RCFActivitySetController)) },
         ["SceneOverlayResults"] = new[] { Root("ResultsGuide", typeof(TORLAVAN.UMA.UMACharacterController)), Root("CameraCharacter", typeof(Camera)) },
     };
 
@@ -97,7 +97,7 @@ public class Player
     static readonly Dictionary<string, Type> prefabs = new Dictionary<string, Type>
     {
         ["OverlayOIDCLogin.browser"] = typeof(TORLAVAN.OIDC.OIDCBrowser),
-        ["BrowserManager.browserPrefab"] = typeof(TORLAVAN.IXVALIN.BrowserSprite),
+        ["BrowserManager.browserPrefab"] = typeof(TORLAVAN.RCF.BrowserSprite),
         ["AvatarItemPanel.confirmPopupPrefab"] = typeof(TORLAVAN.Student.View.Components.ConfirmPurchasePopup),
         ["AvatarItemPanel.notEnoughPopupPrefab"] = typeof(TORLAVAN.Student.View.Components.CannotPurchasePopup),
         ["AvatarItemPanel.notOnlinePopupPrefab"] = typeof(TORLAVAN.Student.View.Components.CannotPurchasePopup),
@@ -500,7 +500,7 @@ public class Player
     /// <summary>The pages of the browsers that the open views host, last opened first.</summary>
     static IEnumerable<ZenFulcrum.v3.EmbeddedBrowser.Browser> OpenPages()
     {
-        return OpenViews().Reverse().SelectMany(v => v.GetComponentsInChildren<TORLAVAN.IXVALIN.BrowserManager>()).Select(m => m.browser).Where(b => b != null && b.PageText != null);
+        return OpenViews().Reverse().SelectMany(v => v.GetComponentsInChildren<TORLAVAN.RCF.BrowserManager>()).Select(m => m.browser).Where(b => b != null && b.PageText != null);
     }
 
     static T Get<T>(GameObject go) where T : Component
@@ -546,7 +546,7 @@ public class Player
                 else if (Get<TMPro.TMP_Text>(go) is TMPro.TMP_Text tmp && !string.IsNullOrEmpty(tmp.text) && !go.GetComponentsInParent<Button>().Any())
                     sb.AppendLine("  " + go.name + ": " + tmp.text.Replace("\n", " / "));
             }
-            foreach (TORLAVAN.IXVALIN.BrowserManager manager in view.GetComponentsInChildren<TORLAVAN.IXVALIN.BrowserManager>())
+            foreach (TORLAVAN.RCF.BrowserManager manager in view.GetComponentsInChildren<TORLAVAN.RCF.BrowserManager>())
                 if ((manager.browser ?? Get<ZenFulcrum.v3.EmbeddedBrowser.Browser>(manager.gameObject)) is var page && page != null && page.PageText != null)
                 {
                     string text = Regex.Replace(Regex.Replace(page.PageText, @"<(head|script)[^>]*>.*?</\1>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ").Trim();

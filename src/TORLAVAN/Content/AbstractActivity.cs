@@ -3,7 +3,7 @@ using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Services;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 
 namespace TORLAVAN.Content {

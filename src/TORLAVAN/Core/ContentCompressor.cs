@@ -1,5 +1,5 @@
 using TORLAVAN.Model;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System;
 using System.Collections;
 using System.Collections.Generic;

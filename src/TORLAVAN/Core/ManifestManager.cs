@@ -3,7 +3,7 @@ using TORLAVAN.Model.Data.Content;
 using System;
 using System.IO;
 using TORLAVAN.Model;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 
 namespace TORLAVAN.Core

@@ -7,7 +7,7 @@ using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Data.Users;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Subscription;
 using TORLAVAN.USBSubscription;
 using UnityEngine;

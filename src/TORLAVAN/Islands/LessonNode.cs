@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.View.Components;
 using TORLAVAN.Student.View;
 using DG.Tweening;

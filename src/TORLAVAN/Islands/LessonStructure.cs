@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.View;
 
 namespace TORLAVAN.Islands

@@ -1,7 +1,7 @@
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System;
 using System.Collections;
 using System.Collections.Generic;

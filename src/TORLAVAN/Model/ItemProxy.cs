@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using TORLAVAN.Content;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 
 namespace TORLAVAN.Model

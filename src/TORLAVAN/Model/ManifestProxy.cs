@@ -4,7 +4,7 @@ using Api.Web;
 using TORLAVAN.Core;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 
 namespace TORLAVAN.Model

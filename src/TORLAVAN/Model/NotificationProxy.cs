@@ -4,7 +4,7 @@ using System;
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View.ActivityResult;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Model.Data;
 using UnityEngine;
 

@@ -2,7 +2,7 @@ using Newtonsoft.Json.Linq;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Data.Users;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student;
 using TORLAVAN.Student.View.Components;
 using TORLAVAN.UMA;
@@ -197,7 +197,7 @@ namespace TORLAVAN.Model
                 }
             }
 
-            var currentActivitySet = TORLAVAN.IXVALIN.StudentProgressProxy.instance.GetActivityProgression();
+            var currentActivitySet = TORLAVAN.RCF.StudentProgressProxy.instance.GetActivityProgression();
             var currentActivityLesson = currentActivitySet == null ? null : CourseProxy.instance.FindLessonForActivity(currentActivitySet);
             var currentActivityLessonUnit = currentActivityLesson == null ? null : CourseProxy.instance.FindUnitForLesson(currentActivityLesson);
 
@@ -244,7 +244,7 @@ namespace TORLAVAN.Model
             }
 
             //Must be SYNCHRONOUS, do not remove the do callback being passed
-            TORLAVAN.IXVALIN.StudentProgressProxy.instance.LoadProgress(success =>
+            TORLAVAN.RCF.StudentProgressProxy.instance.LoadProgress(success =>
            {
                if (!success)
                {

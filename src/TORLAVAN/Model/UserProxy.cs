@@ -10,7 +10,7 @@ using TORLAVAN.Core;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Data.Users;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View;
 using TORLAVAN.Teacher.View.Dashboard;

@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

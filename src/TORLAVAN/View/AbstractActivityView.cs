@@ -1,5 +1,5 @@
 using TORLAVAN.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using UnityEngine;
 using UView;

@@ -2,7 +2,7 @@ using System.Collections;
 using TORLAVAN.Model;
 using UnityEngine;
 using UnityEngine.UI;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System;
 using TORLAVAN.Model.Data.Content;
 using System.Linq;

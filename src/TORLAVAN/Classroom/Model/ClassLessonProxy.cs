@@ -7,7 +7,7 @@ using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using UnityEngine;
 using DG.Tweening;

@@ -9,7 +9,7 @@ namespace TORLAVAN.Classroom.View
     using TORLAVAN.Model;
     using TORLAVAN.Model.Data.Content;
     using TORLAVAN.Model.Services;
-    using TORLAVAN.IXVALIN;
+    using TORLAVAN.RCF;
     using UnityEngine;
     using UnityEngine.UI;
     using UView;

@@ -3,7 +3,7 @@ using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.View.Components;
 using TORLAVAN.Core;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Teacher.View.Dashboard;
 using TORLAVAN.View;
 using System;

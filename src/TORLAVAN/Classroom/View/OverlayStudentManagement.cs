@@ -1,6 +1,6 @@
 using Analytics;
 using TORLAVAN.Classroom.View.Components;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using System;
 using System.Collections;

@@ -8,7 +8,7 @@ using Opencoding.Console;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Content;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.View;

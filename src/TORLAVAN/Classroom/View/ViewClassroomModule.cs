@@ -10,7 +10,7 @@ using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Student.View;
 using TORLAVAN.Classroom.Model;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 
 namespace TORLAVAN.Classroom.View
 {

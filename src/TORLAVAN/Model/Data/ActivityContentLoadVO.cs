@@ -10,7 +10,7 @@ namespace TORLAVAN.Model.Data
     {
         public readonly ActivitySetVO activity;
 
-        public ActivityContentLoadVO(ActivitySetVO activity, IContentGroup data, System.Type targetLocation, object viewData = null, LoadingMode mode = LoadingMode.Standard, IXVALIN.ViewMode viewMode = IXVALIN.ViewMode.Standard)
+        public ActivityContentLoadVO(ActivitySetVO activity, IContentGroup data, System.Type targetLocation, object viewData = null, LoadingMode mode = LoadingMode.Standard, RCF.ViewMode viewMode = RCF.ViewMode.Standard)
             : base(data, targetLocation, viewData, mode, preExistingProgress:null, viewMode: viewMode)
         {
             this.activity = activity;

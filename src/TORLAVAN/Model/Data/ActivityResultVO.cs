@@ -1,5 +1,5 @@
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System.Collections.Generic;
 
 namespace TORLAVAN.Model.Data

@@ -8,7 +8,7 @@ namespace TORLAVAN.Model.Data
     public class ContentLoadVO
     {
         public readonly IContentGroup data;
-        public readonly IXVALIN.ViewMode viewMode;
+        public readonly RCF.ViewMode viewMode;
         public readonly object viewData;
         public readonly Type targetLocation;
         public readonly LoadingMode mode;
@@ -17,7 +17,7 @@ namespace TORLAVAN.Model.Data
         public Action AbortLoading { get; private set; }
         public readonly LoadingUI preExistingProgress;
 
-        public ContentLoadVO(IContentGroup data, Type targetLocation, object viewData = null, LoadingMode mode = LoadingMode.Standard, bool transitionOut = true, LoadingUI preExistingProgress = null, IXVALIN.ViewMode viewMode = IXVALIN.ViewMode.Standard)
+        public ContentLoadVO(IContentGroup data, Type targetLocation, object viewData = null, LoadingMode mode = LoadingMode.Standard, bool transitionOut = true, LoadingUI preExistingProgress = null, RCF.ViewMode viewMode = RCF.ViewMode.Standard)
         {
             this.data = data;
             this.targetLocation = targetLocation;

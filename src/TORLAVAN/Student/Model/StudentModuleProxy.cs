@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using TORLAVAN.Teacher.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Teacher.View;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using Analytics;
 using TORLAVAN.Content;
 

@@ -5,7 +5,7 @@ using TORLAVAN.Model;
 using UnityEngine.UI;
 using TORLAVAN.Model.Data.Content;
 using LitJson;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using Analytics;
 using UnityEngine.SceneManagement;
 

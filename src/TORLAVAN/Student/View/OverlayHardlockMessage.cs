@@ -1,4 +1,4 @@
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 using UnityEngine.UI;
 using UView;

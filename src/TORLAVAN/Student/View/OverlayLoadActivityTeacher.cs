@@ -5,7 +5,7 @@ using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.View;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using UnityEngine;
 using UnityEngine.UI;

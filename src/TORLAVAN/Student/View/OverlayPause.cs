@@ -2,7 +2,7 @@ using Analytics;
 using TORLAVAN.Classroom.View;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.View;
 using UnityEngine;

@@ -6,7 +6,7 @@ using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View.Components;
 using TORLAVAN.View;
@@ -277,7 +277,7 @@ namespace TORLAVAN.Student.View
                     // The overlay closes first, then the same activity set is relaunched in
                     // Reattempt mode.
                     StudentModuleProxy.instance.LaunchActivity(_result.ActivitySet, typeof(ActivityResult.OverlayActivityResultControlbar),
-                        IXVALIN.ViewMode.Reattempt);
+                        RCF.ViewMode.Reattempt);
                     Analytics.AnalyticsTrackerProxy.instance.RegisterButtonClick("Try Again");
                 });
 
@@ -340,7 +340,7 @@ namespace TORLAVAN.Student.View
             }
         }
         
-        private void SetMakePointsDelta(IXVALIN.ProgressDelta progressChanges)
+        private void SetMakePointsDelta(RCF.ProgressDelta progressChanges)
         {
             var makePoints = TORLAVAN.Model.ItemProxy.instance.AwardCraftPoints(progressChanges);
             for(int i=0; i < _textMakePointsDelta.Length; i++)
@@ -591,7 +591,7 @@ namespace TORLAVAN.Student.View
 				if(activitySetIndex < totalActivitySets - 1)
 				{
 					ActivitySetVO nextActivitySet = activitySets[activitySetIndex + 1];
-					StudentModuleProxy.instance.LaunchActivity(nextActivitySet, typeof(ViewActivity), IXVALIN.ViewMode.Standard);
+					StudentModuleProxy.instance.LaunchActivity(nextActivitySet, typeof(ViewActivity), RCF.ViewMode.Standard);
 				}
 				// back to game board
 				else

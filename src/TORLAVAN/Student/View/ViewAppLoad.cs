@@ -7,7 +7,7 @@ using Analytics;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using TORLAVAN.Student.Model;
 using TORLAVAN.UMA;

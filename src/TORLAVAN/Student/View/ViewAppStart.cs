@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;

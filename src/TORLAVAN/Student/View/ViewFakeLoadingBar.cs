@@ -1,5 +1,5 @@
 using System.Collections;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 
 namespace TORLAVAN.Student.View {

@@ -4,7 +4,7 @@ using TORLAVAN.Islands;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View.Components;
 using TORLAVAN.View;
@@ -65,7 +65,7 @@ namespace TORLAVAN.Student.View
 
             var course = TORLAVAN.Model.CourseProxy.instance.CurrentCourse;
             // The label changes only for a passed course; otherwise the prefab text stays.
-            if (TORLAVAN.IXVALIN.StudentProgressProxy.instance.IsCoursePassed(course))
+            if (TORLAVAN.RCF.StudentProgressProxy.instance.IsCoursePassed(course))
             {
                 nextUnitButton.GetComponentInChildren<Text>().text = "Finish!";
             }

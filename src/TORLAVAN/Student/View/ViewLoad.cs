@@ -6,7 +6,7 @@ using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using Analytics;
 using TORLAVAN.Islands;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using Product_Student;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using TORLAVAN.Content;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.View;
 using System;
 using System.Collections;

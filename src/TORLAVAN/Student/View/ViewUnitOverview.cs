@@ -3,7 +3,7 @@ using TORLAVAN.Content;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System;
 using System.Collections;
 using System.Collections.Generic;

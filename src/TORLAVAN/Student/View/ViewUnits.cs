@@ -5,7 +5,7 @@ using TORLAVAN.Islands;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Data.Users;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using TORLAVAN.Student.View.Components;
 using TORLAVAN.Student.View.Dashboard;

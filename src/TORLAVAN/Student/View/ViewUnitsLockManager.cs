@@ -1,4 +1,4 @@
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

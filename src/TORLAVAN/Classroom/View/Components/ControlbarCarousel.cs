@@ -6,7 +6,7 @@ using UnityEngine.Serialization;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model;
 using TORLAVAN.Classroom.Model;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 
 namespace TORLAVAN.Classroom.View.Components
 {

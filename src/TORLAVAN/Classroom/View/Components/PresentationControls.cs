@@ -1,7 +1,7 @@
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Content;
 using TORLAVAN.Model.Data;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine;
 using UnityEngine.UI;
 

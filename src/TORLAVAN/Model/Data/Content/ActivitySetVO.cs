@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Model.Services;
 using TORLAVAN.Model.Data.Content;
 

@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using System.Collections.Generic;
 using System.Linq;
 using TORLAVAN.Model.Data;

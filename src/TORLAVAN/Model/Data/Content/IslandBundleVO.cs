@@ -1,4 +1,4 @@
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Content;
 
 namespace TORLAVAN.Model.Data.Content

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using TORLAVAN.Content;
 using System;
 using DG.Tweening;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine.Events;
 using TORLAVAN.Classroom.Model;
 using TORLAVAN.Classroom.View;

@@ -12,14 +12,14 @@ namespace TORLAVAN.Student.View.Components
         [SerializeField] RectTransform _prefabSlot;
 
         private List<TestSlot> slots = new List<TestSlot>();
-        private List<IXVALIN.ScoredItem> items;
+        private List<RCF.ScoredItem> items;
         private int count;
 
         /// <summary>
         /// Appends slots without removing existing ones. Restart wipes first so slots are not
         /// doubled.
         /// </summary>
-        public void Setup(List<IXVALIN.ScoredItem> items, int count)
+        public void Setup(List<RCF.ScoredItem> items, int count)
         {
             this.count = count;
             this.items = items;

@@ -96,24 +96,24 @@ namespace TORLAVAN.Student.View.Components
 			_imageBadgeBlue.gameObject.SetActive(false);
 			_imageBadgeGreen.gameObject.SetActive(false);
 
-			_imageBadgeBase.color = (TORLAVAN.IXVALIN.StudentProgressProxy.instance.GetCurrentMedal(activitySet) == TORLAVAN.IXVALIN.Medal.None) ? idleColor : Color.white;
-			switch (TORLAVAN.IXVALIN.StudentProgressProxy.instance.GetCurrentMedal(activitySet))
+			_imageBadgeBase.color = (TORLAVAN.RCF.StudentProgressProxy.instance.GetCurrentMedal(activitySet) == TORLAVAN.RCF.Medal.None) ? idleColor : Color.white;
+			switch (TORLAVAN.RCF.StudentProgressProxy.instance.GetCurrentMedal(activitySet))
 			{
-				case TORLAVAN.IXVALIN.Medal.Gold:
+				case TORLAVAN.RCF.Medal.Gold:
 					_imageBadgeGold.gameObject.SetActive(true);
 					break;
 
-				case TORLAVAN.IXVALIN.Medal.Silver:
+				case TORLAVAN.RCF.Medal.Silver:
 					_imageBadgeSilver.gameObject.SetActive(true);
 					break;
 
-				case TORLAVAN.IXVALIN.Medal.Bronze:
+				case TORLAVAN.RCF.Medal.Bronze:
 					_imageBadgeBronze.gameObject.SetActive(true);
 					break;
-				case TORLAVAN.IXVALIN.Medal.Blue:
+				case TORLAVAN.RCF.Medal.Blue:
 					_imageBadgeBlue.gameObject.SetActive(true);
 					break;
-				case TORLAVAN.IXVALIN.Medal.Green:
+				case TORLAVAN.RCF.Medal.Green:
 					_imageBadgeGreen.gameObject.SetActive(true);
 					break;
 
@@ -148,7 +148,7 @@ namespace TORLAVAN.Student.View.Components
 			button.interactable = false;
 			challengeIcon.enabled = (activitySet.Mode == TORLAVAN.Model.Data.Content.ActivitySetVO.ActivityMode.ItemBasedChallenge);
 
-			if (TORLAVAN.IXVALIN.StudentProgressProxy.instance.IsActivityLocked(activitySet))
+			if (TORLAVAN.RCF.StudentProgressProxy.instance.IsActivityLocked(activitySet))
 			{
 				button.interactable = false;
 				return;
@@ -157,7 +157,7 @@ namespace TORLAVAN.Student.View.Components
 			{
 				stateAnimator.SetTrigger(BEING_GRADED_HASH);	
 			}
-			else if (TORLAVAN.IXVALIN.StudentProgressProxy.instance.IsActivityPassed(activitySet, false))
+			else if (TORLAVAN.RCF.StudentProgressProxy.instance.IsActivityPassed(activitySet, false))
 			{
 				//animator trigger COMPLETED
 				stateAnimator.SetTrigger(COMPLETED_HASH);

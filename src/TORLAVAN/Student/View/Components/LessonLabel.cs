@@ -60,7 +60,7 @@ namespace TORLAVAN.Student.View.Components
             _rectTransform                  = GetComponent<RectTransform>();
             _backgroundRectTransform        = _imageBackground.GetComponent<RectTransform>();
 
-            bool isLocked                   = IXVALIN.StudentProgressProxy.instance.IsLessonLocked(lesson);
+            bool isLocked                   = RCF.StudentProgressProxy.instance.IsLessonLocked(lesson);
             // Locked lessons hide the name and count and keep their current position.
             if (!isLocked)
             {

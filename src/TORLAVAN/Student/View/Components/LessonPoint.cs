@@ -48,7 +48,7 @@ namespace TORLAVAN.Student.View.Components
             _textNumber                         .gameObject.SetActive(false);
 
             // The start exit is always usable, whatever the unit progress.
-            bool isUnitPassed                   = IXVALIN.StudentProgressProxy.instance.IsUnitPassed(unit) || area.IsStart;
+            bool isUnitPassed                   = RCF.StudentProgressProxy.instance.IsUnitPassed(unit) || area.IsStart;
 
             _imageIcon                          .sprite = isUnitPassed ? _spriteExit : _spriteExitLocked;
             _imageIcon                          .SetNativeSize();
@@ -64,7 +64,7 @@ namespace TORLAVAN.Student.View.Components
 
             _label                              .Setup(area.Lesson, area.layout, 0.125f, -0.145f);
 
-            bool isLocked                       = IXVALIN.StudentProgressProxy.instance.IsLessonLocked(area.Lesson);
+            bool isLocked                       = RCF.StudentProgressProxy.instance.IsLessonLocked(area.Lesson);
             if (!isLocked == true)
             {
                 _imageIcon                      .sprite = _spriteActivity;

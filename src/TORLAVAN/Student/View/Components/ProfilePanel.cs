@@ -1,6 +1,6 @@
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.UMA;
 using System.Collections;
 using UnityEngine;

@@ -49,7 +49,7 @@ namespace TORLAVAN.Student.View.Components
         private void Setup()
         {
             var course = CourseProxy.instance.CurrentCourse;
-            medalDisplay.SetMedalCount(TORLAVAN.IXVALIN.StudentProgressProxy.instance.GetTotalOwnedMedalCount(course));
+            medalDisplay.SetMedalCount(TORLAVAN.RCF.StudentProgressProxy.instance.GetTotalOwnedMedalCount(course));
 
             var units = CourseProxy.instance.GetAllCourseUnits(course);
             SetupIslandPanes(units);

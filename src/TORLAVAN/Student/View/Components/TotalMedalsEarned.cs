@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 
  #pragma warning disable 649
 

@@ -2,7 +2,7 @@ using DG.Tweening;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.UMA;
 using UnityEngine;
 using UnityEngine.UI;

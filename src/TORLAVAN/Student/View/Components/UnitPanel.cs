@@ -10,7 +10,7 @@ using TORLAVAN.Model;
 using TORLAVAN.Content;
 using TORLAVAN.UMA;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Student.Model;
 using Product_Student;
 

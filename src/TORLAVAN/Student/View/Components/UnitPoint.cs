@@ -6,7 +6,7 @@ using TORLAVAN.Content;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Services;
 using TORLAVAN.Model.Data;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 
 namespace TORLAVAN.Student.View.Components
 {

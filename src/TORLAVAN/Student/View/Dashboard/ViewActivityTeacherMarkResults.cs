@@ -9,7 +9,7 @@ using UView;
 
 namespace TORLAVAN.Student.View.Dashboard
 {
-	using TORLAVAN.IXVALIN;
+	using TORLAVAN.RCF;
 	using TORLAVAN.Student.Model;
 	using UnityEngine.Serialization;
 	using UnityEngine.UI;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 
 namespace TORLAVAN.Teacher.View.Dashboard
 {
@@ -32,7 +32,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 		private readonly LessonVO Lesson;
 
 		// Current request data for RCFs.
-		private TORLAVAN.IXVALIN.RCFDataRequest currentRCFDataRequest;
+		private TORLAVAN.RCF.RCFDataRequest currentRCFDataRequest;
 		// Current request data for images.
 		private ImageRequest currentImageRequest;
 

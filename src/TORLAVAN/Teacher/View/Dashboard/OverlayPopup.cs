@@ -25,7 +25,7 @@ namespace TORLAVAN.Teacher.View.Dashboard
 
 		protected override void OnShowStart(object data)
 		{
-			IXVALIN.RCFLoader rcfLoader = FindFirstObjectByType<IXVALIN.RCFLoader>();
+			RCF.RCFLoader rcfLoader = FindFirstObjectByType<RCF.RCFLoader>();
 			rcfInputBlocker = new RCFInputBlocker(rcfLoader, this);
 
 			TORLAVAN.Model.OverlayAndroidProxy.instance.AddCameraToOverlayIfAvailable(uiCamera, true);

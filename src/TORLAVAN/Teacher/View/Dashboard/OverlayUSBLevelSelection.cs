@@ -4,7 +4,7 @@ using System.Linq;
 using TORLAVAN.Core;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Data;
 using TORLAVAN.Model.Data.Content;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using UnityEngine.Events;
 
 namespace TORLAVAN.Teacher.View.Dashboard {

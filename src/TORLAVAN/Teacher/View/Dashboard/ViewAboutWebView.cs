@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Teacher.View.Admin;
 using UnityEngine;
 using UnityEngine.UI;

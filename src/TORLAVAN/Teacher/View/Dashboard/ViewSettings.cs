@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TORLAVAN.Model;
 using TORLAVAN.Model.Services;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.UMA;
 using LitJson;
 using UView;

@@ -3,7 +3,7 @@ using UnityEngine;
 using TORLAVAN.Model;
 using TORLAVAN.Student.Model;
 using TORLAVAN.UMA;
-using TORLAVAN.IXVALIN;
+using TORLAVAN.RCF;
 using TORLAVAN.Content;
 using TORLAVAN.Model.Data.Content;
 
