@@ -15,6 +15,7 @@ using TORLAVAN.Student.View.Components;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
 
 
@@ -45,8 +46,8 @@ namespace TORLAVAN.RCF
             }
         }
 
-        [Header("Components")] [SerializeField]
-        private RCFLoader ixvalinLoader;
+        [Header("Components")] [SerializeField] [FormerlySerializedAs("ixvalinLoader")]
+        private RCFLoader rcfLoader;
 
         [SerializeField] private Camera activityCamera;
         
@@ -83,10 +84,10 @@ namespace TORLAVAN.RCF
             // null and lastVersion is empty.
             if(Data != null && lastVersion == newVersion)
             {
-                Data = new RCFData(activity, ixvalinLoader);
+                Data = new RCFData(activity, rcfLoader);
                 RecreateData(Data);
                 Data.CurrentHud.UpdateContentHeight();
-                ixvalinLoader.LoadActivity(Data.ActivitySet,viewMode);
+                rcfLoader.LoadActivity(Data.ActivitySet,viewMode);
             }
             else
             {
@@ -94,10 +95,10 @@ namespace TORLAVAN.RCF
                 // differs, so nothing is unloaded on the first setup.
                 if (!string.IsNullOrEmpty(lastVersion) && lastVersion != newVersion)
                 {
-                    ixvalinLoader.UnloadActivity();
+                    rcfLoader.UnloadActivity();
                 }
                 base.Setup(activity, useTeacherUI, viewMode);
-                Data = new RCFData(activity, ixvalinLoader);
+                Data = new RCFData(activity, rcfLoader);
                 lastVersion = newVersion;
                 StartCoroutine(RoutineSetup(Data,newVersion));
             }
@@ -105,7 +106,7 @@ namespace TORLAVAN.RCF
         
         public void UpdateHeight(int bottomMargin, int topMargin = 0, int marginLeft = 0, int marginRight = 0)
         {
-            ixvalinLoader.UpdateHudHeight(bottomMargin, topMargin, marginLeft, marginRight);
+            rcfLoader.UpdateHudHeight(bottomMargin, topMargin, marginLeft, marginRight);
         }
         
         public event AbstractActivity.ActivityCompleteEvent EventComplete = (a, b) => { };
@@ -123,17 +124,17 @@ namespace TORLAVAN.RCF
             // The activity set and loader are read before Clear, because Clear disposes the
             // current Data.
             var activity = Data.ActivitySet;
-            var ixvalinLoader = Data.Loader;
+            var rcfLoader = Data.Loader;
 
             Clear();
             
-            Data = new RCFData(activity,ixvalinLoader);
+            Data = new RCFData(activity,rcfLoader);
             RecreateData(Data);
         
             Unpause();
         
-            ixvalinLoader.ResetAnswers();
-            ixvalinLoader.EnableActivity();
+            rcfLoader.ResetAnswers();
+            rcfLoader.EnableActivity();
             // This runs after RecreateData, because item-based requests take their items from the
             // new module.
             RequestPoints();
@@ -147,7 +148,7 @@ namespace TORLAVAN.RCF
         /// </summary>
         /// <returns></returns>
         public override IEnumerator UnloadActivity() {
-          ixvalinLoader.UnloadActivity();  
+          rcfLoader.UnloadActivity();  
           // Yield twice to ensure the activity has been unloaded in RCF before destroying the controller
           yield return null;
           yield return null;
@@ -190,14 +191,14 @@ namespace TORLAVAN.RCF
         
             // Handlers are added only while the loader is not initialised, so reused loaders do
             // not get a second set of subscriptions.
-            if (!ixvalinLoader.IsInitialised)
+            if (!rcfLoader.IsInitialised)
             {
                 Debug.Log("SUBSCRIBE CALLBACKS!");
-                ixvalinLoader.EventLibraryLoaded += HandleLibraryLoaded;
-                ixvalinLoader.EventInitialised += HandleInitialised;
-                ixvalinLoader.EventActivityLoaded += HandleRCFActivityLoaded;
-                ixvalinLoader.EventMessage += HandleRCFMessage;
-                ixvalinLoader.EventResourceError += HandleRCFResourceError;
+                rcfLoader.EventLibraryLoaded += HandleLibraryLoaded;
+                rcfLoader.EventInitialised += HandleInitialised;
+                rcfLoader.EventActivityLoaded += HandleRCFActivityLoaded;
+                rcfLoader.EventMessage += HandleRCFMessage;
+                rcfLoader.EventResourceError += HandleRCFResourceError;
             }
             
             // Init needs the HUD's interaction heights, so it waits until the HUD reports its
@@ -210,7 +211,7 @@ namespace TORLAVAN.RCF
             {
                 int interactionAreaHeightBottom = data.CurrentHud.InteractionAreaHeightBottom;
                 int interactionAreaHeightTop = data.CurrentHud.InteractionAreaHeightTop;
-                ixvalinLoader.Init(interactionAreaHeightBottom, interactionAreaHeightTop, RCFConstants.ContentPath,
+                rcfLoader.Init(interactionAreaHeightBottom, interactionAreaHeightTop, RCFConstants.ContentPath,
                     RCFConstants.CacheDataPath, RCFConstants.CurrentRCFManifest, "", version, "RCFPlayer/RCFUnityPlayer.html");
                 Debug.Log("INITLIALIZED LOADER");
             }
@@ -316,9 +317,9 @@ namespace TORLAVAN.RCF
         private void HandleInitialised()
         {
             Debug.Log("INITLIALIZED CALLED");
-            ixvalinLoader.SetCamera(activityCamera);
+            rcfLoader.SetCamera(activityCamera);
             var platformStr = RCFConstants.Platform == PlatformType.Desktop ? "desktop" : "mobile";
-            ixvalinLoader.LoadURL(Data.ActivitySet.Activities[0].minWidth, platformStr);
+            rcfLoader.LoadURL(Data.ActivitySet.Activities[0].minWidth, platformStr);
             AnalyticsTrackerProxy.instance.RegisterScreenView("Play Activity", null);
         }
 
@@ -348,9 +349,9 @@ namespace TORLAVAN.RCF
             if (Data == null)
                 return;
             
-            if (ixvalinLoader != null && Input.GetKeyDown(KeyCode.L))
+            if (rcfLoader != null && Input.GetKeyDown(KeyCode.L))
             {
-                ixvalinLoader.GetNextAnswerButtonIsAvailable();
+                rcfLoader.GetNextAnswerButtonIsAvailable();
             }
 
             UpdateKeyboardInput();
@@ -386,7 +387,7 @@ namespace TORLAVAN.RCF
                     }
     
                     Data.SetOutOfTime();
-                    ixvalinLoader.GetResults();
+                    rcfLoader.GetResults();
                 }
             }
         }
@@ -425,8 +426,8 @@ namespace TORLAVAN.RCF
             // Ending is accepted once; any later end request only logs an error.
             if(!Data.IsComplete)
             {
-                ixvalinLoader.DisableActivity();
-                ixvalinLoader.PauseActivity();
+                rcfLoader.DisableActivity();
+                rcfLoader.PauseActivity();
                 Data.Complete();
                 CurrentModule.Complete();
                 StartCoroutine(FinishActivity(result));
@@ -450,7 +451,7 @@ namespace TORLAVAN.RCF
         {
             Debug.Log("Pausing RCF");
             Data.Pause();
-            ixvalinLoader.PauseActivity();
+            rcfLoader.PauseActivity();
             
             InteractibilitySetting(false);
 
@@ -461,7 +462,7 @@ namespace TORLAVAN.RCF
         {
             Debug.Log("Unpausing RCF");
             Data.Unpause();
-            ixvalinLoader.ResumeActivity();
+            rcfLoader.ResumeActivity();
             
             InteractibilitySetting(true);
         }
@@ -484,11 +485,11 @@ namespace TORLAVAN.RCF
                 var items = CurrentModule.GetRelevantItems();
 
                 for (int i = 0; i < items.Count; i++)
-                    ixvalinLoader.GetPointsAvailable(items[i]);
+                    rcfLoader.GetPointsAvailable(items[i]);
             }
             else
             {
-                ixvalinLoader.GetPointsAvailable();
+                rcfLoader.GetPointsAvailable();
             }
         }
 
@@ -496,8 +497,8 @@ namespace TORLAVAN.RCF
         {
             Debug.LogWarning($"<color=yellow>Activity loaded: ActivityMode: {Data.ActivitySet.Mode.ToString()} || Gradable Type: {Data.Activity.gradableType.ToString()}</color>");
             RequestPoints();
-            ixvalinLoader.GetNextAnswerButtonIsAvailable();
-            ixvalinLoader.SetStoryType(Data.ActivitySet.Mode);
+            rcfLoader.GetNextAnswerButtonIsAvailable();
+            rcfLoader.SetStoryType(Data.ActivitySet.Mode);
 
             var subscriptionType = SubscriptionProxy.instance.CurrentSubscription.Type;
             // As written, && binds before ||, so a DigitalBook subscription subscribes to game
@@ -505,7 +506,7 @@ namespace TORLAVAN.RCF
             if( Data.IsGameType &&
                 (subscriptionType == SubscriptionVO.SubscriptionType.StudentsApp) ||
                 (subscriptionType == SubscriptionVO.SubscriptionType.DigitalBook))
-                ixvalinLoader.SubscribeToGameEvents();
+                rcfLoader.SubscribeToGameEvents();
 
             DispatchSetup(true);
             CurrentModule.OnLoaded();
@@ -646,9 +647,9 @@ namespace TORLAVAN.RCF
         
         private void HandleResolutionChanged(DisplayProxy sender)
         {
-            if (ixvalinLoader != null)
+            if (rcfLoader != null)
             {
-                ixvalinLoader.Resize(0, 0, Data.CurrentHud.InteractionAreaHeightTop, Data.CurrentHud.InteractionAreaHeightBottom);
+                rcfLoader.Resize(0, 0, Data.CurrentHud.InteractionAreaHeightTop, Data.CurrentHud.InteractionAreaHeightBottom);
             }
         }
 
@@ -680,7 +681,7 @@ namespace TORLAVAN.RCF
                     if(FindFirstObjectByType<OverlayPause>() == null)
                     {
                         Data.Pause();
-                        ixvalinLoader.PauseActivity();
+                        rcfLoader.PauseActivity();
                     }
                 }
                 else
@@ -690,7 +691,7 @@ namespace TORLAVAN.RCF
                     if(FindFirstObjectByType<OverlayResults>() == null && FindFirstObjectByType<OverlayPause>() == null)
                     {
                         Data.Unpause();
-                        ixvalinLoader.ResumeActivity();
+                        rcfLoader.ResumeActivity();
                     }
                 }
             }
