@@ -33,25 +33,24 @@ public class BackendErrorHelper
 	/// </summary>
 	public int FigureOutSolutionForFailure(RemoteBackendRequest failedRequest, bool cachedVersionAvailable)
 	{
-		string text = "";
-		string text2 = "<color=lightblue>[Error resolving] (" + failedRequest.fullPath + ")</color>";
+		string exceptionText = "";
+		string log = "<color=lightblue>[Error resolving] (" + failedRequest.fullPath + ")</color>";
 		List<int> failureHistory = failedRequest.backendRequest.failureHistory;
-		int num = 10002;
+		int solution = 10002;
 		// Without an exception the text stays empty, so SkipAllRecovery cannot trigger and the
 		// request goes through the retry steps.
 		if (failedRequest.Response.Exception != null)
 		{
-			text = failedRequest.Response.Exception.ToString();
-			text = text + "\n " + failedRequest.Response.ExceptionBody;
-			text2 = text2 + "Callback (" + ((object)failedRequest.fullPath).GetHashCode() + ") failed";
+			exceptionText = failedRequest.Response.Exception.ToString();
+			exceptionText = exceptionText + "\n " + failedRequest.Response.ExceptionBody;
+			log = log + "Callback (" + ((object)failedRequest.fullPath).GetHashCode() + ") failed";
 		}
-		if (!SkipAllRecovery(text) && BackendProxy.instance.IsOnline)
+		if (!SkipAllRecovery(exceptionText) && BackendProxy.instance.IsOnline)
 		{
 			if (failureHistory.Count < 2)
 			{
-				num = 10002;
-				string text3 = text2;
-				text2 = text3 + "\n<color=orange> ==> trying again. (" + ((failureHistory.Count != 0) ? "second retry" : "first retry") + ")</color>";
+				solution = 10002;
+				log = log + "\n<color=orange> ==> trying again. (" + ((failureHistory.Count != 0) ? "second retry" : "first retry") + ")</color>";
 			}
 			else if (failureHistory.Count == 2)
 			{
@@ -59,32 +58,30 @@ public class BackendErrorHelper
 				// FailureResponse without consulting the requester's list.
 				if (failedRequest.backendRequest.path.Contains("oauth2/token") || failedRequest.backendRequest.path.Contains("connect/token"))
 				{
-					num = 3;
+					solution = 3;
 				}
 				else if (failedRequest.backendRequest.isSubscriptionApi)
 				{
-					num = 1;
+					solution = 1;
 				}
 				else
 				{
-					num = 10001;
-					string text3 = text2;
-					text2 = text3 + "\n<color=orange> ==> failed too many times. => New solution: " + (WebFailSolution)num + "</color>";
+					solution = 10001;
+					log = log + "\n<color=orange> ==> failed too many times. => New solution: " + (WebFailSolution)solution + "</color>";
 				}
 			}
 		}
 		// Runs after the block above and overrides it whenever the history already holds more than
 		// two entries, the device is offline, or the error is "Not Found".
-		if (failureHistory.Count > 2 || !BackendProxy.instance.IsOnline || SkipAllRecovery(text))
+		if (failureHistory.Count > 2 || !BackendProxy.instance.IsOnline || SkipAllRecovery(exceptionText))
 		{
-			num = (int)ChooseFailureResponse(failedRequest, cachedVersionAvailable);
-			string text3 = text2;
-			text2 = text3 + "<color=red>Unable to resolve error.</color> Fallback action desired by requester: <color=cyan>" + (BackendRequest.FailureResponse)num + "</color>";
+			solution = (int)ChooseFailureResponse(failedRequest, cachedVersionAvailable);
+			log = log + "<color=red>Unable to resolve error.</color> Fallback action desired by requester: <color=cyan>" + (BackendRequest.FailureResponse)solution + "</color>";
 		}
 		// The history count drives the next call's decision; without this entry every online
 		// failure would retry indefinitely.
-		failedRequest.backendRequest.failureHistory.Add(num);
-		return num;
+		failedRequest.backendRequest.failureHistory.Add(solution);
+		return solution;
 	}
 
 	/// <summary>
@@ -135,10 +132,10 @@ public class BackendErrorHelper
 
 	public void HandleFailedCallback(RemoteBackendRequest request, BackendResponse cachedResponse, Action<BackendProxy.FrontEndAction> sendResponseToRequester, Action retryRequestInternally, Action storeRequestForLater)
 	{
-		int num = FigureOutSolutionForFailure(request, cachedResponse != null);
-		if (num >= 10000)
+		int solution = FigureOutSolutionForFailure(request, cachedResponse != null);
+		if (solution >= 10000)
 		{
-			switch ((WebFailSolution)num)
+			switch ((WebFailSolution)solution)
 			{
 			case WebFailSolution.NonError:
 				sendResponseToRequester(BackendProxy.FrontEndAction.Continue);
@@ -166,7 +163,7 @@ public class BackendErrorHelper
 			storeRequestForLater();
 			request.backendRequest.SetCacheAction(BackendRequest.CacheType.DontCache);
 		}
-		BackendRequest.FailureResponse failureResponse = (BackendRequest.FailureResponse)num;
+		BackendRequest.FailureResponse failureResponse = (BackendRequest.FailureResponse)solution;
 		UnityEngine.Debug.Log((object)("Switch Value: " + failureResponse.ToString()));
 		switch (failureResponse)
 		{
@@ -179,14 +176,14 @@ public class BackendErrorHelper
 			return;
 		case BackendRequest.FailureResponse.Block:
 		{
-			string text;
+			string title;
 			string message;
 			if (request.backendRequest is BackendRequestACE)
 			{
 				// When the request has an errorCode and the status is 500 or 404,
 				// GenerateErrorText requires a "contentUnitId" entry here.
 				Dictionary<string, object> aceParameters = (request.backendRequest as BackendRequestACE).AceParameters;
-				GenerateErrorText(request, out text, out message, aceParameters);
+				GenerateErrorText(request, out title, out message, aceParameters);
 				// For these identifiers the requester gets Cancel immediately, and the popup
 				// opened below also receives the same callback.
 				if (request.backendRequest.failTestIdentifier == "PurchaseItem" || request.backendRequest.failTestIdentifier == "IdentifyUser" || request.backendRequest.failTestIdentifier == "TokenRefresh")
@@ -196,18 +193,18 @@ public class BackendErrorHelper
 			}
 			else if (request.backendRequest is BackendRequestCDN)
 			{
-				string text2 = (request.backendRequest as BackendRequestCDN).RelativePath;
-				UnityEngine.Debug.Log($"<color=lime>RelativePath: {text2}</color>");
+				string relativePath = (request.backendRequest as BackendRequestCDN).RelativePath;
+				UnityEngine.Debug.Log($"<color=lime>RelativePath: {relativePath}</color>");
 				// GenerateErrorText reads this "path" key for CDN error codes.
-				Dictionary<string, object> optionalData = new Dictionary<string, object> { { "path", text2 } };
-				GenerateErrorText(request, out text, out message, optionalData);
+				Dictionary<string, object> optionalData = new Dictionary<string, object> { { "path", relativePath } };
+				GenerateErrorText(request, out title, out message, optionalData);
 			}
 			else
 			{
-				GenerateErrorText(request, out text, out message, null);
+				GenerateErrorText(request, out title, out message, null);
 			}
 			UnityEngine.Debug.Log($"{this} - 'HandleFailedCallback' 2. Opening popup.");
-			ErrorPopupProxy.instance.OpenWebErrorPopup(request, sendResponseToRequester, retryRequestInternally, text, message);
+			ErrorPopupProxy.instance.OpenWebErrorPopup(request, sendResponseToRequester, retryRequestInternally, title, message);
 			return;
 		}
 		case BackendRequest.FailureResponse.BlockNoPopup:
@@ -227,13 +224,13 @@ public class BackendErrorHelper
 	/// </summary>
 	private string LocaliseErrorMessageWithParameters(string localisationKey, params string[] replace)
 	{
-		string @string = LocalisationController.instance.GetString(localisationKey);
+		string localised = LocalisationController.instance.GetString(localisationKey);
 		for (int i = 0; i < replace.Length; i++)
 		{
-			string text = "<color=red>" + replace[i] + "</color>";
-			@string = @string.Replace("{" + i + "}", text);
+			string argument = "<color=red>" + replace[i] + "</color>";
+			localised = localised.Replace("{" + i + "}", argument);
 		}
-		return @string;
+		return localised;
 	}
 
 	public void GenerateErrorText(RemoteBackendRequest request, out string title, out string message, Dictionary<string, object> parameters)
@@ -242,28 +239,28 @@ public class BackendErrorHelper
 		message = "";
 		// Localised texts are used only when the request carries an errorCode and the status is
 		// 500 or 404. Every other case gets a fixed English text chosen by status.
-		bool flag = (int)request.Response.StatusCode == 500 || (int)request.Response.StatusCode == 404;
-		if (request.backendRequest.errorCode != ErrorCode.None && flag)
+		bool isServerErrorOrNotFound = (int)request.Response.StatusCode == 500 || (int)request.Response.StatusCode == 404;
+		if (request.backendRequest.errorCode != ErrorCode.None && isServerErrorOrNotFound)
 		{
 			if (request.backendRequest is BackendRequestACE)
 			{
 				// Throws KeyNotFoundException if the parameters lack "contentUnitId".
-				string text = parameters["contentUnitId"].ToString();
+				string contentUnitId = parameters["contentUnitId"].ToString();
 				switch (request.backendRequest.errorCode)
 				{
 				case ErrorCode.ActivityResult:
 					title = LocalisationController.instance.GetString("[ERROR]titleMissingResults");
-					message = LocaliseErrorMessageWithParameters("[ERROR]getActivityResult", text);
+					message = LocaliseErrorMessageWithParameters("[ERROR]getActivityResult", contentUnitId);
 					break;
 				case ErrorCode.OpenGradables:
 					title = LocalisationController.instance.GetString("[ERROR]titleMissingResults");
-					message = LocaliseErrorMessageWithParameters("[ERROR]retrieveOpenGradableActivities", text);
+					message = LocaliseErrorMessageWithParameters("[ERROR]retrieveOpenGradableActivities", contentUnitId);
 					break;
 				case ErrorCode.CourseContent:
 				{
 					title = LocalisationController.instance.GetString("[ERROR]titleMissingContent");
-					string subscriptionRealUIName = SubscriptionProxy.instance.GetSubscriptionForExternalId(text).FancyUIName;
-					message = LocaliseErrorMessageWithParameters("[ERROR]getCourseContent", text, subscriptionRealUIName);
+					string subscriptionRealUIName = SubscriptionProxy.instance.GetSubscriptionForExternalId(contentUnitId).FancyUIName;
+					message = LocaliseErrorMessageWithParameters("[ERROR]getCourseContent", contentUnitId, subscriptionRealUIName);
 					break;
 				}
 				}
