@@ -28,7 +28,7 @@ public class BackendErrorHelper
 	/// Returns either a WebFailSolution or a FailureResponse as an int, and appends it to
 	/// failureHistory, so each call sees one more entry. When online and not "Not Found", the first
 	/// and second failures retry. The third refreshes tokens; token and subscription paths return
-	/// the raw values 3 and 1 instead. The fourth and later failures fall back to
+	/// BlockNoPopup and UseCached instead. The fourth and later failures fall back to
 	/// ChooseFailureResponse. When offline or "Not Found", it falls back at once.
 	/// </summary>
 	public int FigureOutSolutionForFailure(RemoteBackendRequest failedRequest, bool cachedVersionAvailable)
@@ -36,7 +36,7 @@ public class BackendErrorHelper
 		string exceptionText = "";
 		string log = "<color=lightblue>[Error resolving] (" + failedRequest.fullPath + ")</color>";
 		List<int> failureHistory = failedRequest.backendRequest.failureHistory;
-		int solution = 10002;
+		int solution = (int)WebFailSolution.TryAgain;
 		// Without an exception the text stays empty, so SkipAllRecovery cannot trigger and the
 		// request goes through the retry steps.
 		if (failedRequest.Response.Exception != null)
@@ -49,24 +49,24 @@ public class BackendErrorHelper
 		{
 			if (failureHistory.Count < 2)
 			{
-				solution = 10002;
+				solution = (int)WebFailSolution.TryAgain;
 				log = log + "\n<color=orange> ==> trying again. (" + ((failureHistory.Count != 0) ? "second retry" : "first retry") + ")</color>";
 			}
 			else if (failureHistory.Count == 2)
 			{
-				// Token endpoints never get a token refresh here; the value 3 goes back as a
+				// Token endpoints never get a token refresh here; BlockNoPopup goes back as a
 				// FailureResponse without consulting the requester's list.
 				if (failedRequest.backendRequest.path.Contains("oauth2/token") || failedRequest.backendRequest.path.Contains("connect/token"))
 				{
-					solution = 3;
+					solution = (int)BackendRequest.FailureResponse.BlockNoPopup;
 				}
 				else if (failedRequest.backendRequest.isSubscriptionApi)
 				{
-					solution = 1;
+					solution = (int)BackendRequest.FailureResponse.UseCached;
 				}
 				else
 				{
-					solution = 10001;
+					solution = (int)WebFailSolution.RefreshTokens;
 					log = log + "\n<color=orange> ==> failed too many times. => New solution: " + (WebFailSolution)solution + "</color>";
 				}
 			}
@@ -133,7 +133,7 @@ public class BackendErrorHelper
 	public void HandleFailedCallback(RemoteBackendRequest request, BackendResponse cachedResponse, Action<BackendProxy.FrontEndAction> sendResponseToRequester, Action retryRequestInternally, Action storeRequestForLater)
 	{
 		int solution = FigureOutSolutionForFailure(request, cachedResponse != null);
-		if (solution >= 10000)
+		if (solution >= (int)WebFailSolution.NonError)
 		{
 			switch ((WebFailSolution)solution)
 			{
