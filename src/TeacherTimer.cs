@@ -189,22 +189,22 @@ public class TeacherTimer : MonoBehaviour, IDragHandler
 		if (lastCheckedFrame < Time.frameCount)
 		{
 			Vector2 localPoint = Vector2.zero;
-			bool flag = false;
+			bool isOverTimer = false;
 			if (Input.multiTouchEnabled)
 			{
 				for (int i = 0; i < Input.touchCount; i++)
 				{
 					RectTransformUtility.ScreenPointToLocalPointInRectangle(instance.interactionHitbox, Input.GetTouch(i).position, cam, out localPoint);
-					flag |= instance.interactionHitbox.rect.Contains(localPoint);
+					isOverTimer |= instance.interactionHitbox.rect.Contains(localPoint);
 				}
 			}
 			// The mouse position is tested only when no touch hit the hitbox.
-			if (!flag)
+			if (!isOverTimer)
 			{
 				RectTransformUtility.ScreenPointToLocalPointInRectangle(instance.interactionHitbox, Input.mousePosition, cam, out localPoint);
-				flag |= instance.interactionHitbox.rect.Contains(localPoint);
+				isOverTimer |= instance.interactionHitbox.rect.Contains(localPoint);
 			}
-			lastCheckedValue = flag;
+			lastCheckedValue = isOverTimer;
 			lastCheckedFrame = Time.frameCount;
 		}
 		return lastCheckedValue;
@@ -290,26 +290,22 @@ public class TeacherTimer : MonoBehaviour, IDragHandler
 	{
 		// Minutes are clamped to 0–99, so the string is always four digits. For example, 5:07
 		// gives "0507".
-		string text = minutes.ToString("00") + seconds.ToString("00");
-		Text[] array = timerTextMin10;
-		foreach (Text text2 in array)
+		string digits = minutes.ToString("00") + seconds.ToString("00");
+		foreach (Text digit in timerTextMin10)
 		{
-			text2.text = text[0].ToString();
+			digit.text = digits[0].ToString();
 		}
-		array = timerTextMin;
-		foreach (Text text3 in array)
+		foreach (Text digit in timerTextMin)
 		{
-			text3.text = text[1].ToString();
+			digit.text = digits[1].ToString();
 		}
-		array = timerTextSec10;
-		foreach (Text text4 in array)
+		foreach (Text digit in timerTextSec10)
 		{
-			text4.text = text[2].ToString();
+			digit.text = digits[2].ToString();
 		}
-		array = timerTextSec;
-		foreach (Text text5 in array)
+		foreach (Text digit in timerTextSec)
 		{
-			text5.text = text[3].ToString();
+			digit.text = digits[3].ToString();
 		}
 		displayTime = new TimeDef(minutes, seconds);
 	}
@@ -325,21 +321,21 @@ public class TeacherTimer : MonoBehaviour, IDragHandler
 
 	private void ModifyTime(int minutesToAdd, int secondsToAdd)
 	{
-		int num = displayTime.Minutes + minutesToAdd;
-		int num2 = displayTime.Seconds + secondsToAdd;
+		int minutes = displayTime.Minutes + minutesToAdd;
+		int seconds = displayTime.Seconds + secondsToAdd;
 		// A second is borrowed from a minute only when minutes remain. For example, 2:00 − 1 s
 		// gives 1:59, while 0:00 − 1 s stays 0:00 after clamping.
-		if (num2 < 0 && num > 0)
+		if (seconds < 0 && minutes > 0)
 		{
-			num--;
-			num2 += 60;
+			minutes--;
+			seconds += 60;
 		}
-		else if (num2 >= 60)
+		else if (seconds >= 60)
 		{
-			num++;
-			num2 -= 60;
+			minutes++;
+			seconds -= 60;
 		}
-		ManualSetTime(Mathf.Clamp(num, 0, 99), Mathf.Clamp(num2, 0, 59));
+		ManualSetTime(Mathf.Clamp(minutes, 0, 99), Mathf.Clamp(seconds, 0, 59));
 		// PreviousTime holds the full set duration in seconds for the visuals. For example, 2:30
 		// gives 150.
 		previousTargetTimer = displayTime;
@@ -352,16 +348,16 @@ public class TeacherTimer : MonoBehaviour, IDragHandler
 		isRunning = !isRunning;
 		if (isRunning)
 		{
-			TimeSpan value = new TimeSpan(0, 0, displayTime.Minutes, displayTime.Seconds);
+			TimeSpan duration = new TimeSpan(0, 0, displayTime.Minutes, displayTime.Seconds);
 			// A zero duration cannot start. The flag is flipped back and the UI is left unchanged.
-			if (value.TotalSeconds < 0.5)
+			if (duration.TotalSeconds < 0.5)
 			{
 				isRunning = false;
 				return;
 			}
 			// The target is wall-clock time, so the countdown does not depend on the frame rate or
 			// Time.timeScale.
-			targetTime = DateTime.Now + value;
+			targetTime = DateTime.Now + duration;
 		}
 		else
 		{
@@ -375,10 +371,9 @@ public class TeacherTimer : MonoBehaviour, IDragHandler
 		minimisedStartStopButton.GetComponent<Image>().color = (isRunning ? Color.red : green);
 		SetTimeChangingButtons(!isRunning);
 		Color color = (isRunning ? Color.black : Color.white);
-		Text[] array = timerText;
-		foreach (Text obj in array)
+		foreach (Text text in timerText)
 		{
-			obj.color = color;
+			text.color = color;
 		}
 		minimisedVisual.gameObject.SetActive(isRunning);
 		maximisedVisual.gameObject.SetActive(isRunning);
@@ -489,13 +484,13 @@ public class TeacherTimer : MonoBehaviour, IDragHandler
 	private Vector2 UnscaleEventDelta(Vector2 vec)
 	{
 		Vector2 referenceResolution = canvasScaler.referenceResolution;
-		Vector2 vector = new Vector2(Screen.width, Screen.height);
-		float num = vector.x / referenceResolution.x;
-		float num2 = vector.y / referenceResolution.y;
+		Vector2 screenSize = new Vector2(Screen.width, Screen.height);
+		float widthScale = screenSize.x / referenceResolution.x;
+		float heightScale = screenSize.y / referenceResolution.y;
 		// For a 1920×1080 reference on a 3840×2160 screen, the factor is 2, so a 10 px drag moves
 		// the timer 5 units.
-		float num3 = Mathf.Lerp(num, num2, canvasScaler.matchWidthOrHeight);
-		return vec / num3;
+		float scale = Mathf.Lerp(widthScale, heightScale, canvasScaler.matchWidthOrHeight);
+		return vec / scale;
 	}
 
 	private Vector2 ClampPosition(Vector2 position)
