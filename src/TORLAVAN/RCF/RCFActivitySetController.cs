@@ -536,11 +536,11 @@ namespace TORLAVAN.RCF
             switch (message.Name)
             {
                 case "checkedAnswersItemBased":
-                    var obj2 = (JObject)JObject.Parse(message.Response.ToString());
+                    var checkedJson = (JObject)JObject.Parse(message.Response.ToString());
                     // SelectToken returns null when a path is missing, so the message must carry
                     // both item and answers.
-                    var answeredItem = obj2.SelectToken("$.item").ToString();
-                    var entries = obj2.SelectToken("$.answers");
+                    var answeredItem = checkedJson.SelectToken("$.item").ToString();
+                    var entries = checkedJson.SelectToken("$.answers");
 
                     // An item with no entry in PointsPerItem is worth 1 point.
                     var points = 1;
@@ -578,10 +578,10 @@ namespace TORLAVAN.RCF
 
                 case "incrementPointsAvailable":
                     var pointsIncrease = 0;
-                    JObject obj = (JObject)JObject.Parse(message.Response.ToString());
-                    var item = obj.SelectToken("$.item").ToString();
+                    JObject pointsJson = (JObject)JObject.Parse(message.Response.ToString());
+                    var item = pointsJson.SelectToken("$.item").ToString();
                     // An unparsable points value adds 0 but still records the item.
-                    int.TryParse(obj.SelectToken("$.points").ToString(), out pointsIncrease);
+                    int.TryParse(pointsJson.SelectToken("$.points").ToString(), out pointsIncrease);
                     Data.AddPointsAvailable(pointsIncrease);
                     Data.PointsPerItem.Add(item, pointsIncrease);
                     break;
