@@ -179,8 +179,8 @@ namespace TORLAVAN.View
 			});
 			// The buttons add or subtract 0.25 of absolute scale, not a ratio; ZoomAndEnhance
 			// clamps the result.
-			zoomIn.onClick.AddListener(() => { ZoomAndEnhance(imageRectTrans.localScale.x + 0.25f, new Vector2(Screen.width / 2, Screen.height / 2)); AnalyticsTrackerProxy.instance.RegisterButtonClick("Book Spread ZoomIn"); });
-			zoomOut.onClick.AddListener(() => { ZoomAndEnhance(imageRectTrans.localScale.x - 0.25f, new Vector2(Screen.width / 2, Screen.height / 2)); AnalyticsTrackerProxy.instance.RegisterButtonClick("Book Spread ZoomOut"); });
+			zoomIn.onClick.AddListener(() => { ZoomAndEnhance(imageRectTrans.localScale.x + ZOOM_STEP, new Vector2(Screen.width / 2, Screen.height / 2)); AnalyticsTrackerProxy.instance.RegisterButtonClick("Book Spread ZoomIn"); });
+			zoomOut.onClick.AddListener(() => { ZoomAndEnhance(imageRectTrans.localScale.x - ZOOM_STEP, new Vector2(Screen.width / 2, Screen.height / 2)); AnalyticsTrackerProxy.instance.RegisterButtonClick("Book Spread ZoomOut"); });
 			zoomReset.onClick.AddListener(() => { ZoomAndEnhance(MaxZoomOut, new Vector2(Screen.width / 2, Screen.height / 2)); AnalyticsTrackerProxy.instance.RegisterButtonClick("Book Spread ZoomReset"); });
 		}
 
@@ -517,11 +517,11 @@ namespace TORLAVAN.View
 			{
 				if (zoomInOut == ZoomInOut.ZoomedOut)
 				{
-					ZoomAndEnhance(imageRectTrans.localScale.x + 0.25f, Input.mousePosition);
+					ZoomAndEnhance(imageRectTrans.localScale.x + ZOOM_STEP, Input.mousePosition);
 				}
 				else
 				{
-					ZoomAndEnhance(imageRectTrans.localScale.x - 0.25f, Input.mousePosition);
+					ZoomAndEnhance(imageRectTrans.localScale.x - ZOOM_STEP, Input.mousePosition);
 				}
 				currentCursorImageType = zoomInOut == ZoomInOut.ZoomedOut ? CursorImageType.ZoomIn : CursorImageType.ZoomOut;
 			}
