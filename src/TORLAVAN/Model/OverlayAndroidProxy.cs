@@ -14,7 +14,7 @@ namespace TORLAVAN.Model
 		{
 			if (changeDepth)
 			{
-				uiCamera.depth = 100;
+				uiCamera.depth = CAMERA_DEPTH;
 			}
 			
 			UnityOverlay cachedUnityOverlay = GetCachedUnityOverlay();
