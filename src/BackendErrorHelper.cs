@@ -164,7 +164,7 @@ public class BackendErrorHelper
 			request.backendRequest.SetCacheAction(BackendRequest.CacheType.DontCache);
 		}
 		BackendRequest.FailureResponse failureResponse = (BackendRequest.FailureResponse)solution;
-		UnityEngine.Debug.Log((object)("Switch Value: " + failureResponse.ToString()));
+		UnityEngine.Debug.Log("Switch Value: " + failureResponse.ToString());
 		switch (failureResponse)
 		{
 		case BackendRequest.FailureResponse.Ignore:

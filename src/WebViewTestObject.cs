@@ -27,19 +27,19 @@ public class WebViewTestObject
 
     public void SetCenterPositionWithScale(Vector2 center, Vector2 scale)
     {
-        Debug.Log((object) ("Center: " + ((int) center.x).ToString() + " " + ((int) center.y).ToString() + " " + ((int) scale.x).ToString() + " " + ((int) scale.y).ToString()));
+        Debug.Log("Center: " + ((int) center.x).ToString() + " " + ((int) center.y).ToString() + " " + ((int) scale.x).ToString() + " " + ((int) scale.y).ToString());
     }
 
     public void SetMargins(int left, int top, int right, int bottom)
     {
-        Debug.Log((object) ("Center: " + left.ToString() + " " + top.ToString() + " " + right.ToString() + " " + bottom.ToString()));
+        Debug.Log("Center: " + left.ToString() + " " + top.ToString() + " " + right.ToString() + " " + bottom.ToString());
     }
 
     public void SetInteractionRect(int left, int top, int right, int bottom)
     {
         // Right and bottom are logged as edge coordinates measured from the origin. With Width 800
         // and right 100, it prints 700.
-        Debug.Log((object) ("Interaction Rect " + left.ToString() + " " + top.ToString() + " " + (this.Width - right).ToString() + " " + (this.Height - bottom).ToString()));
+        Debug.Log("Interaction Rect " + left.ToString() + " " + top.ToString() + " " + (this.Width - right).ToString() + " " + (this.Height - bottom).ToString());
     }
 
     public void OnGUI()
