@@ -43,7 +43,7 @@ public class BackendErrorHelper
 		{
 			exceptionText = failedRequest.Response.Exception.ToString();
 			exceptionText = exceptionText + "\n " + failedRequest.Response.ExceptionBody;
-			log = log + "Callback (" + ((object)failedRequest.fullPath).GetHashCode() + ") failed";
+			log = log + "Callback (" + failedRequest.fullPath.GetHashCode() + ") failed";
 		}
 		if (!SkipAllRecovery(exceptionText) && BackendProxy.instance.IsOnline)
 		{

@@ -497,7 +497,7 @@ namespace TORLAVAN.RCF
                     return currentCourse.Units[i];
                 }
 
-                if ((object)currentCourse.Units[i] == (object)currentUnit)
+                if (currentCourse.Units[i] == currentUnit)
                 {
                     foundCurrentUnit = true;
                 }

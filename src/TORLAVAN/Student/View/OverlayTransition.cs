@@ -229,10 +229,9 @@ namespace TORLAVAN.Student.View
         /// <param name="immediate"></param>
         private void ChangeLocation(bool immediate = false)
         {
-            // The cast to object makes GetType return the runtime type of currentLocation. The
-            // reload path is taken only when force is set and that type equals the target. A null
-            // currentLocation throws here.
-            if (_vo.force && ((object)_controller.currentLocation).GetType() == _vo.location)
+            // GetType returns the runtime type of currentLocation. The reload path is taken only
+            // when force is set and that type equals the target. A null currentLocation throws here.
+            if (_vo.force && _controller.currentLocation.GetType() == _vo.location)
             {
                 _controller.ChangeLocation<ViewReload>(_vo, immediate);
             }
