@@ -536,7 +536,7 @@ namespace TORLAVAN.RCF
             switch (message.Name)
             {
                 case "checkedAnswersItemBased":
-                    var checkedJson = (JObject)JObject.Parse(message.Response.ToString());
+                    var checkedJson = JObject.Parse(message.Response.ToString());
                     // SelectToken returns null when a path is missing, so the message must carry
                     // both item and answers.
                     var answeredItem = checkedJson.SelectToken("$.item").ToString();
@@ -578,7 +578,7 @@ namespace TORLAVAN.RCF
 
                 case "incrementPointsAvailable":
                     var pointsIncrease = 0;
-                    JObject pointsJson = (JObject)JObject.Parse(message.Response.ToString());
+                    JObject pointsJson = JObject.Parse(message.Response.ToString());
                     var item = pointsJson.SelectToken("$.item").ToString();
                     // An unparsable points value adds 0 but still records the item.
                     int.TryParse(pointsJson.SelectToken("$.points").ToString(), out pointsIncrease);

@@ -193,7 +193,7 @@ namespace TORLAVAN.RCF
 
             // The response arrives URI-escaped. JObject.Parse throws unless the decoded text is a
             // JSON object.
-            var responseStringDecoded = Uri.UnescapeDataString((string)responseString);
+            var responseStringDecoded = Uri.UnescapeDataString(responseString);
 
             Debug.Log("Response: " + responseStringDecoded);
 
@@ -315,7 +315,7 @@ namespace TORLAVAN.RCF
                 string timeString = string.Format("{0}:{1}:{2}", t.Hours, t.Minutes, t.Seconds);
                 Debug.Log("Sending activity result: " + activitySet.ActivitySetID + " " + score + " " + passed + " " + timeString);
                 Debug.Log(responseString);
-                var responseStringDecoded = Uri.UnescapeDataString((string)responseString);
+                var responseStringDecoded = Uri.UnescapeDataString(responseString);
                 Debug.Log(responseStringDecoded);
 
                 var deserialised = JObject.Parse(responseStringDecoded);
