@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue #10: classroom mode.</summary>
+/// <summary>Classroom mode.</summary>
 public class Classroom
 {
     static string Page(string name) => "page Unity.call " + JsonConvert.ToString("{\"name\":\"" + name + "\"}");

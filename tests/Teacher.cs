@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Issue #8: teacher dashboard, downloads and USB editions.</summary>
+/// <summary>Teacher dashboard, downloads and USB editions.</summary>
 public class Teacher
 {
     /// <summary>The user, given the course's bundle, signs in and reaches the class select past the new-content popup.</summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issues #9 and #15: book spreads, drawing tools and annotations, the class timer, the About page.</summary>
+/// <summary>Book spreads, drawing tools and annotations, the class timer, the About page.</summary>
 public class TeacherTools
 {
     /// <summary>In the lesson Teach() plays, the control bar's Books button, then the book in its popup.</summary>
