@@ -251,36 +251,36 @@ namespace TORLAVAN.UMA
 		// Slots
 		List<JToken> slots = avatarData.SelectTokens("$.slots[*]").ToList();
 
-		int i2 = 0;
-		int ii = slots.Count;
-		recipe.slots = new UMACharacterSlot[ii];
-		for (; i2 < ii; i2++)
+		int i = 0;
+		int slotCount = slots.Count;
+		recipe.slots = new UMACharacterSlot[slotCount];
+		for (; i < slotCount; i++)
 		{
-			JToken slot = slots[i2];
+			JToken slot = slots[i];
 			UMACharacterSlot s = new UMACharacterSlot();
 			List<JToken> overlays = slot.SelectTokens("$.o[*]").ToList();
 
-			int j2 = 0;
-			int jj = overlays.Count;
+			int j = 0;
+			int overlayCount = overlays.Count;
 			// Slot and overlay hashes must exist in the loaded libraries. An unknown overlay hash
 			// throws UMAResourceNotFoundException.
 			s.data = slotLibrary.InstantiateSlot(int.Parse(slot["d"].ToString()));
 			s.itemCategory = (UMAItemCategory)int.Parse(slot["c"].ToString());
-			s.overlays = new UMACharacterOverlay[jj];
+			s.overlays = new UMACharacterOverlay[overlayCount];
 			// Data without an "e" field counts the slot as enabled.
 			s.enabled = slot["e"] != null ? int.Parse(slot["e"].ToString()) == 1 : true;
 
-			for (; j2 < jj; j2++)
+			for (; j < overlayCount; j++)
 			{
-				JToken overlay = overlays[j2];
+				JToken overlay = overlays[j];
 
 				UMACharacterOverlay o = new UMACharacterOverlay();
 				o.useSkinColour = int.Parse(overlay["usc"].ToString()) == 1;
 				o.overlay = overlayLibrary.InstantiateOverlay(int.Parse(overlay["d"].ToString()));
 
-				s.overlays[j2] = o;
+				s.overlays[j] = o;
 			}
-			recipe.slots[i2] = s;
+			recipe.slots[i] = s;
 		}
 
 
