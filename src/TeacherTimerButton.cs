@@ -31,8 +31,8 @@ public class TeacherTimerButton : Button
 		{
 			downTimeStamp = -1f;
 		}
-		int num = Mathf.CeilToInt(Mathf.Lerp(12f, 3f, Time.time - margin - downTimeStamp) / 2f);
-		if (IsHeldDown && Time.frameCount % num == 0)
+		int repeatFrames = Mathf.CeilToInt(Mathf.Lerp(12f, 3f, Time.time - margin - downTimeStamp) / 2f);
+		if (IsHeldDown && Time.frameCount % repeatFrames == 0)
 		{
 			onClick.Invoke();
 		}

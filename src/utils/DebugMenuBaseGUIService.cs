@@ -154,7 +154,7 @@ namespace utils
 
 		private void InitializeStyles()
 		{
-			float num = Mathf.Min(Screen.width, Screen.height) * 0.9f;
+			float size = Mathf.Min(Screen.width, Screen.height) * 0.9f;
 			// Styles are copied from GUI.skin, which Unity only allows inside OnGUI. Each style is
 			// built only once.
 			if (scrollStyle == null)
@@ -183,8 +183,8 @@ namespace utils
 			}
 			// The font size is reassigned on every call, so it follows screen size. It is 3% of
 			// 90% of the shorter side: 1080x1920 gives 972 * 0.03, which rounds to 29.
-			buttonStyle.fontSize = Mathf.RoundToInt(num * 0.03f);
-			labelStyle.fontSize = Mathf.RoundToInt(num * 0.03f);
+			buttonStyle.fontSize = Mathf.RoundToInt(size * 0.03f);
+			labelStyle.fontSize = Mathf.RoundToInt(size * 0.03f);
 		}
 
 		private void CheckSwipeInput()
