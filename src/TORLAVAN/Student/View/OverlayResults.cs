@@ -942,8 +942,7 @@ namespace TORLAVAN.Student.View
             float end = start + desiredDuration;
             float now = start;
 
-            float temp = count;
-            count = temp + 1f; // account for the stupid numbers
+            count += 1f; // account for the stupid numbers
             testProgress.UpdateProgress(0f, target, _result.ActivitySet.PassPercentage);
 
             while (now < end)
