@@ -21,7 +21,7 @@ public class RectInputBlocker :
     private void Start()
     {
         Image image = gameObject.AddComponent<Image>();
-        image.color = new Color32((byte) 0, (byte) 0, (byte) 0, (byte) 1);
+        image.color = new Color32(0, 0, 0, 1);
         button = GetComponentInChildren<Button>();
         button?.onClick.AddListener(OnButtonClicked);
     }

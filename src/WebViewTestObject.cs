@@ -22,7 +22,7 @@ public class WebViewTestObject
     {
         this.Width = width;
         this.Height = height;
-        this.rect = new Rect(0.0f, 0.0f, (float)this.Width, (float)this.Height);
+        this.rect = new Rect(0.0f, 0.0f, this.Width, this.Height);
     }
 
     public void SetCenterPositionWithScale(Vector2 center, Vector2 scale)
@@ -48,7 +48,7 @@ public class WebViewTestObject
         Matrix4x4 matrix = GUI.matrix;
         // Moves the origin to the bottom-left by translating by Height and scaling y by -1. The
         // previous matrix is restored afterwards so later GUI drawing is unaffected.
-        GUI.matrix = Matrix4x4.TRS(new Vector3(0.0f, (float)this.Height, 0.0f), Quaternion.identity, new Vector3(1f, -1f, 1f));
+        GUI.matrix = Matrix4x4.TRS(new Vector3(0.0f, this.Height, 0.0f), Quaternion.identity, new Vector3(1f, -1f, 1f));
         GUI.Box(this.rect, "HALLO");
         GUI.matrix = matrix;
     }

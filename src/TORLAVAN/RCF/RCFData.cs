@@ -83,9 +83,8 @@ namespace TORLAVAN.RCF
             this.StartLives = activitySet.Lives;
             this.Lives = activitySet.Lives;
             this.TimeLimit = activitySet.Timer;
-            // The total item count is the number of entries in the activity's core, read through
-            // ICollection<string>.
-            this.TotalItemCount = ((ICollection<string>)this.Activity.core).Count;
+            // The total item count is the number of entries in the activity's core.
+            this.TotalItemCount = this.Activity.core.Count;
             this.IsItemBased = this.Activity.gradableType == ActivityVO.GradableType.ItemBased;
             // Activities that are not item-based have no item sequence, so they start already
             // flagged as on their last item.
