@@ -270,15 +270,15 @@ namespace TORLAVAN.Classroom.View.Components
 
         private void CenterOnItem(CarouselCard target)
         {
-            Image borderFooo = null;
+            Image border = null;
 
             // The previous card's border goes back to white before the new one turns blue.
             if(selected != null)
             {
-                borderFooo = selected.gameObject.GetComponent<CarouselCard>().Border;
-                if(borderFooo != null)
+                border = selected.gameObject.GetComponent<CarouselCard>().Border;
+                if(border != null)
                 {
-                   borderFooo.color = Color.white;
+                   border.color = Color.white;
                 }
             }
             RectTransform targetTransform = target.GetComponent<RectTransform>();

@@ -192,17 +192,17 @@ namespace TORLAVAN.Teacher.View.Dashboard
 				first = false;
 
 				//We keep these components in a list so we can setup downloading
-				ComponentLessonPlanUnit component2 = Instantiate(prefabUnit, whereToSpawnUnits, false);
-                component2.Setup(vo, spawnRoot, i);
-                // component2 is declared inside the loop, so each handler captures its own unit.
-                component2.OnClicked += () => HandleUnitPressed(component2, false);
-                component2.DownloadFailed += OnDownloadFailed;
-                components.Add(component2);
+				ComponentLessonPlanUnit unitComponent = Instantiate(prefabUnit, whereToSpawnUnits, false);
+                unitComponent.Setup(vo, spawnRoot, i);
+                // unitComponent is declared inside the loop, so each handler captures its own unit.
+                unitComponent.OnClicked += () => HandleUnitPressed(unitComponent, false);
+                unitComponent.DownloadFailed += OnDownloadFailed;
+                components.Add(unitComponent);
 
                 // If several units match, the last one in the list is auto-expanded.
                 if (ClassLessonProxy.instance.LastPlayedUnit(vo) == vo)
                 {
-                    lastPlayedUnit = component2;
+                    lastPlayedUnit = unitComponent;
                 }
             }	
             SpawnSeparator(whereToSpawnUnits, true);
