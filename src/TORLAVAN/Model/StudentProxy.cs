@@ -275,9 +275,9 @@ namespace TORLAVAN.Model
                     {
                         if (response.data.Contains("avatar"))
                         {
-                            // Presence is checked on the avatar key, but Solrarel platform users have
-                            // their value read from avatarArray.
-                            if (!string.IsNullOrEmpty(data["avatar"].ToString()))
+                            // Presence is checked on the avatar key, whose array must hold a value, but
+                            // Solrarel platform users have their value read from avatarArray.
+                            if (data["avatar"].HasValues)
                             {
                                 var serverData = Regex.Replace(data[EndpointProxy.IsSolrarelPlatformUser ? "avatarArray" : "avatar"].ToString(), @"\s+", string.Empty);
                                 // Whitespace is removed first so that exactly two characters are
@@ -375,8 +375,8 @@ namespace TORLAVAN.Model
                 {
                     AceProxy.instance.GetPlayerData(subscription.ExternalId, subscription.IsHybrid, (frontEndAction, response, data) =>
                     {
-                        //First check if the data has an avatar attribute
-                        if (response != null && frontEndAction == BackendProxy.FrontEndAction.Continue && response.data.Contains("avatar"))
+                        //First check if the data has an avatar attribute that holds a value
+                        if (response != null && frontEndAction == BackendProxy.FrontEndAction.Continue && response.data.Contains("avatar") && data["avatar"].HasValues)
                         {
                             // The local copy is reloaded so the comparison uses the stored avatar,
                             // not whatever is in memory.
@@ -398,7 +398,7 @@ namespace TORLAVAN.Model
                         }
                         // Finish is reached on every path of the callback, so the busy wait above
                         // always ends.
-                        tracker.Finish(response.RawStatusCode);
+                        tracker.Finish(response?.RawStatusCode ?? System.Net.HttpStatusCode.InternalServerError);
                     }, true);
                 });
             }
