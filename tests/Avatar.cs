@@ -63,6 +63,17 @@ public class Avatar
             Assert.True(run.Until(() => PlayerData(run) != null));
             Assert.Equal(((int)CharacterGuide.Jet).ToString(), (string)PlayerData(run)["guide"]);
             Assert.StartsWith("{_time_:", (string)PlayerData(run)["avatar"][0]);
+
+            // In the profile she changes the guide and leaves the tab, then changes it back: each change is saved.
+            run.Player.Execute("click _button");
+            Assert.True(run.Until(() => run.Shows("[toggle buttonJet on]")));
+            foreach (string guide in new[] { "Maisie", "Jet" })
+            {
+                run.Player.Execute("click button" + guide);
+                run.Player.Execute("click Toggle_Settings");
+                Assert.True(run.Until(() => (string)PlayerData(run)["guide"] == ((int)(guide == "Jet" ? CharacterGuide.Jet : CharacterGuide.Maise)).ToString()));
+                run.Player.Execute("click Toggle_Avatar");
+            }
         }
     }
 

@@ -314,11 +314,12 @@ namespace TORLAVAN.Student.View.Components
 
 		void OnDisable()
 		{
-			// Saves only if the guide changed since Setup. The avatar recipe is passed through
-			// unchanged.
+			// Saves only if the guide changed since Setup or the last save. The avatar recipe is
+			// passed through unchanged.
 			if (selectedGuide != startGuide)
 			{
 				StudentProxy.instance.SaveAvatar(StudentProxy.instance.AvatarRecipe, selectedGuide, false);
+				startGuide = selectedGuide;
 				Analytics.AnalyticsTrackerProxy.instance.CloseOverlayScreen("User Profile Avatar");
 			}
 		}
