@@ -236,10 +236,8 @@ namespace TORLAVAN.Classroom.View.Components
 
         public ActivitySetVO ScrollOfset(int direction)
         {
-            // offset wraps to 0 once it reaches the card count.
-            if (offset >= cards.Count) { offset = 0; }
-
-            offset += direction;
+            // offset wraps around at both ends: past the last card to 0, before 0 to the last card.
+            offset = (offset + direction + cards.Count) % cards.Count;
 
             CenterOnItem(cards[offset]);
 
@@ -348,23 +346,24 @@ namespace TORLAVAN.Classroom.View.Components
                 string name = activitySet.Title;
                 List<string> sourceTypes = activitySet.SourceTypes;
                 string thumbnailPath = activity.LocalThumbnailPath;
+                Texture2D thumbnailTexture = null;
 
                 if (!string.IsNullOrEmpty(thumbnailPath))
                 {
                     byte[] bytes = FileSystemProxy.instance.ReadAllBytes(thumbnailPath, FileSystemProxy.ErrorResponse.Ignore);
                     if (bytes.Length != 0)
                     {
-                        Texture2D thumbnailTexture = new Texture2D(0, 0);
+                        thumbnailTexture = new Texture2D(0, 0);
                         thumbnailTexture.LoadImage(bytes);
-
-                        // i is the card's position in FilteredActivities, and JumpToActivity later
-                        // receives it.
-                        card.Setup(i, name, sourceTypes, thumbnailTexture);
-                        card.onClickedEvent += OnCarouselCardClickedEvent;
-
-                        cards.Add(card);
                     }
                 }
+
+                // i is the card's position in FilteredActivities, and JumpToActivity later
+                // receives it. A card without a thumbnail is kept, so cards stays in step with it.
+                card.Setup(i, name, sourceTypes, thumbnailTexture);
+                card.onClickedEvent += OnCarouselCardClickedEvent;
+
+                cards.Add(card);
             }
         }
     }
