@@ -103,6 +103,8 @@ namespace TORLAVAN.Student.View.ActivityResult
 			activitySetVO = data as ActivitySetVO;
 			if (controller.viewMode == ViewMode.Reattempt)
 			{
+				// Added on each showing, as OnHideStart removes it.
+				_cancelButton.onClick.AddListener(HandleCloseButtonClick);
 				// A locked activity leaves Done disabled and without a listener.
 				if (StudentProgressProxy.instance.IsActivityLocked(activitySetVO))
 				{
@@ -129,7 +131,6 @@ namespace TORLAVAN.Student.View.ActivityResult
 				_seePointsButton.gameObject.SetActive(false);
 				_backButton.gameObject.SetActive(false);
 				_closeButton.gameObject.SetActive(false);
-				_cancelButton.onClick.AddListener(HandleCloseButtonClick);
 			}
 			else
 			{
