@@ -157,18 +157,17 @@ namespace TORLAVAN.RCF {
                         spread.RemotePath,
                         null,
                         delegate (DownloadManagerError.DownloadErrorType errorType) {
-                            // A failed page also leaves the outstanding list, as a failed
-                            // thumbnail does.
+                            // A failed page also leaves the outstanding list, and its onError
+                            // is queued before any onSuccess, as a failed thumbnail does.
                             imageDownloads.Remove(spread.LocalPath);
+                            MainThreadCallbackService.instance.SubscribeCallback(() => {
+                                onError(errorType);
+                            });
 
                             // if all images loaded, run onSuccess
                             if(imageDownloads.Count == 0 && onSuccess != null) {
                                 MainThreadCallbackService.instance.SubscribeCallback(onSuccess);
                             }
-
-                            MainThreadCallbackService.instance.SubscribeCallback(() => {
-                                onError(errorType);
-                            });
                         },
                         delegate (string tempFile) {
                             imageDownloads.Remove(spread.LocalPath);
