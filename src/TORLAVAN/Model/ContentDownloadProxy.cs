@@ -87,6 +87,12 @@ namespace TORLAVAN.Model
 			if (IsDone)
 			{
 				StopAllCoroutines();
+				// The bundle info and history are read afresh below, not added to what is held.
+				_assetBundleNames.Clear();
+				_assetBundleHashes.Clear();
+				_assetBundleSizes.Clear();
+				_downloadedAssets.Clear();
+				_missingAssets.Clear();
 			}
 
 			base.Load();
