@@ -1,7 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class UtilsAnimation
 {
+    // The speed each state had when paused, so that Resume keeps its direction.
+    static readonly Dictionary<AnimationState, float> pausedSpeeds = new Dictionary<AnimationState, float>();
+
     public static float GetAnimatorClipLength(Animator animator, string stateName)
     {
         AnimatorStateInfo current = animator.GetCurrentAnimatorStateInfo(0);
@@ -91,18 +95,23 @@ public static class UtilsAnimation
     {
         foreach(AnimationState state in anim)
         {
+            if (!pausedSpeeds.ContainsKey(state))
+                pausedSpeeds[state] = state.speed;
             state.speed = 0f;
         }
     }
 
     /// <summary>
-    /// Sets every state to speed 1, including one started by PlayBackwards.
+    /// Gives every state back the speed it had at Pause (1 for one not paused), so one started by
+    /// PlayBackwards goes on backwards.
     /// </summary>
     public static void Resume(Animation anim)
     {
         foreach(AnimationState state in anim)
         {
-            state.speed = 1f;
+            float speed;
+            state.speed = pausedSpeeds.TryGetValue(state, out speed) ? speed : 1f;
+            pausedSpeeds.Remove(state);
         }
     }
 }
