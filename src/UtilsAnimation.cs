@@ -95,8 +95,7 @@ public static class UtilsAnimation
     {
         foreach(AnimationState state in anim)
         {
-            if (!pausedSpeeds.ContainsKey(state))
-                pausedSpeeds[state] = state.speed;
+            pausedSpeeds[state] = state.speed;
             state.speed = 0f;
         }
     }
